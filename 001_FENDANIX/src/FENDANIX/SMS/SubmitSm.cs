@@ -1,0 +1,639 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Runtime.Serialization;
+using System.Runtime.CompilerServices;
+using Binary;
+using Sequencing;
+
+namespace FENDANIX.SMS
+{
+  /// <summary>
+  /// Outgoing submit packet. BuildPdu writes the fields in wire order and Parse reads them back in
+  /// that same order, so the two must change together.
+  /// </summary>
+  [Serializable]
+  public class SubmitSm : Header, IPacket, ISerializable
+  {
+    private string serviceType;
+    private byte srcTon;
+    private byte srcNpi;
+    private string srcAddr;
+    private byte destTon;
+    private byte destNpi;
+    private string destAddr;
+    private byte esmClass;
+    private byte protocolId;
+    private byte priorityFlag;
+    private string scheduleDeliveryTime;
+    private string validityPeriod;
+    private byte registeredDelivery;
+    private byte replaceIfPresent;
+    private DataCodings dataCoding;
+    private byte defaultMsgId;
+    private byte smLength;
+    private ByteBuffer shortMessageData;
+    private UserData userData;
+    private TLVCollection optional;
+
+    /// <summary>
+    /// Every new instance takes the next sequence number and starts with UCS2 coding and empty user
+    /// data and optional collections.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public SubmitSm()
+    {
+      this.dataCoding = DataCodings.UCS2;
+      this.RD0WLaeJC = CommandSet.SubmitSm;
+      this.p = SequenceCounter.NextUInt();
+      this.optional = new TLVCollection();
+      this.userData = new UserData();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public SubmitSm(string ServiceType, byte SrcTon, byte SrcNpi, string SrcAddr, byte DestTon, byte DestNpi, string DestAddr)
+      : this()
+    {
+      this.ServiceType = ServiceType;
+      this.SrcTon = SrcTon;
+      this.SrcNpi = SrcNpi;
+      this.SrcAddr = SrcAddr;
+      this.DestTon = DestTon;
+      this.DestNpi = DestNpi;
+      this.DestAddr = DestAddr;
+    }
+
+    public string ServiceType
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.serviceType;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        // Null passes the check and is stored as-is, and the limit counts characters, not encoded
+        // bytes.
+        string text = value;
+        int maxLength = 5;
+        if (text != null && text.Length > maxLength)
+        {
+          throw new ArgumentOutOfRangeException(paramName: "ServiceType", message: "" + maxLength);
+        }
+
+        this.serviceType = text;
+      }
+    }
+
+    public byte SrcTon
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.srcTon;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.srcTon = Convert.ToByte(value: value);
+      }
+    }
+
+    public byte SrcNpi
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.srcNpi;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.srcNpi = Convert.ToByte(value: value);
+      }
+    }
+
+    public string SrcAddr
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.srcAddr;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        string text = value;
+        int maxLength = 20;
+        if (text != null && text.Length > maxLength)
+        {
+          throw new ArgumentOutOfRangeException(paramName: "SrcAddr", message: "" + maxLength);
+        }
+
+        this.srcAddr = text;
+      }
+    }
+
+    public byte DestTon
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.destTon;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.destTon = Convert.ToByte(value: value);
+      }
+    }
+
+    public byte DestNpi
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.destNpi;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.destNpi = Convert.ToByte(value: value);
+      }
+    }
+
+    public string DestAddr
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.destAddr;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        string text = value;
+        int maxLength = 20;
+        if (text != null && text.Length > maxLength)
+        {
+          throw new ArgumentOutOfRangeException(paramName: "DestAddr", message: "" + maxLength);
+        }
+
+        this.destAddr = text;
+      }
+    }
+
+    public byte EsmClass
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.esmClass;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.esmClass = Convert.ToByte(value: value);
+      }
+    }
+
+    public byte ProtocolId
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.protocolId;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.protocolId = Convert.ToByte(value: value);
+      }
+    }
+
+    public byte PriorityFlag
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.priorityFlag;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.priorityFlag = Convert.ToByte(value: value);
+      }
+    }
+
+    /// <summary>
+    /// Stored without any check. BuildPdu writes it into a fixed 17-byte field.
+    /// </summary>
+    public string SheduleDeliveryTime
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.scheduleDeliveryTime;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.scheduleDeliveryTime = value;
+      }
+    }
+
+    public string ValidityPeriod
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.validityPeriod;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        // Null or empty is accepted. Anything else must match either a date form or the 14-digit
+        // time, optional tenth, "R+" and two digits pattern.
+        if (!string.IsNullOrEmpty(value) && !Regex.IsMatch(value, "^(((?=.*?)(?:(?:\\d{2}(?:(?:0[13578]|1[02])31|(?:0[1,3-9]|1[0-2])(?:29|30)|(?:0[1-9]|1[0-2])(?:0[1-9]|1\\d|2[0-8])))|(?:\\d{2}(?:(?:0[48]|[2468][048]|[13579][26])0229))|(?:(?:\\d{2})?(?:1[6-9]|[2-9]\\d))-(?:(?:0[13578]|1[02])-(?:29|30|31)|(?:0[1,3-9]|1[0-2])-(?:29|30)|(?:0[1-9]|1[0-2])-(?:0[1-9]|1\\d|2[0-8]))|(?:[0-2]\\d)(?:(?:0[48]|[2468][048]|[13579][26])02-29|(?:0[13578]|1)(?:(?:02-(?:[03579]|1[02]))|(?:0[4-6]|1[1])-(?:29|30)|(?:02-(?:[01]\\d|2[0-8])))|(?:0[1-9]|1[0-2])-(?:0[1-9]|1\\d|2[0-8]))|(?:1800-(?:0[13578]|1[02])-(?:29|30|31)|(?:0[1,3-9]|1[0-2])-(?:29|30))|(?:16|[2468][048]|[02468][048])00-02-30|(?:9[13579][048]00-02-29)|(?:\\d{2}(?:0[48]|[2468][048]|[13579][26]))02-29))).*?$)|(\\d{14}(\\.\\d{1})?R\\+(\\d{2}))$"))
+        {
+          throw new FormatException(message: "Invalid ValidityPeriod format. Please specify time in YYMMDDHHMMSSSmsR+NNS/I.e. 150605171006300R+08S");
+        }
+
+        this.validityPeriod = value;
+      }
+    }
+
+    public byte RegisteredDelivery
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.registeredDelivery;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.registeredDelivery = Convert.ToByte(value: value);
+      }
+    }
+
+    public byte ReplaceIfPresent
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.replaceIfPresent;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.replaceIfPresent = Convert.ToByte(value: value);
+      }
+    }
+
+    public DataCodings DataCoding
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.dataCoding;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.dataCoding = value;
+      }
+    }
+
+    public byte DefaultMsgId
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.defaultMsgId;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.defaultMsgId = Convert.ToByte(value: value);
+      }
+    }
+
+    public TLVCollection Optional
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.optional;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.optional = value;
+      }
+    }
+
+    public string ShortMessage
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        // The bytes are decoded with the DataCoding in effect now, so changing DataCoding after
+        // the text is set changes what comes back.
+        return SmppClient.GetMessageText(this.userData.ShortMessage, this.DataCoding);
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.userData.ShortMessage = SmppClient.GetMessageBytes(value, this.DataCoding);
+        // The check covers the whole encoded user data, headers included. Even when it throws, the
+        // new bytes have already been stored.
+        if (this.userData.bx().GetLength() <= 254)
+        {
+          return;
+        }
+
+        throw new ArgumentOutOfRangeException(paramName: "ShortMessage", message: "Message length is greater than 254 bytes, please use UserDataPdu.Headers to put accessorty information or MessageDataPdu for message greater 254 bytes.");
+      }
+    }
+
+    public byte[] ShortMessageBytes
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.userData.ShortMessage;
+      }
+      // Raw bytes skip the 254-byte check that the text setter does; BuildPdu's Convert.ToByte
+      // throws if the user data exceeds 255 bytes.
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.userData.ShortMessage = value;
+      }
+    }
+
+    public UserData UserDataPdu
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return this.userData;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.userData = value;
+      }
+    }
+
+    public MessageModes MessageMode
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        // Mode is bits 0-1 of esmClass (mask 3), type is bits 2-5 (mask 60) and features are bits
+        // 6-7 (mask 192).
+        return (MessageModes)((int)this.esmClass & 3);
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.esmClass = (byte)((int)this.esmClass | Convert.ToByte(value: value));
+      }
+    }
+
+    public MessageTypes MessageType
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return (MessageTypes)((int)this.esmClass & 60);
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.esmClass = (byte)((int)this.esmClass | Convert.ToByte(value: value));
+      }
+    }
+
+    public GSMSpecificFeatures MessageFeature
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return (GSMSpecificFeatures)((int)this.esmClass & 192);
+      }
+    }
+
+    public SMSCDeliveryReceipt SMSCReceipt
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        // Receipt is bits 0-1 of registeredDelivery (mask 3), acknowledgement is bits 2-3 (mask
+        // 12) and notification is bit 4 (mask 16). The setters OR bits in the same way as the mode
+        // and type setters.
+        return (SMSCDeliveryReceipt)((int)this.registeredDelivery & 3);
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.registeredDelivery = (byte)((int)this.registeredDelivery | Convert.ToByte(value: value));
+      }
+    }
+
+    public SMEAcknowledgement Acknowledgement
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return (SMEAcknowledgement)((int)this.registeredDelivery & 12);
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.registeredDelivery = (byte)((int)this.registeredDelivery | Convert.ToByte(value: value));
+      }
+    }
+
+    public IntermediateNotification Notification
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return (IntermediateNotification)((int)this.registeredDelivery & 16);
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        this.registeredDelivery = (byte)((int)this.registeredDelivery | Convert.ToByte(value: value));
+      }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal ByteBuffer BuildPdu()
+    {
+      // When user data carries headers, bit 6 (value 64) is forced on in esmClass. The bit stays
+      // set on this object afterwards.
+      if (this.userData.Headers.Count >= 1)
+      {
+        this.esmClass = (byte)((int)this.esmClass | 64);
+      }
+
+      // Header order is command id, status, sequence; the leading length word is prepended last,
+      // once the body size is known.
+      ByteBuffer pdu = ByteBuffer.FromUInt32BigEndian((uint)this.RD0WLaeJC) + ByteBuffer.FromUInt32BigEndian((uint)this.n) + ByteBuffer.FromUInt32BigEndian(this.p) + ByteBuffer.FromAsciiString(this.ServiceType) + ByteBuffer.FromByte(this.srcTon) + ByteBuffer.FromByte(this.srcNpi) + ByteBuffer.FromAsciiString(this.srcAddr) + ByteBuffer.FromByte(this.destTon) + ByteBuffer.FromByte(this.destNpi) + ByteBuffer.FromAsciiString(this.destAddr) + ByteBuffer.FromByte(this.esmClass) + ByteBuffer.FromByte(this.protocolId) + ByteBuffer.FromByte(this.priorityFlag) + ByteBuffer.FromFixedString(this.scheduleDeliveryTime, 17) + ByteBuffer.FromFixedString(this.validityPeriod, 17) + ByteBuffer.FromByte(this.registeredDelivery) + ByteBuffer.FromByte(this.replaceIfPresent) + ByteBuffer.FromByte(Convert.ToByte((object)this.dataCoding)) + ByteBuffer.FromByte(this.defaultMsgId);
+      ByteBuffer userDataBytes = this.userData.bx();
+      // The length byte covers the encoded user data including its headers. Convert.ToByte throws
+      // above 255.
+      this.smLength = Convert.ToByte(userDataBytes.GetLength());
+      pdu = pdu + ByteBuffer.FromByte(this.smLength);
+      pdu = pdu + userDataBytes;
+      if (this.optional.Count != 0)
+      {
+        ByteBuffer optionalBytes = new ByteBuffer();
+        foreach (TLV tlv in this.optional)
+        {
+          // Optional entries with zero length are left out of the packet.
+          if (tlv.Length > 0)
+          {
+            optionalBytes = optionalBytes + tlv.mKxiTOtFF();
+          }
+        }
+
+        pdu = pdu + optionalBytes;
+      }
+
+      // The stored length excludes the 4-byte length word itself, but the written value adds it
+      // back. A 40-byte body is written as 44.
+      this.cqLuS4icX = Convert.ToUInt32(pdu.GetLength());
+      ByteBuffer result = ByteBuffer.FromUInt32BigEndian(this.cqLuS4icX + 4) + pdu;
+      return result;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal static SubmitSm TryParse(ByteBuffer d, ref int o)
+    {
+      SubmitSm submit = new SubmitSm();
+      try
+      {
+        submit.Parse(d, ref o);
+      }
+      catch
+      {
+        submit = null;
+      }
+
+      return submit;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    byte[] IPacket.GetBytes()
+    {
+      ByteBuffer pdu = this.BuildPdu();
+      return pdu.GetBuffer();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static byte[] Serialize(SubmitSm submit)
+    {
+      return ((IPacket)submit).GetBytes();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static SubmitSm Deserialize(byte[] data)
+    {
+      ByteBuffer buffer = new ByteBuffer(data);
+      SubmitSm submit = new SubmitSm();
+      try
+      {
+        int offset = 0;
+        submit.Parse(buffer, ref offset);
+      }
+      catch
+      {
+        submit.n = CommandStatus.SMPPCLIENT_UNKNOWNERROR;
+      }
+
+      return submit;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void Parse(ByteBuffer d, ref int o)
+    {
+      // Optional entries are read until the bytes consumed since start reach the total length read
+      // from the first word.
+      int start = o;
+      this.cqLuS4icX = d.ReadUInt32BigEndian(ref o);
+      this.RD0WLaeJC = (CommandSet)d.ReadUInt32BigEndian(ref o);
+      this.n = (CommandStatus)d.ReadUInt32BigEndian(ref o);
+      this.p = d.ReadUInt32BigEndian(ref o);
+      this.serviceType = d.ReadCString(ref o);
+      this.srcTon = d.ReadByte(ref o);
+      this.srcNpi = d.ReadByte(ref o);
+      this.srcAddr = d.ReadCString(ref o);
+      this.destTon = d.ReadByte(ref o);
+      this.destNpi = d.ReadByte(ref o);
+      this.destAddr = d.ReadCString(ref o);
+      this.esmClass = d.ReadByte(ref o);
+      this.protocolId = d.ReadByte(ref o);
+      this.priorityFlag = d.ReadByte(ref o);
+      this.scheduleDeliveryTime = d.ReadCString(ref o);
+      this.validityPeriod = d.ReadCString(ref o);
+      this.registeredDelivery = d.ReadByte(ref o);
+      this.replaceIfPresent = d.ReadByte(ref o);
+      this.dataCoding = (DataCodings)d.ReadByte(ref o);
+      this.defaultMsgId = d.ReadByte(ref o);
+      this.smLength = d.ReadByte(ref o);
+      // The message bytes go to shortMessageData, not to userData, so ShortMessage and the user
+      // data stay empty after parsing.
+      if (this.smLength > 0)
+      {
+        this.shortMessageData = new ByteBuffer(d.ReadBytes(ref o, this.smLength));
+      }
+
+      while (o - start < (long)this.cqLuS4icX)
+      {
+        // Only the deserialization constructor reaches this point with no collection, because it
+        // does not run the default constructor.
+        if (this.optional == null)
+        {
+          this.optional = new TLVCollection();
+        }
+
+        this.optional.Add(new TLV(d, ref o));
+      }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected SubmitSm(SerializationInfo info, StreamingContext context)
+    {
+      // This constructor does not chain to the default one, so the coding is set here and every
+      // other field comes from the parsed packet bytes.
+      this.dataCoding = DataCodings.UCS2;
+      if (info == null)
+      {
+        throw new ArgumentNullException(paramName: "Info");
+      }
+
+      ByteBuffer buffer = new ByteBuffer((byte[])info.GetValue("packetBytes", typeof(byte[])));
+      int offset = 0;
+      this.Parse(buffer, ref offset);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void ISerializable.GetObjectData(SerializationInfo info, StreamingContext context)
+    {
+      if (info != null)
+      {
+        // The whole object travels as its built packet bytes under one key, and the
+        // deserialization constructor reads them back with Parse.
+        info.AddValue("packetBytes", SubmitSm.Serialize(this));
+        return;
+      }
+
+      throw new ArgumentNullException(paramName: "Info");
+    }
+  }
+}

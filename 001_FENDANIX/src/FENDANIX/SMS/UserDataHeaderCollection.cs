@@ -1,0 +1,206 @@
+using System;
+using System.Collections;
+using System.Runtime.CompilerServices;
+
+using Binary;
+
+namespace FENDANIX.SMS
+{
+    public class UserDataHeaderCollection : CollectionBase
+    {
+        /// <summary>
+        /// A zero header length yields an empty collection. Elements keep their wire order, and
+        /// repeated identifiers are all kept.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static implicit operator UserDataHeaderCollection(byte[] bytes)
+        {
+            if (bytes == null)
+                throw (new ArgumentNullException(nameof(bytes)));
+
+            if (bytes.Length < 1)
+                throw (new ArgumentException($"{nameof(bytes)} does not contain a header length", nameof(bytes)));
+
+            var collection = new UserDataHeaderCollection();
+            var bytes_enumerator = new ByteBuffer(bytes);
+
+            int index = 0;
+            var length = bytes_enumerator.ReadByte(ref index);
+            // The first byte counts the header bytes after itself, so the header ends one byte
+            // past that count. For 05 00 03 2A 02 01 the count is 5 and parsing stops before
+            // offset 6. Any bytes after that point belong to the message body and are not read.
+            var length_end = index + length;
+
+            if (length_end > bytes.Length)
+                throw (new ArgumentException($"{nameof(bytes)} is shorter than the declared header length", nameof(bytes)));
+
+            while (length_end > index)
+            {
+                // Each element needs at least an identifier byte and a length byte. A single
+                // leftover byte inside the declared length is rejected rather than read past the
+                // header.
+                if (length_end - index < 2)
+                    throw (new ArgumentException($"{nameof(bytes)} contains a truncated information element", nameof(bytes)));
+
+                var iei = bytes_enumerator.ReadByte(ref index);
+                var iedl = bytes_enumerator.ReadByte(ref index);
+
+                // The element's data must fit inside the header's declared length, not just inside
+                // the array. Otherwise it could swallow body bytes.
+                if (iedl > length_end - index)
+                    throw (new ArgumentException($"{nameof(bytes)} contains an information element that exceeds the header length", nameof(bytes)));
+
+                var ied = bytes_enumerator.ReadBytes(ref index, iedl);
+
+                collection.Add(new UserDataHeader(iei, iedl, ied));
+            }
+
+            return (collection);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal ByteBuffer Encode()
+        {
+            var bytes_enumerator = new ByteBuffer();
+
+            // An empty collection encodes to zero bytes, with no length byte, so a body without
+            // headers is sent unchanged.
+            if (this.Count > 0)
+            {
+                var hdr_bytes_enumerator = new ByteBuffer();
+
+                foreach (UserDataHeader hdr in this.List)
+                    hdr_bytes_enumerator += hdr.Encode();
+
+                // The single-byte length prefix means the encoded elements must total at most 255
+                // bytes. Convert.ToByte throws OverflowException beyond that.
+                bytes_enumerator += ByteBuffer.FromByte(Convert.ToByte(hdr_bytes_enumerator.GetLength()));
+                bytes_enumerator += hdr_bytes_enumerator;
+            }
+
+            return (bytes_enumerator);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int Add(InformationElementIdentifiers iei, byte[] data)
+        {
+            // The data is written whole, so its length must fit in one byte. Convert.ToByte throws
+            // OverflowException for 256 bytes or more.
+            var hdr = new UserDataHeader(iei, Convert.ToByte(data.Length), data);
+
+            return (this.Add(hdr));
+
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int AddConcatenatedShortMessages8bit(byte msg_ref, byte total, byte seq_num)
+        {
+            // The element data is always three bytes in this order: reference, total parts, then
+            // this part's sequence number. Parts of one long message must share the same
+            // reference.
+            ByteBuffer enumerator =
+              ByteBuffer.FromByte(msg_ref) +
+              ByteBuffer.FromByte(total) +
+              ByteBuffer.FromByte(seq_num);
+
+            var hdr = new UserDataHeader(InformationElementIdentifiers.ConcatMsg08,
+                Convert.ToByte(enumerator.GetLength()), enumerator.GetBuffer());
+
+            return (this.Add(hdr));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public UserDataHeaderCollection()
+            : base()
+        {
+
+        }
+
+        public UserDataHeader this[InformationElementIdentifiers iei]
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                // Returns the first header with that identifier in list order, or null when none
+                // matches.
+                foreach (UserDataHeader ud in this.List)
+                {
+                    if (ud.IEI == iei)
+                        return (ud);
+                }
+
+                return (null);
+            }
+        }
+
+        public UserDataHeader this[int index]
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return ((UserDataHeader)this.List[index]);
+            }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                this.List[index] = value;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int Add(UserDataHeader value)
+        {
+            return (this.List.Add(value));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int IndexOf(UserDataHeader value)
+        {
+            return (this.List.IndexOf(value));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Insert(int index, UserDataHeader value)
+        {
+            this.List.Insert(index, value);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Remove(UserDataHeader value)
+        {
+            this.List.Remove(value);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Contains(UserDataHeader value)
+        {
+            return (this.List.Contains(value));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void OnInsert(int index, object value)
+        {
+
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void OnRemove(int index, object value)
+        {
+
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void OnSet(int index, object oldValue, object newValue)
+        {
+
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void OnValidate(object value)
+        {
+            // Only the exact UserDataHeader type is accepted, so subclasses are rejected.
+            if (!(value.GetType().Equals(typeof(UserDataHeader))))
+                throw (new ArgumentException($"{nameof(value)}", $"{nameof(value)} is null"));
+        }
+    }
+}

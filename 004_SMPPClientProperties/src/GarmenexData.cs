@@ -1,0 +1,10 @@
+namespace SMPPClient.Properties
+{
+	internal static class GarmenexData
+	{
+		/// <summary>
+		/// A single shared instance with no initializer, so it stays null until assigned.
+		/// </summary>
+		public static PropertiesEngine obj;
+	}
+}
