@@ -605,11 +605,11 @@ namespace FENDANIX.SMS
 	 {
       // The full form is tried first. If it fails, only the first 12 characters are parsed, so a
       // string shorter than 12 characters makes this getter throw.
-      d = DateTime.ParseExact(this.finalDateString , "yyMMddhhmmsstnn" , CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces);
+      d = DateTime.ParseExact(this.finalDateString , "yyMMddHHmmsstnn" , CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces);
 	 }
 	 catch
 	 {
-      d = DateTime.ParseExact(this.finalDateString.Substring(0,12) , "yyMMddhhmmss" , CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces);
+      d = DateTime.ParseExact(this.finalDateString.Substring(0,12) , "yyMMddHHmmss" , CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces);
 	 }
 	}
     return d;

@@ -151,8 +151,8 @@ namespace FENDANIX.SMS
 				// The UDHI bit in esm_class decides whether the leading bytes of short_message are
 				// parsed as a user data header.
 				bool hasUDH = (this.MessageFeature == GSMSpecificFeatures.UDHI || this.MessageFeature == GSMSpecificFeatures.UDHIandReplyPath);
-				m_userdata = UserData.FromBinary(short_message.GetBuffer(), hasUDH);
-				UserDataHeader header = m_userdata.Headers[InformationElementIdentifiers.ConcatenatedShortMessages8];
+				m_userdata = UserData.FromBytes(short_message.GetBuffer(), hasUDH);
+				UserDataHeader header = m_userdata.Headers[InformationElementIdentifiers.ConcatMsg08];
 				if (header != null)
 				{
 					// 8-bit reference number
@@ -203,7 +203,7 @@ namespace FENDANIX.SMS
 				+ ByteBuffer.FromByte(this.replace_if_present_flag)
 				+ ByteBuffer.FromByte(Convert.ToByte(this.data_coding))
 				+ ByteBuffer.FromByte(this.sm_default_msg_id);
-			ByteBuffer udpBuf = m_userdata.ToBinary();
+			ByteBuffer udpBuf = m_userdata.ToBuffer();
 			// The length field is one byte, so Convert.ToByte throws an OverflowException when the
 			// encoded user data exceeds 255 bytes.
 			this.sm_length = Convert.ToByte(udpBuf.GetLength());
@@ -216,7 +216,7 @@ namespace FENDANIX.SMS
 				{
 					// Zero-length TLVs are skipped on output.
 					if (tlv.Length > 0)
-						buf2 += tlv.TakeBytes();
+						buf2 += tlv.Encode();
 				}
 				buf += buf2;
 			}
@@ -465,7 +465,7 @@ namespace FENDANIX.SMS
 				{
 					// Unlike the request encoder, this writes every TLV, including those with zero
 					// length.
-					buf2 += tlv.TakeBytes();
+					buf2 += tlv.Encode();
 				}
 				buf += buf2;
 			}

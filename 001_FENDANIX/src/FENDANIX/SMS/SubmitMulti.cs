@@ -45,8 +45,8 @@ namespace FENDANIX.SMS
             destList = new List<DestinationAddress>();
             this.dataCoding = DataCodings.UCS2;
 
-            this.commandSet = CommandSet.SubmitMulti;
-            this.seqenceNumber = SequenceCounter.NextUInt();
+            this.command = CommandSet.SubmitMulti;
+            this.sequence = SequenceCounter.NextUInt();
 
             optional = new TLVCollection();
             userData = new UserData();
@@ -189,7 +189,7 @@ namespace FENDANIX.SMS
                 // size check runs after assignment, so an oversized message is kept even though
                 // the setter throws.
                 userData.ShortMessage = SmppClient.GetMessageBytes(value, DataCoding);
-                if (userData.ByteList().GetLength() > 254)
+                if (userData.ToBuffer().GetLength() > 254)
                     throw new ArgumentOutOfRangeException("Short message", "Message more then 254 bytes.");
             }
         }
@@ -267,9 +267,9 @@ namespace FENDANIX.SMS
             // Header fields are written big-endian. Strings are written as ASCII, and srcAddr goes
             // straight into the packet with no length check at this point.
             ByteBuffer data =
-                ByteBuffer.FromUInt32BigEndian((uint)commandSet) +
-                ByteBuffer.FromUInt32BigEndian((uint)commandStatus) +
-                ByteBuffer.FromUInt32BigEndian(seqenceNumber) +
+                ByteBuffer.FromUInt32BigEndian((uint)command) +
+                ByteBuffer.FromUInt32BigEndian((uint)status) +
+                ByteBuffer.FromUInt32BigEndian(sequence) +
                 ByteBuffer.FromAsciiString(ServiceType) +
                 ByteBuffer.FromByte(srcTon) +
                 ByteBuffer.FromByte(srcNpi) +
@@ -297,7 +297,7 @@ namespace FENDANIX.SMS
                 ByteBuffer.FromByte(Convert.ToByte(dataCoding)) +
                 ByteBuffer.FromByte(defaultMsgId);
             {
-                var byteArrayList = userData.ByteList();
+                var byteArrayList = userData.ToBuffer();
                 // The length byte covers the user data headers plus the text, as returned by
                 // ByteList. Convert.ToByte throws if that exceeds 255. The ShortMessage setter
                 // already rejects more than 254 bytes.
@@ -314,18 +314,18 @@ namespace FENDANIX.SMS
                             // TLVs with zero length are skipped and never written to the packet.
                             if (tlv.Length > 0)
                             {
-                                opt += tlv.GetByteList();
+                                opt += tlv.Encode();
                             }
                         }
 
                         data += opt;
                     }
 
-                    commandLength = Convert.ToUInt32(data.GetLength());
+                    length = Convert.ToUInt32(data.GetLength());
                     // The command length is computed before the length field itself is prepended,
                     // so 4 is added for that field. For example, a 40-byte body gives a length of
                     // 44, which counts every byte of the packet including the length word.
-                    data = ByteBuffer.FromUInt32BigEndian(commandLength + 4) + data;
+                    data = ByteBuffer.FromUInt32BigEndian(length + 4) + data;
 
                     return data;
                 }
@@ -368,7 +368,7 @@ namespace FENDANIX.SMS
 
         /// <summary>
         /// Unlike TryParse, this never returns null. On a parse failure it returns a partly filled
-        /// object whose status is SMPPCLIENT_UNKNOWNERROR, so callers must check commandStatus.
+        /// object whose status is SMPPCLIENT_UNKNOWNERROR, so callers must check status.
         /// </summary>
         public static SubmitMulti Deserialize(byte[] data)
         {
@@ -381,7 +381,7 @@ namespace FENDANIX.SMS
             }
             catch
             {
-                submit.commandStatus = CommandStatus.SMPPCLIENT_UNKNOWNERROR;
+                submit.status = CommandStatus.SMPPCLIENT_UNKNOWNERROR;
             }
             return submit;
         }
@@ -393,10 +393,10 @@ namespace FENDANIX.SMS
         private void GetProperties(ByteBuffer data, ref int offset)
         {
             int offsetStart = offset;
-            this.commandLength = data.ReadUInt32BigEndian(ref offset);
-            this.commandSet = (CommandSet)data.ReadUInt32BigEndian(ref offset);
-            this.commandStatus = (CommandStatus)data.ReadUInt32BigEndian(ref offset);
-            this.seqenceNumber = data.ReadUInt32BigEndian(ref offset);
+            this.length = data.ReadUInt32BigEndian(ref offset);
+            this.command = (CommandSet)data.ReadUInt32BigEndian(ref offset);
+            this.status = (CommandStatus)data.ReadUInt32BigEndian(ref offset);
+            this.sequence = data.ReadUInt32BigEndian(ref offset);
             this.serviceType = data.ReadCString(ref offset);
             this.srcTon = data.ReadByte(ref offset);
             this.srcNpi = data.ReadByte(ref offset);
@@ -424,13 +424,13 @@ namespace FENDANIX.SMS
             this.dataCoding = (DataCodings)data.ReadByte(ref offset);
             this.defaultMsgId = data.ReadByte(ref offset);
             this.lengthOfShortMessage = data.ReadByte(ref offset);
-            // When the length is zero, shortMessageByte is left unassigned.
+            // The message bytes become the user data, with its header where esm_class flags one.
             if (this.lengthOfShortMessage > 0)
-                this.shortMessageByte = new ByteBuffer(data.ReadBytes(ref offset, lengthOfShortMessage));
+                this.userData = UserData.FromBytes(data.ReadBytes(ref offset, lengthOfShortMessage), (this.esmClass & 0x40) != 0);
             // Anything left after the short message, up to the declared command length measured
             // from this packet's start, is read as optional TLVs. Measuring from offsetStart lets
             // several packets share one buffer.
-            while ((offset - offsetStart) < this.commandLength)
+            while ((offset - offsetStart) < this.length)
             {
                 if (optional == null)
                     optional = new TLVCollection();

@@ -140,7 +140,7 @@ namespace FENDANIX.SMS
 				ByteBuffer tlv = new ByteBuffer();
 				foreach(TLV t in this._tlvs)
 				{
-					tlv = tlv +t.ToBuffer();
+					tlv = tlv +t.Encode();
 				}
 				buf = buf + tlv;
 			}

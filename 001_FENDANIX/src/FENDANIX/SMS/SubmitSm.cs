@@ -43,8 +43,8 @@ namespace FENDANIX.SMS
     public SubmitSm()
     {
       this.dataCoding = DataCodings.UCS2;
-      this.RD0WLaeJC = CommandSet.SubmitSm;
-      this.p = SequenceCounter.NextUInt();
+      this.command = CommandSet.SubmitSm;
+      this.sequence = SequenceCounter.NextUInt();
       this.optional = new TLVCollection();
       this.userData = new UserData();
     }
@@ -254,7 +254,7 @@ namespace FENDANIX.SMS
       {
         // Null or empty is accepted. Anything else must match either a date form or the 14-digit
         // time, optional tenth, "R+" and two digits pattern.
-        if (!string.IsNullOrEmpty(value) && !Regex.IsMatch(value, "^(((?=.*?)(?:(?:\\d{2}(?:(?:0[13578]|1[02])31|(?:0[1,3-9]|1[0-2])(?:29|30)|(?:0[1-9]|1[0-2])(?:0[1-9]|1\\d|2[0-8])))|(?:\\d{2}(?:(?:0[48]|[2468][048]|[13579][26])0229))|(?:(?:\\d{2})?(?:1[6-9]|[2-9]\\d))-(?:(?:0[13578]|1[02])-(?:29|30|31)|(?:0[1,3-9]|1[0-2])-(?:29|30)|(?:0[1-9]|1[0-2])-(?:0[1-9]|1\\d|2[0-8]))|(?:[0-2]\\d)(?:(?:0[48]|[2468][048]|[13579][26])02-29|(?:0[13578]|1)(?:(?:02-(?:[03579]|1[02]))|(?:0[4-6]|1[1])-(?:29|30)|(?:02-(?:[01]\\d|2[0-8])))|(?:0[1-9]|1[0-2])-(?:0[1-9]|1\\d|2[0-8]))|(?:1800-(?:0[13578]|1[02])-(?:29|30|31)|(?:0[1,3-9]|1[0-2])-(?:29|30))|(?:16|[2468][048]|[02468][048])00-02-30|(?:9[13579][048]00-02-29)|(?:\\d{2}(?:0[48]|[2468][048]|[13579][26]))02-29))).*?$)|(\\d{14}(\\.\\d{1})?R\\+(\\d{2}))$"))
+        if (!string.IsNullOrEmpty(value) && !Regex.IsMatch(value, "^(((?=.*?)(?:(?:\\d{2}(?:(?:0[13578]|1[02])31|(?:0[1,3-9]|1[0-2])(?:29|30)|(?:0[1-9]|1[0-2])(?:0[1-9]|1\\d|2[0-8])))|(?:\\d{2}(?:(?:0[48]|[2468][048]|[13579][26])0229))|(?:(?:\\d{2})?(?:1[6-9]|[2-9]\\d))-(?:(?:0[13578]|1[02])-(?:29|30|31)|(?:0[1,3-9]|1[0-2])-(?:29|30)|(?:0[1-9]|1[0-2])-(?:0[1-9]|1\\d|2[0-8]))|(?:[0-2]\\d)(?:(?:0[48]|[2468][048]|[13579][26])02-29|(?:0[13578]|1)(?:(?:02-(?:[03579]|1[02]))|(?:0[4-6]|1[1])-(?:29|30)|(?:02-(?:[01]\\d|2[0-8])))|(?:0[1-9]|1[0-2])-(?:0[1-9]|1\\d|2[0-8]))|(?:1800-(?:0[13578]|1[02])-(?:29|30|31)|(?:0[1,3-9]|1[0-2])-(?:29|30))|(?:16|[2468][048]|[02468][048])00-02-30|(?:9[13579][048]00-02-29)|(?:\\d{2}(?:0[48]|[2468][048]|[13579][26]))02-29)).*?$)|(\\d{14}(\\.\\d{1})?R\\+(\\d{2}))$"))
         {
           throw new FormatException(message: "Invalid ValidityPeriod format. Please specify time in YYMMDDHHMMSSSmsR+NNS/I.e. 150605171006300R+08S");
         }
@@ -348,7 +348,7 @@ namespace FENDANIX.SMS
         this.userData.ShortMessage = SmppClient.GetMessageBytes(value, this.DataCoding);
         // The check covers the whole encoded user data, headers included. Even when it throws, the
         // new bytes have already been stored.
-        if (this.userData.bx().GetLength() <= 254)
+        if (this.userData.ToBuffer().GetLength() <= 254)
         {
           return;
         }
@@ -483,8 +483,8 @@ namespace FENDANIX.SMS
 
       // Header order is command id, status, sequence; the leading length word is prepended last,
       // once the body size is known.
-      ByteBuffer pdu = ByteBuffer.FromUInt32BigEndian((uint)this.RD0WLaeJC) + ByteBuffer.FromUInt32BigEndian((uint)this.n) + ByteBuffer.FromUInt32BigEndian(this.p) + ByteBuffer.FromAsciiString(this.ServiceType) + ByteBuffer.FromByte(this.srcTon) + ByteBuffer.FromByte(this.srcNpi) + ByteBuffer.FromAsciiString(this.srcAddr) + ByteBuffer.FromByte(this.destTon) + ByteBuffer.FromByte(this.destNpi) + ByteBuffer.FromAsciiString(this.destAddr) + ByteBuffer.FromByte(this.esmClass) + ByteBuffer.FromByte(this.protocolId) + ByteBuffer.FromByte(this.priorityFlag) + ByteBuffer.FromFixedString(this.scheduleDeliveryTime, 17) + ByteBuffer.FromFixedString(this.validityPeriod, 17) + ByteBuffer.FromByte(this.registeredDelivery) + ByteBuffer.FromByte(this.replaceIfPresent) + ByteBuffer.FromByte(Convert.ToByte((object)this.dataCoding)) + ByteBuffer.FromByte(this.defaultMsgId);
-      ByteBuffer userDataBytes = this.userData.bx();
+      ByteBuffer pdu = ByteBuffer.FromUInt32BigEndian((uint)this.command) + ByteBuffer.FromUInt32BigEndian((uint)this.status) + ByteBuffer.FromUInt32BigEndian(this.sequence) + ByteBuffer.FromAsciiString(this.ServiceType) + ByteBuffer.FromByte(this.srcTon) + ByteBuffer.FromByte(this.srcNpi) + ByteBuffer.FromAsciiString(this.srcAddr) + ByteBuffer.FromByte(this.destTon) + ByteBuffer.FromByte(this.destNpi) + ByteBuffer.FromAsciiString(this.destAddr) + ByteBuffer.FromByte(this.esmClass) + ByteBuffer.FromByte(this.protocolId) + ByteBuffer.FromByte(this.priorityFlag) + ByteBuffer.FromFixedString(this.scheduleDeliveryTime, 17) + ByteBuffer.FromFixedString(this.validityPeriod, 17) + ByteBuffer.FromByte(this.registeredDelivery) + ByteBuffer.FromByte(this.replaceIfPresent) + ByteBuffer.FromByte(Convert.ToByte((object)this.dataCoding)) + ByteBuffer.FromByte(this.defaultMsgId);
+      ByteBuffer userDataBytes = this.userData.ToBuffer();
       // The length byte covers the encoded user data including its headers. Convert.ToByte throws
       // above 255.
       this.smLength = Convert.ToByte(userDataBytes.GetLength());
@@ -498,7 +498,7 @@ namespace FENDANIX.SMS
           // Optional entries with zero length are left out of the packet.
           if (tlv.Length > 0)
           {
-            optionalBytes = optionalBytes + tlv.mKxiTOtFF();
+            optionalBytes = optionalBytes + tlv.Encode();
           }
         }
 
@@ -507,8 +507,8 @@ namespace FENDANIX.SMS
 
       // The stored length excludes the 4-byte length word itself, but the written value adds it
       // back. A 40-byte body is written as 44.
-      this.cqLuS4icX = Convert.ToUInt32(pdu.GetLength());
-      ByteBuffer result = ByteBuffer.FromUInt32BigEndian(this.cqLuS4icX + 4) + pdu;
+      this.length = Convert.ToUInt32(pdu.GetLength());
+      ByteBuffer result = ByteBuffer.FromUInt32BigEndian(this.length + 4) + pdu;
       return result;
     }
 
@@ -553,7 +553,7 @@ namespace FENDANIX.SMS
       }
       catch
       {
-        submit.n = CommandStatus.SMPPCLIENT_UNKNOWNERROR;
+        submit.status = CommandStatus.SMPPCLIENT_UNKNOWNERROR;
       }
 
       return submit;
@@ -565,10 +565,10 @@ namespace FENDANIX.SMS
       // Optional entries are read until the bytes consumed since start reach the total length read
       // from the first word.
       int start = o;
-      this.cqLuS4icX = d.ReadUInt32BigEndian(ref o);
-      this.RD0WLaeJC = (CommandSet)d.ReadUInt32BigEndian(ref o);
-      this.n = (CommandStatus)d.ReadUInt32BigEndian(ref o);
-      this.p = d.ReadUInt32BigEndian(ref o);
+      this.length = d.ReadUInt32BigEndian(ref o);
+      this.command = (CommandSet)d.ReadUInt32BigEndian(ref o);
+      this.status = (CommandStatus)d.ReadUInt32BigEndian(ref o);
+      this.sequence = d.ReadUInt32BigEndian(ref o);
       this.serviceType = d.ReadCString(ref o);
       this.srcTon = d.ReadByte(ref o);
       this.srcNpi = d.ReadByte(ref o);
@@ -586,14 +586,13 @@ namespace FENDANIX.SMS
       this.dataCoding = (DataCodings)d.ReadByte(ref o);
       this.defaultMsgId = d.ReadByte(ref o);
       this.smLength = d.ReadByte(ref o);
-      // The message bytes go to shortMessageData, not to userData, so ShortMessage and the user
-      // data stay empty after parsing.
+      // The message bytes become the user data, with its header where esm_class flags one.
       if (this.smLength > 0)
       {
-        this.shortMessageData = new ByteBuffer(d.ReadBytes(ref o, this.smLength));
+        this.userData = UserData.FromBytes(d.ReadBytes(ref o, this.smLength), (this.esmClass & 64) != 0);
       }
 
-      while (o - start < (long)this.cqLuS4icX)
+      while (o - start < (long)this.length)
       {
         // Only the deserialization constructor reaches this point with no collection, because it
         // does not run the default constructor.

@@ -22,10 +22,10 @@ namespace FENDANIX.SMS
 		{
 			// 16 bytes is the four 32-bit header fields alone, so this response carries no message
 			// ID.
-			this._length   = 16;
-			this._command  = CommandSet.SubmitSmResp;
-			this._status   = status;
-			this._sequence = sequence;
+			this.length   = 16;
+			this.command  = CommandSet.SubmitSmResp;
+			this.status   = status;
+			this.sequence = sequence;
 		}
 
 		/// <summary>
@@ -48,18 +48,18 @@ namespace FENDANIX.SMS
 		private void Decode(ByteBuffer buf, ref int offset)
 		{
 			int start = offset;
-			this._length   = buf.ReadUInt32BigEndian(ref offset);
-			this._command  = (CommandSet)buf.ReadUInt32BigEndian(ref offset);
-			this._status   = (CommandStatus)buf.ReadUInt32BigEndian(ref offset);
-			this._sequence = buf.ReadUInt32BigEndian(ref offset);
+			this.length   = buf.ReadUInt32BigEndian(ref offset);
+			this.command  = (CommandSet)buf.ReadUInt32BigEndian(ref offset);
+			this.status   = (CommandStatus)buf.ReadUInt32BigEndian(ref offset);
+			this.sequence = buf.ReadUInt32BigEndian(ref offset);
 			// A body is read only when command_length exceeds the bare 16-byte header. It holds a
 			// null-terminated message ID, then TLVs.
-			if (this._length > 16)
+			if (this.length > 16)
 			{
 				this._messageId = buf.ReadCString(ref offset);
 				// Counted from start, so a packet not at buffer offset 0 still stops at its own
 				// command_length.
-				while (offset - start < this._length)
+				while (offset - start < this.length)
 				{
 					this._optional.Add(new TLV(buf, ref offset));
 				}
@@ -69,9 +69,9 @@ namespace FENDANIX.SMS
 		internal ByteBuffer Encode()
 		{
 			// The body is built first and the length is prepended afterwards.
-			ByteBuffer buf = ByteBuffer.FromUInt32BigEndian((uint)this._command) +
-				ByteBuffer.FromUInt32BigEndian((uint)this._status) +
-				ByteBuffer.FromUInt32BigEndian(this._sequence) +
+			ByteBuffer buf = ByteBuffer.FromUInt32BigEndian((uint)this.command) +
+				ByteBuffer.FromUInt32BigEndian((uint)this.status) +
+				ByteBuffer.FromUInt32BigEndian(this.sequence) +
 				ByteBuffer.FromAsciiString(this._messageId);
 			if (this._optional.Count > 0)
 			{
@@ -82,11 +82,11 @@ namespace FENDANIX.SMS
 				}
 				buf += optionalBuf;
 			}
-			this._length = Convert.ToUInt32(buf.GetLength());
+			this.length = Convert.ToUInt32(buf.GetLength());
 			// command_length counts its own 4 bytes. For example, 12 bytes of command, status and
 			// sequence plus a 6-byte ID give 22. This also overwrites the stored length.
-			this._length += Convert.ToUInt32(4);
-			buf = ByteBuffer.FromUInt32BigEndian(this._length) + buf;
+			this.length += Convert.ToUInt32(4);
+			buf = ByteBuffer.FromUInt32BigEndian(this.length) + buf;
 			return buf;
 		}
 
@@ -96,10 +96,10 @@ namespace FENDANIX.SMS
 		/// </summary>
 		internal SubmitSmResp(Header head, ByteBuffer buf) : this()
 		{
-			this._length   = head.Length;
-			this._command  = head.Command;
-			this._status   = head.Status;
-			this._sequence = head.Sequence;
+			this.length   = head.Length;
+			this.command  = head.Command;
+			this.status   = head.Status;
+			this.sequence = head.Sequence;
 			int offset = 16;
 			this._messageId = buf.ReadCString(ref offset);
 		}
