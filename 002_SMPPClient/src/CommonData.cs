@@ -46,7 +46,7 @@ namespace SMPPClient
         /// </summary>
         public static SMPPClient.Properties.IPropertiesEngine PropertiesProvider = null;
 
-        public enum FolderType : int {Root, Config, Log, Database, Reports, Plugins, Help}
+        public enum FolderType : int {Root, Config, Log, Database, Reports, Plugins, Help, Templates, Exchange}
         private static string _imagePath = "";
         public static bool ClosingState = false;
 
@@ -180,6 +180,10 @@ namespace SMPPClient
                     Directory.CreateDirectory(_imagePath + "\\Plugins");
                 if (!Directory.Exists(_imagePath + "\\Help"))
                     Directory.CreateDirectory(_imagePath + "\\Help");
+                if (!Directory.Exists(_imagePath + "\\Templates"))
+                    Directory.CreateDirectory(_imagePath + "\\Templates");
+                if (!Directory.Exists(_imagePath + "\\Exchange"))
+                    Directory.CreateDirectory(_imagePath + "\\Exchange");
             }// if _imagePath==""
             switch (type)
             {
@@ -190,6 +194,8 @@ namespace SMPPClient
                 case FolderType.Reports : return _imagePath + "\\Reports\\";
                 case FolderType.Plugins: return _imagePath + "\\Plugins\\";
                 case FolderType.Help: return _imagePath + "\\Help\\";
+                case FolderType.Templates: return _imagePath + "\\Templates\\";
+                case FolderType.Exchange: return _imagePath + "\\Exchange\\";
             }
             // Reached only for a FolderType value outside the enum; that folder is never created.
             return _imagePath + "\\Error\\";

@@ -510,7 +510,7 @@ namespace SMPPClient.Properties
     public void ImportData()
     {
         // Понлючаем папку для обмена из файла конфигурации
-        string DefDirectory = CommonData.imagePathByType(CommonData.FolderType.ftExport);
+        string DefDirectory = CommonData.imagePathByType(CommonData.FolderType.Exchange);
         XmlNode node = xmlConfig.SelectSingleNode(String.Format("/Config/Advanced/{0}/ExchangeFolder", Name));
         if (node != null && System.IO.Directory.Exists(node.InnerText)) DefDirectory = node.InnerText;
         // Открываем диалоговое окно с требованием указать файл для импорта
@@ -718,7 +718,7 @@ namespace SMPPClient.Properties
     public void ExportDeleted()
     {
         // Понлючаем папку для обмена из файла конфигурации
-        string DefDirectory = CommonData.imagePathByType(CommonData.FolderType.ftExport);
+        string DefDirectory = CommonData.imagePathByType(CommonData.FolderType.Exchange);
         XmlNode node = xmlConfig.SelectSingleNode(String.Format("/Config/Advanced/{0}/ExchangeFolder", Name));
         if (node != null && System.IO.Directory.Exists(node.InnerText)) DefDirectory = node.InnerText;
         // Открываем диалоговое окно с требованием указать файл для экспорта

@@ -14,7 +14,7 @@ namespace SMPPClient.Properties
     public interface IPropertiesEngine
     {
         void listviewAddColums(ListViewType type, System.Windows.Forms.ListView lv);
-        void itemFillData(System.Data.OleDb.OleDbDataReader dr,
+        void itemFillData(OleDbDataReader dr,
                           SMPPClient.Properties.ListViewType type,
                           System.Windows.Forms.ListViewItem item,
                           System.Windows.Forms.ListView LV);

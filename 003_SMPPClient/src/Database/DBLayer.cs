@@ -24,7 +24,7 @@ namespace SMPPClient.Database
         public DBLayer(string DBName)
         {
             // A null or empty name falls back to smppclient.dat in the data folder.
-            DatabaseFileName = string.IsNullOrEmpty(DBName) ? CommonData.imagePathByType(CommonData.FolderType.data) + "smppclient.dat" : DBName;
+            DatabaseFileName = string.IsNullOrEmpty(DBName) ? CommonData.imagePathByType(CommonData.FolderType.Database) + "smppclient.dat" : DBName;
             String connectionString = "PROVIDER=Microsoft.Jet.OLEDB.4.0;Data Source=" + DatabaseFileName;
             con = new OleDbConnection(connectionString);
         }

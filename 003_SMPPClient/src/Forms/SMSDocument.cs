@@ -85,8 +85,8 @@ namespace SMPPClient.Forms
             {
                 // Extension columns are added after the five fixed columns that setSubitemValue
                 // addresses by name.
-                CommonData.PropertiesProvider.listviewAddColums(Properties.ListViewType.Recipients, listView1);
-                this.ExtMenuItems = CommonData.PropertiesProvider.getMenuExtendedItems(Properties.ListViewType.Recipients, cmd);
+                CommonData.PropertiesProvider.listviewAddColums(Properties.ListViewType.SMSContactList, listView1);
+                this.ExtMenuItems = CommonData.PropertiesProvider.getMenuExtendedItems(Properties.ListViewType.SMSContactList, cmd);
                 if (this.ExtMenuItems != null && this.ExtMenuItems.Count > 0)
                 {
                     // Index 8 is the slot just after the filter item and before the separator
@@ -105,40 +105,40 @@ namespace SMPPClient.Forms
             // before cmbCoding_SelectedIndexChanged has stored a part count.
             this.lblSMSCount.Tag = 0;
 
-            this.lStatus0.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.SMS_CREATED);
-            this.lStatus0.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.SMS_CREATED);
+            this.lStatus0.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.New);
+            this.lStatus0.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.New);
             this.lStatusCounter0.ForeColor = lStatus0.ForeColor;
 
-            this.lStatus1.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.SMS_READY);
-            this.lStatus1.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.SMS_READY);
+            this.lStatus1.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.Idle);
+            this.lStatus1.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.Idle);
             this.lStatusCounter1.ForeColor = lStatus1.ForeColor;
 
-            this.lStatus2.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.SMS_SHEDULED);
-            this.lStatus2.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.SMS_SHEDULED);
+            this.lStatus2.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.Pause);
+            this.lStatus2.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.Pause);
             this.lStatusCounter2.ForeColor = lStatus2.ForeColor;
 
-            this.lStatus3.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.SMS_IN_QUEUE);
-            this.lStatus3.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.SMS_IN_QUEUE);
+            this.lStatus3.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.Active);
+            this.lStatus3.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.Active);
             this.lStatusCounter3.ForeColor = lStatus3.ForeColor;
 
-            this.lStatus4.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.REQURST_SENDED);
-            this.lStatus4.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.REQURST_SENDED);
+            this.lStatus4.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.SubmitMode);
+            this.lStatus4.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.SubmitMode);
             this.lStatusCounter4.ForeColor = lStatus4.ForeColor;
 
-            this.lStatus5.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.REQURST_ERROR);
-            this.lStatus5.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.REQURST_ERROR);
+            this.lStatus5.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.Error);
+            this.lStatus5.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.Error);
             this.lStatusCounter5.ForeColor = lStatus5.ForeColor;
 
-            this.lStatus6.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.SMS_CANCELED);
-            this.lStatus6.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.SMS_CANCELED);
+            this.lStatus6.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.Canceled);
+            this.lStatus6.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.Canceled);
             this.lStatusCounter6.ForeColor = lStatus6.ForeColor;
 
-            this.lStatus7.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.RESPONCE_ERROR);
-            this.lStatus7.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.RESPONCE_ERROR);
+            this.lStatus7.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.Sended);
+            this.lStatus7.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.Sended);
             this.lStatusCounter7.ForeColor = lStatus7.ForeColor;
 
-            this.lStatus8.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.RESPONCE_OK);
-            this.lStatus8.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.RESPONCE_OK);
+            this.lStatus8.Text = SMPPClient.CommonData.GetEnumDescription(SMSStatus.Delivered);
+            this.lStatus8.ForeColor = SMPPClient.CommonData.GetSmsStatusColor(SMSStatus.Delivered);
             this.lStatusCounter8.ForeColor = lStatus8.ForeColor;
 
         }
@@ -220,9 +220,9 @@ namespace SMPPClient.Forms
                 {
                     SMSStatus status = (SMSStatus)int.Parse(Item.Attributes["State"].Value);
                     // A row is shown unless its state is hidden by a checked filter: "hide done"
-                    // hides RESPONCE_OK and "hide sent" hides RESPONCE_ERROR.
-                    if (((this.cmiHideDone.Checked && (status != SMSStatus.RESPONCE_OK)) || !this.cmiHideDone.Checked) &&
-                      ((this.cmiHideSended.Checked && (status != SMSStatus.RESPONCE_ERROR)) || !this.cmiHideSended.Checked))
+                    // hides Delivered and "hide sent" hides Sended.
+                    if (((this.cmiHideDone.Checked && (status != SMSStatus.Delivered)) || !this.cmiHideDone.Checked) &&
+                      ((this.cmiHideSended.Checked && (status != SMSStatus.Sended)) || !this.cmiHideSended.Checked))
                     {
 
                         int ItemID = int.Parse(Item.Attributes["ID"].Value);
@@ -239,7 +239,7 @@ namespace SMPPClient.Forms
                         oRow.UseItemStyleForSubItems = true;
                         oRow.Tag = Item.Attributes;
 
-                        this.ColorItem(listView1, oRow, status);
+                        ColorItem(listView1, oRow, status);
 
                         this.getInfoFromAddrBook(oRow);
                     }
@@ -292,15 +292,15 @@ namespace SMPPClient.Forms
             if (oRow == null) return;
 
             ((XmlAttributeCollection)oRow.Tag)["State"].Value = ((int)status).ToString();
-            if (status == SMSStatus.REQURST_SENDED)
+            if (status == SMSStatus.SubmitMode)
                 ((XmlAttributeCollection)oRow.Tag)["LastSent"].Value = TStamp.ToString("dd.MM.yyyy HH:mm:ss");
-            else if ((status == SMSStatus.REQURST_ERROR) || (status == SMSStatus.RESPONCE_ERROR))
+            else if ((status == SMSStatus.Error) || (status == SMSStatus.Sended))
                 ((XmlAttributeCollection)oRow.Tag)["LastResponse"].Value = TStamp.ToString("dd.MM.yyyy HH:mm:ss");
 
             this.refreshCounters();
 
-            if ((this.cmiHideDone.Checked && (status == SMSStatus.RESPONCE_OK)) ||
-                (this.cmiHideSended.Checked && (status == SMSStatus.RESPONCE_ERROR)))
+            if ((this.cmiHideDone.Checked && (status == SMSStatus.Delivered)) ||
+                (this.cmiHideSended.Checked && (status == SMSStatus.Sended)))
             {
                 // The row leaves only the list view. Its XML item stays and is still counted and
                 // saved.
@@ -309,9 +309,9 @@ namespace SMPPClient.Forms
             }
             
             ColorItem(listView1, oRow, status);
-            if (status == SMSStatus.REQURST_SENDED)
+            if (status == SMSStatus.SubmitMode)
                 CommonData.setSubitemValue(listView1, oRow, "cSent", ((XmlAttributeCollection)oRow.Tag)["LastSent"].Value);
-            else if ((status == SMSStatus.REQURST_ERROR) || (status == SMSStatus.RESPONCE_ERROR))
+            else if ((status == SMSStatus.Error) || (status == SMSStatus.Sended))
                 CommonData.setSubitemValue(listView1, oRow, "cAnswer", ((XmlAttributeCollection)oRow.Tag)["LastResponse"].Value);
         }
 
@@ -407,7 +407,7 @@ namespace SMPPClient.Forms
                 this.CreateXmlDoc();
                 // Queued immediately. The main window's list is refreshed for the saved priority
                 // before this form closes.
-                this.ID = this.sl.SaveSMS(smsDoc, SMSStatus.SMS_IN_QUEUE);
+                this.ID = this.sl.SaveSMS(smsDoc, SMSStatus.Active);
                 ((frmMain)this.MdiParent).refreshSmsList(int.Parse(smsDoc.DocumentElement.Attributes["Priority"].Value));
                 this.Close();
             }
@@ -480,8 +480,8 @@ namespace SMPPClient.Forms
 
             switch (SMS_State)
             {
-                case SMSStatus.SMS_CREATED:
-                case SMSStatus.SMS_READY:
+                case SMSStatus.New:
+                case SMSStatus.Idle:
                     this.txtDescr.ReadOnly = false;
                     this.txtText.ReadOnly = false;
                     this.txtAlias.ReadOnly = false;
@@ -500,13 +500,13 @@ namespace SMPPClient.Forms
                     this.chkSheduled_CheckedChanged(null, null);
                     this.btnCopy.Enabled = false;
                     break;
-                case SMSStatus.SMS_SHEDULED:
-                case SMSStatus.SMS_IN_QUEUE:
-                case SMSStatus.REQURST_SENDED:
-                case SMSStatus.REQURST_ERROR:
-                case SMSStatus.SMS_CANCELED:
-                case SMSStatus.RESPONCE_ERROR:
-                case SMSStatus.RESPONCE_OK:
+                case SMSStatus.Pause:
+                case SMSStatus.Active:
+                case SMSStatus.SubmitMode:
+                case SMSStatus.Error:
+                case SMSStatus.Canceled:
+                case SMSStatus.Sended:
+                case SMSStatus.Delivered:
                     this.txtDescr.ReadOnly = true;
                     this.txtText.ReadOnly = true;
                     this.txtAlias.ReadOnly = true;
@@ -538,15 +538,15 @@ namespace SMPPClient.Forms
                 // nine counters.
                 stats[int.Parse(Item.Attributes["State"].Value)] += 1;
             }
-            this.lStatusCounter0.Text = stats[(int)SMSStatus.SMS_CREATED].ToString();
-            this.lStatusCounter1.Text = stats[(int)SMSStatus.SMS_READY].ToString();
-            this.lStatusCounter2.Text = stats[(int)SMSStatus.SMS_SHEDULED].ToString();
-            this.lStatusCounter3.Text = stats[(int)SMSStatus.SMS_IN_QUEUE].ToString();
-            this.lStatusCounter4.Text = stats[(int)SMSStatus.REQURST_SENDED].ToString();
-            this.lStatusCounter5.Text = stats[(int)SMSStatus.REQURST_ERROR].ToString();
-            this.lStatusCounter6.Text = stats[(int)SMSStatus.SMS_CANCELED].ToString();
-            this.lStatusCounter7.Text = stats[(int)SMSStatus.RESPONCE_ERROR].ToString();
-            this.lStatusCounter8.Text = stats[(int)SMSStatus.RESPONCE_OK].ToString();
+            this.lStatusCounter0.Text = stats[(int)SMSStatus.New].ToString();
+            this.lStatusCounter1.Text = stats[(int)SMSStatus.Idle].ToString();
+            this.lStatusCounter2.Text = stats[(int)SMSStatus.Pause].ToString();
+            this.lStatusCounter3.Text = stats[(int)SMSStatus.Active].ToString();
+            this.lStatusCounter4.Text = stats[(int)SMSStatus.SubmitMode].ToString();
+            this.lStatusCounter5.Text = stats[(int)SMSStatus.Error].ToString();
+            this.lStatusCounter6.Text = stats[(int)SMSStatus.Canceled].ToString();
+            this.lStatusCounter7.Text = stats[(int)SMSStatus.Sended].ToString();
+            this.lStatusCounter8.Text = stats[(int)SMSStatus.Delivered].ToString();
             // Estimated total is recipients times parts per message, e.g. 120 recipients × 2 parts
             // = 240. It counts every XML item, including rows hidden by a filter.
             this.lblSMSCount_Calculated.Text = (recipients.Count * ((int)this.lblSMSCount.Tag)).ToString();
@@ -579,9 +579,9 @@ namespace SMPPClient.Forms
         {
             // Recipients can be added only while the mailing is still in the created state. The
             // filter only makes sense afterwards.
-            this.cmiAdd.Enabled = (this.SMS_State == SMSStatus.SMS_CREATED);
+            this.cmiAdd.Enabled = (this.SMS_State == SMSStatus.New);
             this.cmiAddFromAddrBook.Enabled = this.cmiAdd.Enabled;
-            this.cmiFilter.Enabled = (this.SMS_State != SMSStatus.SMS_CREATED);
+            this.cmiFilter.Enabled = (this.SMS_State != SMSStatus.New);
             this.cmiPreview.Enabled = this.txtText.Text.Trim().Length > 0;
             // With several rows selected, Cancel, Pause and Resume stay on without checking each
             // row's state.
@@ -600,7 +600,7 @@ namespace SMPPClient.Forms
                 if (this.listView1.SelectedItems.Count == 1)
                 {
                     SMSStatus state = CommonData.getRcptStatus(int.Parse(((XmlAttributeCollection)this.listView1.SelectedItems[0].Tag)["ID"].Value));
-                    if (state == SMSStatus.REQURST_SENDED)
+                    if (state == SMSStatus.SubmitMode)
                     {
                         DateTime lastSened = DateTime.Parse(((XmlAttributeCollection)this.listView1.SelectedItems[0].Tag)["LastSent"].Value);
                         // A recipient waiting on a response can be resent only after more than 60
@@ -608,12 +608,12 @@ namespace SMPPClient.Forms
                         cmiResume.Enabled = (DateTime.Now.Subtract(lastSened).TotalSeconds > 60);
                     }
                     else
-                        this.cmiResume.Enabled = (state == SMSStatus.REQURST_ERROR) || (state == SMSStatus.SMS_SHEDULED) || (state == SMSStatus.SMS_CANCELED);
-                    this.cmiEdit.Enabled = ((state != SMSStatus.SMS_IN_QUEUE) && (state != SMSStatus.RESPONCE_ERROR) &&
-                                             (state != SMSStatus.REQURST_SENDED) && (state != SMSStatus.RESPONCE_OK));
-                    this.cmiCancel.Enabled = (state == SMSStatus.SMS_SHEDULED) || (state == SMSStatus.REQURST_ERROR) || (state == SMSStatus.SMS_IN_QUEUE);
-                    this.cmiPause.Enabled = (state == SMSStatus.SMS_IN_QUEUE) || (state == SMSStatus.REQURST_ERROR);
-                    this.cmiDetail.Enabled = (state != SMSStatus.SMS_CREATED) && (state != SMSStatus.SMS_READY);
+                        this.cmiResume.Enabled = (state == SMSStatus.Error) || (state == SMSStatus.Pause) || (state == SMSStatus.Canceled);
+                    this.cmiEdit.Enabled = ((state != SMSStatus.Active) && (state != SMSStatus.Sended) &&
+                                             (state != SMSStatus.SubmitMode) && (state != SMSStatus.Delivered));
+                    this.cmiCancel.Enabled = (state == SMSStatus.Pause) || (state == SMSStatus.Error) || (state == SMSStatus.Active);
+                    this.cmiPause.Enabled = (state == SMSStatus.Active) || (state == SMSStatus.Error);
+                    this.cmiDetail.Enabled = (state != SMSStatus.New) && (state != SMSStatus.Idle);
                     // Offered only when the address book lookup found no contact for this number.
                     this.cmiAddToAddrBook.Enabled = ((XmlAttributeCollection)this.listView1.SelectedItems[0].Tag).GetNamedItem("clientID") == null;
                 }
@@ -678,7 +678,7 @@ namespace SMPPClient.Forms
 
                 recepients.AppendChild(node);
 
-                SMSStatus status = SMSStatus.SMS_CREATED;
+                SMSStatus status = SMSStatus.New;
                 // New rows take a negative key based on the current row count.
                 int ItemID = -(this.listView1.Items.Count + 1);
                 ListViewItem oRow = listView1.Items.Add("key" + ItemID.ToString(), "", 0);
@@ -691,7 +691,7 @@ namespace SMPPClient.Forms
                 oRow.UseItemStyleForSubItems = true;
                 oRow.Tag = node.Attributes;
 
-                this.ColorItem(listView1, oRow, status);
+                ColorItem(listView1, oRow, status);
 
                 this.getInfoFromAddrBook(oRow);
 
@@ -751,9 +751,9 @@ namespace SMPPClient.Forms
                 if (this.checkCoding())
                 {
                     this.CreateXmlDoc();
-                    // Same save path as btnSend, but stored as SMS_SHEDULED, i.e. paused until
+                    // Same save path as btnSend, but stored as Pause, i.e. paused until
                     // resumed.
-                    this.ID = this.sl.SaveSMS(smsDoc, SMSStatus.SMS_SHEDULED);
+                    this.ID = this.sl.SaveSMS(smsDoc, SMSStatus.Pause);
                     this.Close();
                 }
             }
@@ -799,7 +799,7 @@ namespace SMPPClient.Forms
                 ListViewItem oRow = this.listView1.Items["key" + ID.ToString()];
                 CommonData.setSubitemValue(listView1, oRow, "cSent", "");
                 CommonData.setSubitemValue(listView1, oRow, "cAnswer", "");
-                this.ColorItem(listView1, oRow, SMSStatus.SMS_CREATED);
+                ColorItem(listView1, oRow, SMSStatus.New);
             }
             // With ID now 0, the form status is fetched again and the fields unlock for editing as
             // a new mailing.
@@ -885,7 +885,7 @@ namespace SMPPClient.Forms
             {
                 SMSStatus state = CommonData.getRcptStatus(int.Parse(((XmlAttributeCollection)this.listView1.SelectedItems[0].Tag)["ID"].Value));
 
-                if ((state != SMSStatus.SMS_CREATED) && (state != SMSStatus.SMS_READY))
+                if ((state != SMSStatus.New) && (state != SMSStatus.Idle))
                     this.cmiDetail_Click(sender, null);
                 else
                     this.cmiEdit_Click(sender, null);
@@ -907,7 +907,7 @@ namespace SMPPClient.Forms
             }
 
             // Drops are accepted only while recipients can still be added.
-            if (this.SMS_State == SMSStatus.SMS_CREATED)
+            if (this.SMS_State == SMSStatus.New)
                 e.Effect = DragDropEffects.Copy;
             else
                 e.Effect = DragDropEffects.None;
@@ -1006,19 +1006,19 @@ namespace SMPPClient.Forms
         {
             // Only the stored status is changed here. The row itself is not touched.
             foreach (ListViewItem item in listView1.SelectedItems)
-                this.sl.setRcptStatus(this.ID, int.Parse(((XmlAttributeCollection)item.Tag)["ID"].Value), SMSStatus.SMS_CANCELED);
+                this.sl.setRcptStatus(this.ID, int.Parse(((XmlAttributeCollection)item.Tag)["ID"].Value), SMSStatus.Canceled);
         }
 
         private void cmiResume_Click(object sender, EventArgs e)
         {
             foreach (ListViewItem item in listView1.SelectedItems)
-                this.sl.setRcptStatus(this.ID, int.Parse(((XmlAttributeCollection)item.Tag)["ID"].Value), SMSStatus.SMS_IN_QUEUE);
+                this.sl.setRcptStatus(this.ID, int.Parse(((XmlAttributeCollection)item.Tag)["ID"].Value), SMSStatus.Active);
         }
 
         private void cmiPause_Click(object sender, EventArgs e)
         {
             foreach (ListViewItem item in listView1.SelectedItems)
-                this.sl.setRcptStatus(this.ID, int.Parse(((XmlAttributeCollection)item.Tag)["ID"].Value), SMSStatus.SMS_SHEDULED);
+                this.sl.setRcptStatus(this.ID, int.Parse(((XmlAttributeCollection)item.Tag)["ID"].Value), SMSStatus.Pause);
         }
 
         private void SMSDocument_FormClosing(object sender, FormClosingEventArgs e)
@@ -1048,7 +1048,7 @@ namespace SMPPClient.Forms
         {
             // Only a mailing still being created is checked and has the form's values written to
             // its XML first. Later states print the stored document.
-            if (this.SMS_State == SMSStatus.SMS_CREATED)
+            if (this.SMS_State == SMSStatus.New)
                 if (!this.btnSend.Enabled)
                 {
                     MessageBox.Show("Имеются некорректные данные. Печать невозможна", "Ошибка...", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1098,11 +1098,11 @@ namespace SMPPClient.Forms
                         SMSStatus state = (SMSStatus)int.Parse(attrs["State"].Value);
                         // Only recipients that were never sent, or were cancelled, paused or
                         // failed on request, can be removed. Others are silently skipped.
-                        if ((state == SMSStatus.SMS_CREATED) || (state == SMSStatus.SMS_CANCELED) || (state == SMSStatus.REQURST_ERROR) ||
-                            (state == SMSStatus.SMS_READY) || (state == SMSStatus.SMS_SHEDULED))
+                        if ((state == SMSStatus.New) || (state == SMSStatus.Canceled) || (state == SMSStatus.Error) ||
+                            (state == SMSStatus.Idle) || (state == SMSStatus.Pause))
                         {
                             // After queuing, the last remaining recipient cannot be removed.
-                            if ((this.SMS_State == SMSStatus.SMS_CREATED) || (this.SMS_State == SMSStatus.SMS_READY) || (this.listView1.Items.Count > 1))
+                            if ((this.SMS_State == SMSStatus.New) || (this.SMS_State == SMSStatus.Idle) || (this.listView1.Items.Count > 1))
                             {
                                 // Removes the stored recipient and its delivery history, as the
                                 // prompt warns, then the matching XML item and list row.

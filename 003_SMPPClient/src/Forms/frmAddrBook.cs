@@ -65,8 +65,8 @@ namespace SMPPClient.Forms
 
             if(CommonData.PropertiesProvider!=null)
             {
-              CommonData.PropertiesProvider.listviewAddColums(Properties.ListViewType.AddBook,listView1);
-              ExtMenuItems = CommonData.PropertiesProvider.getMenuExtendedItems(Properties.ListViewType.AddBook, cmd);
+              CommonData.PropertiesProvider.listviewAddColums(Properties.ListViewType.AddressBook,listView1);
+              ExtMenuItems = CommonData.PropertiesProvider.getMenuExtendedItems(Properties.ListViewType.AddressBook, cmd);
               if (ExtMenuItems != null && ExtMenuItems.Count > 0)
               {
                 // Index 3 is just after Add, Edit and Delete, so the separator and extension items
@@ -153,7 +153,7 @@ namespace SMPPClient.Forms
                       vItem.SubItems.Add("");
 
                     if (CommonData.PropertiesProvider != null)
-                      CommonData.PropertiesProvider.itemFillData(rsDB, Properties.ListViewType.AddBook, vItem, listView1);
+                      CommonData.PropertiesProvider.itemFillData(rsDB, Properties.ListViewType.AddressBook, vItem, listView1);
 
                     // TypeID 2 is a contact and 1 is a group (groups are inserted with Type=1).
                     // Groups only get their name, so an empty "cNumber" cell is what the rest of
@@ -370,7 +370,7 @@ namespace SMPPClient.Forms
                       CommonData.setSubitemValue(listView1, item, "cTON_NPI", string.Format("{0}:{1}",(byte)frmEdit.objectData["ton"], (byte)frmEdit.objectData["npi"]));
 
                       if (CommonData.PropertiesProvider != null)
-                        CommonData.PropertiesProvider.itemFillData(frmEdit.objectData, Properties.ListViewType.AddBook, item, listView1);
+                        CommonData.PropertiesProvider.itemFillData(frmEdit.objectData, Properties.ListViewType.AddressBook, item, listView1);
 
                   }
 
@@ -424,7 +424,7 @@ namespace SMPPClient.Forms
             vItem.Group = listView1.Groups["grp2"];
 
             if (CommonData.PropertiesProvider != null)
-              CommonData.PropertiesProvider.itemFillData(objectData, Properties.ListViewType.AddBook, vItem, listView1);
+              CommonData.PropertiesProvider.itemFillData(objectData, Properties.ListViewType.AddressBook, vItem, listView1);
 
             listView1.Items.Add(vItem);
             return vItem;

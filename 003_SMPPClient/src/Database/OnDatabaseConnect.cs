@@ -1,0 +1,4 @@
+namespace SMPPClient.Database
+{
+    public delegate void OnDatabaseConnect(bool connected);
+}
