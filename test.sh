@@ -2,11 +2,10 @@
 # Builds every assembly and runs all the tests under Mono; the last line is "N passed, N failed".
 set -o pipefail
 cd "$(dirname "$0")"
-export MONO_IOMAP=all
+export MONO_IOMAP=all LANG=ru_RU.UTF-8
 dotnet build SMPPClient.slnx -nologo -v q || exit 1
-runner=$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3" -name xunit.console.exe -path '*net48*' | head -n 1)
 out=$(mktemp)
-run="mono $runner tests/SMPPClient.Tests/bin/Debug/net48/SMPPClient.Tests.dll -noshadow"
+run="mono tests/SMPPClient.Tests/bin/Debug/net48/xunit.console.exe tests/SMPPClient.Tests/bin/Debug/net48/SMPPClient.Tests.dll -noshadow"
 if [ -z "$DISPLAY" ] && command -v xvfb-run >/dev/null; then run="xvfb-run -a -s '-screen 0 1280x1024x24' $run"; fi
 eval "$run" | tee "$out"
 code=$?

@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Mono.Data.Sqlite;
+using SMPPClient.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SMPPClient.Tests
+{
+    /// <summary>
+    /// Starts the program as Program.Start joins it, on a fresh database made from the schema,
+    /// and reaches into its forms.
+    /// </summary>
+    static class App
+    {
+        const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+        public static frmMain Start()
+        {
+            string folder = CommonData.imagePathByType(CommonData.FolderType.Database).Replace('\\', '/');
+            File.Delete(folder + "smppclient.dat");
+            using (var c = new SqliteConnection("Data Source=" + folder + "smppclient.dat"))
+            {
+                c.Open();
+                var cmd = c.CreateCommand();
+                cmd.CommandText = File.ReadAllText(CommonData.imagePathByType(CommonData.FolderType.Root) + "smppclient.sql");
+                cmd.ExecuteNonQuery();
+            }
+            frmMain main = Program.Start();
+            main.Show();
+            return main;
+        }
+
+        public static T Get<T>(object o, string field)
+        {
+            return (T)o.GetType().GetField(field, Any).GetValue(o);
+        }
+
+        public static object Call(object o, string method, params object[] args)
+        {
+            MethodInfo m = o.GetType().GetMethods(Any).First(x => x.Name == method && x.GetParameters().Length == args.Length);
+            return m.Invoke(o, args);
+        }
+
+        /// <summary>
+        /// Acts on the next modal dialog (a MessageBox too) once it is open.
+        /// </summary>
+        public static void OnDialog(Action<Form> act)
+        {
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                if (dialog == null)
+                    return;
+                timer.Stop();
+                act(dialog);
+            };
+            timer.Start();
+        }
+
+        public static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (Control inner in All(c))
+                    yield return inner;
+            }
+        }
+
+        /// <summary>
+        /// Fills the next editor's text boxes by key and presses OK.
+        /// </summary>
+        public static void Answer(Dictionary<string, string> values)
+        {
+            OnDialog(d =>
+            {
+                foreach (var v in values)
+                    All(d).OfType<TextBox>().First(t => t.Name == v.Key).Text = v.Value;
+                All(d).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
+            });
+        }
+
+        public static int Scalar(string sql)
+        {
+            OleDbCommand cmd = CommonData.cmdLocal;
+            cmd.Parameters.Clear();
+            cmd.CommandText = sql;
+            return Convert.ToInt32(cmd.ExecuteScalar());
+        }
+    }
+}
