@@ -20,8 +20,12 @@ namespace SMPPClient.Tests
     {
         const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
+        static readonly List<Timer> pending = new List<Timer>();
+
         public static frmMain Start()
         {
+            pending.ForEach(t => t.Stop());
+            pending.Clear();
             string folder = CommonData.imagePathByType(CommonData.FolderType.Database).Replace('\\', '/');
             File.Delete(folder + "smppclient.dat");
             using (var c = new SqliteConnection("Data Source=" + folder + "smppclient.dat"))
@@ -53,6 +57,7 @@ namespace SMPPClient.Tests
         public static void OnDialog(Action<Form> act)
         {
             var timer = new Timer { Interval = 50 };
+            pending.Add(timer);
             timer.Tick += (s, e) =>
             {
                 Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
