@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using FENDANIX.SMS;
@@ -266,11 +267,21 @@ namespace SMPPClient
         /// </summary>
         public void setRcptStatus(int smsID, int rcptID, SMSStatus status)
         {
+            setRcptStatus(smsID, rcptID, status, null);
+        }
+
+        /// <summary>
+        /// Sets the state and, where a column is named (LastSent, LastResponse), stamps it now.
+        /// </summary>
+        private void setRcptStatus(int smsID, int rcptID, SMSStatus status, string timeColumn)
+        {
             SMSStatus before = getSMStatus(smsID);
             OleDbCommand cmd = CommonData.cmdLocal;
             cmd.Parameters.Clear();
-            cmd.CommandText = "Update sms_recipients set State=? where ID=?";
+            cmd.CommandText = "Update sms_recipients set State=?" + (timeColumn == null ? "" : ", " + timeColumn + "=?") + " where ID=?";
             cmd.Parameters.AddWithValue("@State", (int)status);
+            if (timeColumn != null)
+                cmd.Parameters.AddWithValue("@" + timeColumn, DateTime.Now);
             cmd.Parameters.AddWithValue("@ID", rcptID);
             cmd.ExecuteNonQuery();
             SMSStatus after = getSMStatus(smsID);
@@ -375,5 +386,343 @@ namespace SMPPClient
                 CommonData.PropertiesProvider.Save(frmEdit.objectData);
             return true;
         }
+
+        #region Sending
+
+        private XmlNode settings;
+        private SmppClient client;
+        private System.Threading.Timer queueTimer;
+        private readonly object work = new object();
+        private bool connected;
+        private bool connectTried;
+
+        /// <summary>
+        /// Connects to the SMSC that the settings name (/Config/SMPP) and sends the queue from then
+        /// on; after a dropped connection it binds again when it has work.
+        /// </summary>
+        public void Start(XmlDocument config)
+        {
+            settings = config.SelectSingleNode("/Config/SMPP");
+            connectTried = false;
+            if (queueTimer == null)
+                queueTimer = new System.Threading.Timer(delegate { ProcessQueue(); }, null, 0, 1000);
+        }
+
+        public void Stop()
+        {
+            if (queueTimer != null)
+                queueTimer.Dispose();
+            queueTimer = null;
+            lock (work)
+            {
+                if (client != null && connected)
+                    client.Unbind(2000);
+                connected = false;
+            }
+        }
+
+        internal class QueueItem
+        {
+            public int ID, SmsID;
+            public string Number, Text, Alias;
+            public byte Ton, Npi, Coding;
+            public bool UseTranslit;
+        }
+
+        /// <summary>
+        /// The Active recipients, higher priority first, whose mailing's schedule and time window
+        /// let them go now.
+        /// </summary>
+        internal List<QueueItem> QueuedRecipients()
+        {
+            List<QueueItem> items = new List<QueueItem>();
+            DateTime now = DateTime.Now;
+            OleDbCommand cmd = CommonData.cmdLocal;
+            cmd.Parameters.Clear();
+            cmd.CommandText = "Select sms_recipients.ID, SMS_ID, Recipient, DestTON, DestNPI, Text, Alias, Coding, UseTranslit, isSheduled, StartFrom, isRestricted, DayBoundFrom, DayBoundTo " +
+                "from sms_recipients inner join SMS on SMS.ID=sms_recipients.SMS_ID where State=? order by Priority, sms_recipients.ID";
+            cmd.Parameters.AddWithValue("@State", (int)SMSStatus.Active);
+            using (OleDbDataReader dr = cmd.ExecuteReader())
+            {
+                while (dr.Read())
+                {
+                    if ((bool)dr["isSheduled"] && (DateTime)dr["StartFrom"] > now)
+                        continue;
+                    TimeSpan from = ((DateTime)dr["DayBoundFrom"]).TimeOfDay, to = ((DateTime)dr["DayBoundTo"]).TimeOfDay;
+                    bool inWindow = from <= to ? (now.TimeOfDay >= from && now.TimeOfDay <= to) : (now.TimeOfDay >= from || now.TimeOfDay <= to);
+                    if ((bool)dr["isRestricted"] && !inWindow)
+                        continue;
+                    items.Add(new QueueItem
+                    {
+                        ID = (int)dr["ID"], SmsID = (int)dr["SMS_ID"], Number = (string)dr["Recipient"], Ton = (byte)dr["DestTON"], Npi = (byte)dr["DestNPI"],
+                        Text = (string)dr["Text"], Alias = (string)dr["Alias"], Coding = (byte)dr["Coding"], UseTranslit = (bool)dr["UseTranslit"]
+                    });
+                }
+                dr.Close();
+            }
+            return items;
+        }
+
+        private void ProcessQueue()
+        {
+            if (!Monitor.TryEnter(work))
+                return;
+            try
+            {
+                List<QueueItem> items = QueuedRecipients();
+                if (!connected)
+                {
+                    if (connectTried && items.Count == 0)
+                        return;
+                    connectTried = true;
+                    Connect();
+                    if (!connected)
+                        return;
+                }
+                foreach (QueueItem item in items)
+                    Submit(item);
+            }
+            catch (Exception e)
+            {
+                CommonData.log.Write("SMPPLayer: " + e.Message);
+            }
+            finally
+            {
+                Monitor.Exit(work);
+            }
+        }
+
+        private void Connect()
+        {
+            string host = settings.Attributes["Host"].Value;
+            int port = int.Parse(settings.Attributes["Port"].Value);
+            client = new SmppClient();
+            client.OnSubmitSmResp += (c, p) => Safe(() => OnSubmitSmResp(c, p));
+            client.OnDeliverSm += (c, p) => Safe(() => OnDeliverSm(c, p));
+            client.OnEnquireLink += (c, p) => LogPdu(p, "enquire_link");
+            client.OnEnquireLinkResp += (c, p) => LogPdu(p, "enquire_link_resp");
+            client.OnGenericNack += (c, p) => LogPdu(p, "generic_nack " + p.Status);
+            client.OnUnbind += (c, p) => LogPdu(p, "unbind");
+            client.OnDisconnected += OnDisconnected;
+            pduBind bind = new pduBind
+            {
+                SystemId = settings.Attributes["SystemId"].Value,
+                Password = settings.Attributes["Password"].Value,
+                SystemType = settings.Attributes["SystemType"].Value,
+                AddrTon = byte.Parse(settings.Attributes["AddrTon"].Value),
+                AddrNpi = byte.Parse(settings.Attributes["AddrNpi"].Value),
+                AddressRange = settings.Attributes["AddressRange"].Value
+            };
+            try
+            {
+                pduBindResp resp = client.Connect(host, port, bind, 10000);
+                LogPdu(bind, "bind " + bind.SystemId + " to " + host + ":" + port);
+                connected = resp != null && resp.Status == CommandStatus.ESME_ROK;
+                if (resp != null)
+                    LogPdu(resp, "bind_resp " + resp.Status);
+                CommonData.log.Write(connected ? "SMSC: соединение установлено " + host + ":" + port : "SMSC: подключение отклонено " + host + ":" + port);
+            }
+            catch (System.Net.Sockets.SocketException e)
+            {
+                CommonData.log.Write("SMSC: нет соединения с " + host + ":" + port + ": " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// The session's events run on pool threads, where an exception would end the program.
+        /// </summary>
+        private static void Safe(Action handler)
+        {
+            try
+            {
+                handler();
+            }
+            catch (Exception e)
+            {
+                CommonData.log.Write("SMPPLayer: " + e.Message);
+            }
+        }
+
+        private void OnDisconnected(SmppClient sender, Exception reason)
+        {
+            if (sender != client)
+                return;
+            connected = false;
+            CommonData.log.Write("SMSC: соединение разорвано" + (reason == null ? "" : ": " + reason.Message));
+        }
+
+        private static void LogPdu(Header pdu, string text)
+        {
+            CommonData.log.Write((int)pdu.Length, pdu.Command, "seq=" + pdu.Sequence + " " + text);
+        }
+
+        /// <summary>
+        /// The text in the parts it goes in: one where it fits a single SMS, otherwise parts that
+        /// leave room for a concatenation header.
+        /// </summary>
+        internal static List<string> SplitText(string text, DataCodings coding)
+        {
+            int single, part;
+            PartSizes(coding, out single, out part);
+            List<string> parts = new List<string>();
+            if (text.Length <= single)
+                parts.Add(text);
+            else
+                for (int i = 0; i < text.Length; i += part)
+                    parts.Add(text.Substring(i, Math.Min(part, text.Length - i)));
+            return parts;
+        }
+
+        private void Submit(QueueItem item)
+        {
+            try
+            {
+                DataCodings coding = ToDataCoding(item.Coding);
+                List<string> parts = SplitText(ParseIfTemplate(item.Text, item.Number, item.UseTranslit), coding);
+                bool digits = Regex.IsMatch(item.Alias, "^[+]?[0-9]+$");
+                uint packetID = 0;
+                for (int i = 0; i < parts.Count; i++)
+                {
+                    SubmitSm sm = new SubmitSm("", (byte)(digits ? 1 : 5), (byte)(digits ? 1 : 0), item.Alias, item.Ton, item.Npi, item.Number);
+                    sm.DataCoding = coding;
+                    sm.RegisteredDelivery = 1;
+                    if (i == 0)
+                        packetID = sm.Sequence;
+                    if (parts.Count > 1)
+                        sm.UserDataPdu.Headers.AddConcatenatedShortMessages8bit((byte)packetID, (byte)parts.Count, (byte)(i + 1));
+                    sm.ShortMessage = parts[i];
+                    client.Send(sm);
+                    LogPdu(sm, "submit_sm to " + item.Number + ": " + parts[i]);
+                    OleDbCommand cmd = CommonData.cmdLocal;
+                    cmd.Parameters.Clear();
+                    cmd.CommandText = "Insert into History (TStamp, Rcpt_ID, PacketID, Sequence, CommandName, Direction, msgText) values (?,?,?,?,'SubmitSm',1,?)";
+                    cmd.Parameters.AddWithValue("@TStamp", DateTime.Now);
+                    cmd.Parameters.AddWithValue("@Rcpt_ID", item.ID);
+                    cmd.Parameters.AddWithValue("@PacketID", (long)packetID);
+                    cmd.Parameters.AddWithValue("@Sequence", (long)sm.Sequence);
+                    cmd.Parameters.AddWithValue("@msgText", parts[i]);
+                    cmd.ExecuteNonQuery();
+                }
+                setRcptStatus(item.SmsID, item.ID, SMSStatus.SubmitMode, "LastSent");
+                if (evSubmitResp != null)
+                    evSubmitResp(item.SmsID, item.ID, SMSStatus.SubmitMode, null);
+            }
+            catch (Exception e)
+            {
+                CommonData.log.Write("SMPPLayer.Submit " + item.Number + ": " + e.Message);
+                setRcptStatus(item.SmsID, item.ID, SMSStatus.Error, "LastResponse");
+                if (evSubmitResp != null)
+                    evSubmitResp(item.SmsID, item.ID, SMSStatus.Error, null);
+            }
+        }
+
+        /// <summary>
+        /// The recipient and mailing of the part sent with this sequence, or of the part the SMSC
+        /// gave this message id; rcptID is 0 when there is none.
+        /// </summary>
+        private void FindPart(string where, object value, out int historyID, out int rcptID, out int smsID, out int packetID)
+        {
+            historyID = rcptID = smsID = packetID = 0;
+            OleDbCommand cmd = CommonData.cmdLocal;
+            cmd.Parameters.Clear();
+            cmd.CommandText = "Select History.ID, Rcpt_ID, PacketID, SMS_ID from History inner join sms_recipients on sms_recipients.ID=History.Rcpt_ID " +
+                "where CommandName='SubmitSm' and " + where + "=? order by History.ID desc";
+            cmd.Parameters.AddWithValue("@value", value);
+            using (OleDbDataReader dr = cmd.ExecuteReader())
+            {
+                if (dr.Read())
+                {
+                    historyID = (int)dr["ID"];
+                    rcptID = (int)dr["Rcpt_ID"];
+                    packetID = (int)dr["PacketID"];
+                    smsID = (int)dr["SMS_ID"];
+                }
+                dr.Close();
+            }
+        }
+
+        private void OnSubmitSmResp(SmppClient sender, SubmitSmResp resp)
+        {
+            lock (work)
+            {
+                LogPdu(resp, "submit_sm_resp " + resp.Status + " id=" + resp.MessageId);
+                int historyID, rcptID, smsID, packetID;
+                FindPart("Sequence", (long)resp.Sequence, out historyID, out rcptID, out smsID, out packetID);
+                if (rcptID == 0)
+                    return;
+                OleDbCommand cmd = CommonData.cmdLocal;
+                cmd.Parameters.Clear();
+                cmd.CommandText = "Update History set MessageID=?, StatusText=? where ID=?";
+                cmd.Parameters.AddWithValue("@MessageID", resp.MessageId ?? "");
+                cmd.Parameters.AddWithValue("@StatusText", resp.Status.ToString());
+                cmd.Parameters.AddWithValue("@ID", historyID);
+                cmd.ExecuteNonQuery();
+                SMSStatus status = resp.Status == CommandStatus.ESME_ROK ? SMSStatus.Sended : SMSStatus.Error;
+                if (status == SMSStatus.Error || CommonData.getRcptStatus(rcptID) == SMSStatus.SubmitMode)
+                {
+                    setRcptStatus(smsID, rcptID, status, "LastResponse");
+                    if (evSubmitResp != null)
+                        evSubmitResp(smsID, rcptID, status, resp);
+                }
+                // Events run on pool threads, so a receipt can come before its part's response.
+                foreach (DeliverSm early in unmatched.ToArray())
+                {
+                    unmatched.Remove(early);
+                    OnDeliverSm(sender, early);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Receipts whose message id no part has yet.
+        /// </summary>
+        private readonly List<DeliverSm> unmatched = new List<DeliverSm>();
+
+        /// <summary>
+        /// A delivery receipt: its stat goes to History beside the part it answers, and the
+        /// recipient is Delivered once every part of its message is.
+        /// </summary>
+        private void OnDeliverSm(SmppClient sender, DeliverSm deliver)
+        {
+            lock (work)
+            {
+                string text = SmppClient.GetMessageText(deliver.UserDataPdu.ShortMessage, deliver.DataCoding) ?? "";
+                LogPdu(deliver, "deliver_sm from " + deliver.SourceAddr + ": " + text);
+                Match id = Regex.Match(text, @"\bid:(\S+)"), stat = Regex.Match(text, @"\bstat:(\w+)");
+                if (deliver.MessageType != MessageTypes.SMSCDeliveryReceipt || !id.Success)
+                    return;
+                int historyID, rcptID, smsID, packetID;
+                FindPart("MessageID", id.Groups[1].Value, out historyID, out rcptID, out smsID, out packetID);
+                if (rcptID == 0)
+                {
+                    unmatched.Add(deliver);
+                    return;
+                }
+                OleDbCommand cmd = CommonData.cmdLocal;
+                cmd.Parameters.Clear();
+                cmd.CommandText = "Insert into History (TStamp, Rcpt_ID, PacketID, MessageID, Sequence, CommandName, Direction, StatusText, msgText) values (?,?,?,?,?,'DeliverSm',2,?,?)";
+                cmd.Parameters.AddWithValue("@TStamp", DateTime.Now);
+                cmd.Parameters.AddWithValue("@Rcpt_ID", rcptID);
+                cmd.Parameters.AddWithValue("@PacketID", packetID);
+                cmd.Parameters.AddWithValue("@MessageID", id.Groups[1].Value);
+                cmd.Parameters.AddWithValue("@Sequence", (long)deliver.Sequence);
+                cmd.Parameters.AddWithValue("@StatusText", stat.Groups[1].Value);
+                cmd.Parameters.AddWithValue("@msgText", text);
+                cmd.ExecuteNonQuery();
+
+                cmd.Parameters.Clear();
+                cmd.CommandText = "Select count(*) from History where Rcpt_ID=@Rcpt and PacketID=@Packet and CommandName='SubmitSm' and (MessageID is null or MessageID not in " +
+                    "(Select MessageID from History where Rcpt_ID=@Rcpt and PacketID=@Packet and CommandName='DeliverSm' and StatusText='DELIVRD'))";
+                cmd.Parameters.AddWithValue("@Rcpt", rcptID);
+                cmd.Parameters.AddWithValue("@Packet", packetID);
+                if ((int)cmd.ExecuteScalar() != 0)
+                    return;
+                setRcptStatus(smsID, rcptID, SMSStatus.Delivered, null);
+                if (evSubmitResp != null)
+                    evSubmitResp(smsID, rcptID, SMSStatus.Delivered, null);
+            }
+        }
+
+        #endregion
     }
 }

@@ -1,7 +1,8 @@
 // SMSC STAND-IN. The SMSC is a server that can't be had here; this is a small working replacement
 // for trying and testing the program: an SMPP 3.4 server on 127.0.0.1 that accepts binds with the
 // system id and password it was given, answers submit_sm and submit_multi with fresh message ids,
-// sends a delivery receipt where registered_delivery asks for one and waits for its
+// refuses a destination that is not a phone number, sends a delivery receipt where
+// registered_delivery asks for one and waits for its
 // deliver_sm_resp, and answers enquire_link and unbind.
 //
 //   mono SmscStandIn.exe <port> <system_id> <password>
@@ -195,6 +196,13 @@ namespace SmscStandIn
             Encoding encoding = coding == 8 || coding == 24 ? Encoding.BigEndianUnicode : Encoding.ASCII;
             string text = encoding.GetString(message, Math.Min(skip, message.Length), Math.Max(message.Length - skip, 0));
 
+            // A destination that is not a phone number is refused, as an SMSC refuses it.
+            if (destinations.Exists(d => !System.Text.RegularExpressions.Regex.IsMatch(d, "^[+]?[0-9]+$")))
+            {
+                Send(socket, new Writer().UInt(command | 0x80000000).UInt(0x0B).UInt(sequence));
+                Log("submit to " + string.Join(",", destinations) + " refused: invalid destination");
+                return;
+            }
             string messageId = Interlocked.Increment(ref this.nextMessageId).ToString("X8");
             var resp = new Writer().UInt(command | 0x80000000).UInt(0).UInt(sequence).CString(messageId);
             if (command == 0x00000021)

@@ -38,7 +38,7 @@ namespace SMPPClient.Tests
             App.Call(book, "DeleteContact", list.SelectedItems, 0);
             Assert.Single(list.Items);
             Assert.Equal(0, App.Scalar("select count(*) from AddressBook where Name='Иван'"));
-            main.Dispose();
+            main.Close();
         }
     
         [Fact]
@@ -65,7 +65,7 @@ namespace SMPPClient.Tests
             Assert.Equal(new[] { "79160000002" }, book.GetSelection.Select(c => c.Number));
             SMSDocument doc = new SMSDocument(main.sl, book.GetSelection);
             Assert.Equal(new[] { "79160000002" }, App.Get<ListView>(doc, "listView1").Items.Cast<ListViewItem>().Select(i => i.Text));
-            main.Dispose();
+            main.Close();
         }
 
         [Fact]
@@ -81,7 +81,7 @@ namespace SMPPClient.Tests
             Assert.Equal(new[] { "79160000003", "79160000002", "79160000001" }, Numbers());
             App.Call(book, "listView1_ColumnClick", null, new ColumnClickEventArgs(list.Columns["cNumber"].Index));
             Assert.Equal(new[] { "79160000001", "79160000002", "79160000003" }, Numbers());
-            main.Dispose();
+            main.Close();
         }
 
         [Fact]
@@ -100,7 +100,7 @@ namespace SMPPClient.Tests
 
             contact["id"] = 0;
             Assert.Throws<System.Exception>(() => main.sl.SaveContact(contact, CommonData.cmdLocal));
-            main.Dispose();
+            main.Close();
         }
     }
 }

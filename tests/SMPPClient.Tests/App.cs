@@ -26,6 +26,7 @@ namespace SMPPClient.Tests
         {
             pending.ForEach(t => t.Stop());
             pending.Clear();
+            CommonData.ClosingState = false;
             string folder = CommonData.imagePathByType(CommonData.FolderType.Database).Replace('\\', '/');
             File.Delete(folder + "smppclient.dat");
             using (var c = new SqliteConnection("Data Source=" + folder + "smppclient.dat"))

@@ -66,7 +66,7 @@ namespace SMPPClient.Tests
             Assert.True(App.Get<Button>(reopened, "btnCopy").Enabled);
             Assert.Equal("3", App.Get<Label>(reopened, "lStatusCounter3").Text);
             Assert.Equal("3", App.Get<Label>(reopened, "lStatus99").Text);
-            main.Dispose();
+            main.Close();
         }
 
         [Fact]
@@ -98,7 +98,7 @@ namespace SMPPClient.Tests
             App.Call(reopened, "btnSend_Click", null, null);
             Assert.Equal(2, Count("select count(*) from SMS"));
             Assert.Equal(3, Count("select count(*) from sms_recipients where State=3 and SMS_ID<>" + smsID));
-            main.Dispose();
+            main.Close();
         }
 
         [Fact]
@@ -118,7 +118,7 @@ namespace SMPPClient.Tests
             Assert.Null(main.openSmsFile(file));
             Assert.Equal("Ошибка открытия", refusal);
             File.Delete(file);
-            main.Dispose();
+            main.Close();
         }
 
         [Fact]
@@ -154,7 +154,7 @@ namespace SMPPClient.Tests
 
             main.sl.deleteRecipientFromSms(rcptID);
             Assert.Equal(0, Count("select count(*) from History"));
-            main.Dispose();
+            main.Close();
         }
 
         [Fact]
@@ -175,7 +175,7 @@ namespace SMPPClient.Tests
             App.Get<CheckBox>(doc, "chkUseTranslit").Checked = true;
             App.Call(doc, "listView1_Click", null, null);
             Assert.Equal("Zdravstvuyte, Ivan! {unknown}", App.Get<TextBox>(doc, "txtPreview").Text);
-            main.Dispose();
+            main.Close();
         }
 
         [Fact]
@@ -198,7 +198,7 @@ namespace SMPPClient.Tests
             }
             Assert.Contains("design SMSDcoument.frx: ds.SMS 1 rows; ds.Recipients 1 rows; ds.Item 3 rows", output.ToString());
             Assert.Contains("print SMSDcoument.frx: ds.SMS 1 rows; ds.Recipients 1 rows; ds.Item 3 rows", output.ToString());
-            main.Dispose();
+            main.Close();
         }
 
         [Theory]
@@ -232,7 +232,7 @@ namespace SMPPClient.Tests
                 Assert.Equal(!editable, App.Get<Button>(reopened, "btnCopy").Enabled);
                 reopened.Close();
             }
-            main.Dispose();
+            main.Close();
         }
     }
 }

@@ -72,6 +72,8 @@ namespace SMPPClient.Forms
             Controls.Add(menu);
             MainMenuStrip = menu;
             FormClosing += (s, e) => CommonData.ClosingState = true;
+            FormClosed += (s, e) => sl.Stop();
+            sl.Start(config);
             refreshSmsList();
         }
 
