@@ -166,7 +166,7 @@ namespace SMPPClient.Properties
     public void listviewAddColums(ListViewType type, ListView lv)
     {
         // Only the main list gets the extra columns. Other list types are left unchanged.
-        if (type == ListViewType.lvMainList)
+        if (type == ListViewType.AddressBook)
         {
             int pos = 0;
             // pos is 1 after this insert and 2 after the next one. The Center column therefore
@@ -182,35 +182,35 @@ namespace SMPPClient.Properties
             lv.Columns.Insert(8 + pos, "cSumma", "Общая сумма покупок клиента - Summa", 80, HorizontalAlignment.Right, -1);
         }
     }
-    public void itemFillData(OleDbDataReader dr, ListViewType type, ListViewItem item)
+    public void itemFillData(OleDbDataReader dr, ListViewType type, ListViewItem item, ListView LV)
     {
         // A contact with no RalririxInfo row comes back from the left join with a null _ID, so its
         // extra columns are shown as blanks.
         if (dr["_ID"] == DBNull.Value)
         {
-            item.setSubitemValue("cID", "");
-            item.setSubitemValue("cCenter", "");
-            item.setSubitemValue("cCity", "");
-            item.setSubitemValue("cItems", "");
-            item.setSubitemValue("cLastBuy", "");
-            item.setSubitemValue("cItem", "");
-            item.setSubitemValue("cCost", "");
-            item.setSubitemValue("cSumma", "");
+            CommonData.setSubitemValue(LV, item, "cID", "");
+            CommonData.setSubitemValue(LV, item, "cCenter", "");
+            CommonData.setSubitemValue(LV, item, "cCity", "");
+            CommonData.setSubitemValue(LV, item, "cItems", "");
+            CommonData.setSubitemValue(LV, item, "cLastBuy", "");
+            CommonData.setSubitemValue(LV, item, "cItem", "");
+            CommonData.setSubitemValue(LV, item, "cCost", "");
+            CommonData.setSubitemValue(LV, item, "cSumma", "");
         }
         else
         {
             // These casts assume every other column is non-null whenever _ID is set. A null in any
             // of them throws an InvalidCastException.
-            item.setSubitemValue("cID", (String)dr["_ID"]);
-            item.setSubitemValue("cCenter", (String)dr["_Center"]);
-            item.setSubitemValue("cCity", (String)dr["_City"]);
-            item.setSubitemValue("cItems", (String)dr["_Items"]);
-            item.setSubitemValue("cLastBuy", ((DateTime)dr["_LastBuy"]).ToShortDateString());
-            item.setSubitemValue("cItem", (String)dr["_Item"]);
+            CommonData.setSubitemValue(LV, item, "cID", (String)dr["_ID"]);
+            CommonData.setSubitemValue(LV, item, "cCenter", (String)dr["_Center"]);
+            CommonData.setSubitemValue(LV, item, "cCity", (String)dr["_City"]);
+            CommonData.setSubitemValue(LV, item, "cItems", (String)dr["_Items"]);
+            CommonData.setSubitemValue(LV, item, "cLastBuy", ((DateTime)dr["_LastBuy"]).ToShortDateString());
+            CommonData.setSubitemValue(LV, item, "cItem", (String)dr["_Item"]);
             // "C2" formats with the current culture, so the currency symbol and separators follow
             // the user's locale.
-            item.setSubitemValue("cCost", ((Decimal)dr["_Cost"]).ToString("C2"));
-            item.setSubitemValue("cSumma", ((Decimal)dr["_Summa"]).ToString("C2"));
+            CommonData.setSubitemValue(LV, item, "cCost", ((Decimal)dr["_Cost"]).ToString("C2"));
+            CommonData.setSubitemValue(LV, item, "cSumma", ((Decimal)dr["_Summa"]).ToString("C2"));
             // The strikeout font is only applied on this branch. Rows with no extra data keep
             // whatever font the item already had.
             markItemToDel(item, (Boolean)dr["_needtodel"]);
@@ -240,16 +240,16 @@ namespace SMPPClient.Properties
         objectData.Add("_summa", (Decimal)0);
         objectData.Add("_discount", (Byte)0);
     }
-    public void itemFillData(Dictionary<string, object> objectData, ListViewType type, ListViewItem item)
+    public void itemFillData(Dictionary<string, object> objectData, ListViewType type, ListViewItem item, ListView LV)
     {
-        item.setSubitemValue("cID", (String)objectData["_id"]);
-        item.setSubitemValue("cCenter", (String)objectData["_center"]);
-        item.setSubitemValue("cCity", (String)objectData["_city"]);
-        item.setSubitemValue("cItems", (String)objectData["_items"]);
-        item.setSubitemValue("cLastBuy", ((DateTime)objectData["_lastbuy"]).ToShortDateString());
-        item.setSubitemValue("cItem", (String)objectData["_item"]);
-        item.setSubitemValue("cCost", ((Decimal)objectData["_cost"]).ToString("C2"));
-        item.setSubitemValue("cSumma", ((Decimal)objectData["_summa"]).ToString("C2"));
+        CommonData.setSubitemValue(LV, item, "cID", (String)objectData["_id"]);
+        CommonData.setSubitemValue(LV, item, "cCenter", (String)objectData["_center"]);
+        CommonData.setSubitemValue(LV, item, "cCity", (String)objectData["_city"]);
+        CommonData.setSubitemValue(LV, item, "cItems", (String)objectData["_items"]);
+        CommonData.setSubitemValue(LV, item, "cLastBuy", ((DateTime)objectData["_lastbuy"]).ToShortDateString());
+        CommonData.setSubitemValue(LV, item, "cItem", (String)objectData["_item"]);
+        CommonData.setSubitemValue(LV, item, "cCost", ((Decimal)objectData["_cost"]).ToString("C2"));
+        CommonData.setSubitemValue(LV, item, "cSumma", ((Decimal)objectData["_summa"]).ToString("C2"));
         markItemToDel(item, (Boolean)objectData["_needtodel"]);
     }
     /// <summary>
@@ -370,7 +370,7 @@ namespace SMPPClient.Properties
 
 
         ExtendedList.Add(new itmCheckToDelete(type));
-        if (type == ListViewType.lvMainList)
+        if (type == ListViewType.AddressBook)
         {
             ExtendedList.Add(new itmSetFilter(type, cmd, this));
         }

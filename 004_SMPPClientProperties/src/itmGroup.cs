@@ -369,16 +369,16 @@ namespace SMPPClient.Properties
                 foreach( ListViewItem item in selectedItems)
                 {
                     int clientID = 0;
-                    // Tag holds different data per list type: XML attributes for FullClients, an
-                    // int ID for Clients.
-                    if ( type == ListViewType.FullClients)
+                    // Tag holds different data per list type: XML attributes for SMSContactList, an
+                    // int ID for AddressBook.
+                    if ( type == ListViewType.SMSContactList)
                     {
                         if (((XmlAttributeCollection)item.Tag).GetNamedItem("clientID") != null)
                             clientID = int.Parse(((XmlAttributeCollection)item.Tag)["clientID"].Value);
                     }
-                    else if (type == ListViewType.Clients)
+                    else if (type == ListViewType.AddressBook)
                     {
-                        // Clients without a cNumber are skipped, because clientID stays 0.
+                        // AddressBook rows without a cNumber are skipped, because clientID stays 0.
                         if (!string.IsNullOrEmpty(SMPPClient.CommonData.getSubitemValue(item, "cNumber")))
                             clientID = (int)item.Tag;
                     }
@@ -394,7 +394,7 @@ namespace SMPPClient.Properties
                             Dictionary<string, object> vals = new Dictionary<string, object>();
                             GarmenexData.obj.setDefValues(vals);
                             vals["_needtodel"] = needToDel;
-                            vals["_id"] = clientID;
+                            vals["id"] = clientID;
                             GarmenexData.obj.Save(vals);
                         }
                         // The list item is marked on both paths, update and insert.
@@ -413,7 +413,7 @@ namespace SMPPClient.Properties
             if (this.itemsCount > 0 && items.Count>0)
             {
                 // A single selected client without a cNumber cannot be marked.
-                if ((this.type == ListViewType.Clients)
+                if ((this.type == ListViewType.AddressBook)
                     && (items.Count == 1)
                     && string.IsNullOrEmpty(SMPPClient.CommonData.getSubitemValue(items[0], "cNumber"))
                     )

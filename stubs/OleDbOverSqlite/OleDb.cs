@@ -1,8 +1,9 @@
-// OLE DB REPLACEMENT. Mono's System.Data.OleDb throws NotImplementedException and the Jet
-// provider (Access database) can't be had, so this assembly stands in for the members the program
-// calls. The Jet provider hands on to SQLite (Mono.Data.Sqlite) on the Data Source file, reading
-// Jet's SQL as the program writes it and giving values back typed as Jet gives them. The build
-// files alias these types over System.Data.OleDb's names.
+// OLE DB REPLACEMENT. Mono's System.Data.OleDb throws NotImplementedException and neither the Jet
+// provider (Access database) nor the Visual FoxPro one (DBF files) can be had, so this assembly
+// stands in for the members the program calls. The Jet provider hands on to SQLite
+// (Mono.Data.Sqlite) on the Data Source file, reading Jet's SQL as the program writes it and
+// giving values back typed as Jet gives them; the VFP provider reads and writes dBase files
+// (Dbf.cs). The build files alias these types over System.Data.OleDb's names.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -35,7 +36,7 @@ namespace OleDbOverSqlite
 
         public ConnectionState State
         {
-            get { return this.sqlite == null ? ConnectionState.Closed : this.sqlite.State; }
+            get { return this.dbfFolder != null ? ConnectionState.Open : this.sqlite == null ? ConnectionState.Closed : this.sqlite.State; }
         }
 
         internal string Setting(string key)
@@ -49,9 +50,30 @@ namespace OleDbOverSqlite
             return null;
         }
 
+        /// <summary>
+        /// Set for the Visual FoxPro provider: the folder of its tables.
+        /// </summary>
+        internal string dbfFolder;
+
+        /// <summary>
+        /// The code page of tables that name none: the Russian collating sequence's, else the
+        /// DOS one.
+        /// </summary>
+        internal int DbfCodePage
+        {
+            get { return string.Equals(this.Setting("Collating Sequence"), "RUSSIAN", StringComparison.OrdinalIgnoreCase) ? 866 : 437; }
+        }
+
         public void Open()
         {
             string provider = this.Setting("Provider") ?? "";
+            if (provider.StartsWith("VFPOLEDB", StringComparison.OrdinalIgnoreCase))
+            {
+                this.dbfFolder = this.Setting("Data Source");
+                if (!System.IO.Directory.Exists(this.dbfFolder))
+                    throw new InvalidOperationException("Invalid path or file name: " + this.dbfFolder);
+                return;
+            }
             if (!provider.StartsWith("Microsoft.Jet.OLEDB", StringComparison.OrdinalIgnoreCase))
                 throw new InvalidOperationException("The '" + provider + "' provider is not registered on the local machine.");
             string file = this.Setting("Data Source").Replace('\\', '/');
@@ -63,6 +85,7 @@ namespace OleDbOverSqlite
 
         public void Close()
         {
+            this.dbfFolder = null;
             if (this.sqlite != null)
                 this.sqlite.Close();
         }
@@ -157,6 +180,8 @@ namespace OleDbOverSqlite
 
         public OleDbDataReader ExecuteReader(CommandBehavior behavior)
         {
+            if (this.Connection.dbfFolder != null)
+                return Dbf.Select(this.Connection.dbfFolder, this.CommandText, this.Connection.DbfCodePage);
             return new OleDbDataReader(this.Build().ExecuteReader());
         }
 
@@ -168,6 +193,10 @@ namespace OleDbOverSqlite
 
         public int ExecuteNonQuery()
         {
+            if (this.Connection.dbfFolder != null)
+                return this.CommandText.TrimStart().StartsWith("create", StringComparison.OrdinalIgnoreCase)
+                    ? Dbf.Create(this.Connection.dbfFolder, this.CommandText)
+                    : Dbf.Insert(this.Connection.dbfFolder, this.CommandText, this.parameters.Cast<OleDbParameter>().Select(p => p.Value).ToArray(), this.Connection.DbfCodePage);
             Match alter = Regex.Match(this.CommandText.Trim(), @"^alter\s+table\s+(\[?\w+\]?)\s+alter\s+column\s+(\[?\w+\]?)\s+(.+)$", RegexOptions.IgnoreCase);
             if (alter.Success)
                 return this.AlterColumn(alter.Groups[1].Value.Trim('[', ']'), alter.Groups[2].Value.Trim('[', ']'), alter.Groups[3].Value.Trim());
@@ -199,7 +228,7 @@ namespace OleDbOverSqlite
         public void Dispose() { }
 
         /// <summary>
-        /// Rewrites what SQLite reads otherwise (top n, @@Identity, #MM/DD/YYYY# dates, ? markers)
+        /// Rewrites what SQLite reads otherwise (top n, @@Identity, #MM/DD/YYYY# dates, date texts, ? markers)
         /// and binds the parameters: ? by position, @Name by name; the others are left alone.
         /// </summary>
         private SqliteCommand Build()
@@ -211,6 +240,9 @@ namespace OleDbOverSqlite
             sql = Regex.Replace(sql, @"@@identity", "last_insert_rowid()", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"#(\d{1,2})/(\d{1,2})/(\d{4})( \d{1,2}:\d{2}(:\d{2})?)?#", m =>
                 "'" + DateTime.ParseExact(m.Value.Trim('#'), new[] { "M/d/yyyy", "M/d/yyyy H:mm", "M/d/yyyy H:mm:ss" }, CultureInfo.InvariantCulture, DateTimeStyles.None).ToString(DateFormat) + "'");
+
+            // Jet reads a 'dd.MM.yyyy HH:mm:ss' text into a date; SQLite keeps text as it is given.
+            sql = Regex.Replace(sql, @"'(\d{2})\.(\d{2})\.(\d{4}) (\d{2}:\d{2}:\d{2})'", "'$3-$2-$1 $4'");
 
             SqliteCommand c = this.Connection.sqlite.CreateCommand();
             List<OleDbParameter> positional = this.parameters.Cast<OleDbParameter>()
@@ -256,27 +288,42 @@ namespace OleDbOverSqlite
     public class OleDbDataReader : IDisposable
     {
         private readonly SqliteDataReader reader;
+        // A DBF table's rows, read whole.
+        private readonly string[] names;
+        private readonly List<object[]> rows;
+        private int row = -1;
 
         internal OleDbDataReader(SqliteDataReader reader)
         {
             this.reader = reader;
         }
 
-        public int FieldCount { get { return this.reader.FieldCount; } }
+        internal OleDbDataReader(string[] names, List<object[]> rows)
+        {
+            this.names = names;
+            this.rows = rows;
+        }
+
+        public int FieldCount { get { return this.reader != null ? this.reader.FieldCount : this.names.Length; } }
 
         public string GetName(int i)
         {
-            return this.reader.GetName(i);
+            return this.reader != null ? this.reader.GetName(i) : this.names[i];
         }
 
         public bool Read()
         {
-            return this.reader.Read();
+            return this.reader != null ? this.reader.Read() : ++this.row < this.rows.Count;
         }
 
         public object this[string name]
         {
-            get { return this[this.reader.GetOrdinal(name)]; }
+            get
+            {
+                if (this.reader == null)
+                    return this.rows[this.row][Array.FindIndex(this.names, n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase))];
+                return this[this.reader.GetOrdinal(name)];
+            }
         }
 
         /// <summary>
@@ -291,7 +338,7 @@ namespace OleDbOverSqlite
                     return DBNull.Value;
                 string type = (this.reader.GetDataTypeName(i) ?? "").ToLowerInvariant();
                 if (type.Contains("date") || type.Contains("time"))
-                    return DateTime.ParseExact(this.reader.GetString(i), new[] { OleDbCommand.DateFormat, "yyyy-MM-dd", "dd.MM.yyyy HH:mm:ss", "dd.MM.yyyy H:mm:ss", "dd.MM.yyyy" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
+                    return DateTime.ParseExact(this.reader.GetString(i), new[] { OleDbCommand.DateFormat, "yyyy-MM-dd" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
                 object value = this.reader.GetValue(i);
                 if (type == "byte")
                     return Convert.ToByte(value);
@@ -307,12 +354,13 @@ namespace OleDbOverSqlite
 
         public void Close()
         {
-            this.reader.Close();
+            if (this.reader != null)
+                this.reader.Close();
         }
 
         public void Dispose()
         {
-            this.reader.Dispose();
+            this.Close();
         }
     }
 

@@ -22,8 +22,15 @@ namespace SMPPClient.Tests
 
         static readonly List<Timer> pending = new List<Timer>();
 
-        public static frmMain Start()
+        public static frmMain Start(bool plugin = false)
         {
+            string plugins = CommonData.imagePathByType(CommonData.FolderType.Plugins);
+            foreach (string file in Directory.GetFiles(plugins))
+                File.Delete(file);
+            if (plugin)
+                foreach (string file in Directory.GetFiles(CommonData.imagePathByType(CommonData.FolderType.Root) + "Plugin"))
+                    File.Copy(file, plugins + Path.GetFileName(file));
+            CommonData.PropertiesProvider = null;
             pending.ForEach(t => t.Stop());
             pending.Clear();
             CommonData.ClosingState = false;

@@ -13,7 +13,7 @@ namespace SMPPClient.Forms.Dialogs
         public frmContactEdit(Dictionary<string, object> objectData, SMPPLayer sl) : base(objectData, sl)
         {
             Text = "Контакт";
-            AddText("Клиент", "client");
+            AddValue("Клиент", "client");
             if (CommonData.PropertiesProvider != null)
             {
                 properties = CommonData.PropertiesProvider.getObjectInstance(objectData);

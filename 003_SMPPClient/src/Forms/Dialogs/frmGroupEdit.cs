@@ -10,7 +10,7 @@ namespace SMPPClient.Forms.Dialogs
         public frmGroupEdit(Dictionary<string, object> objectData) : base(objectData)
         {
             Text = "Группа";
-            AddText("Название группы", "client");
+            AddValue("Название группы", "client");
         }
     }
 }

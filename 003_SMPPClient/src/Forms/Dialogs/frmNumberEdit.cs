@@ -15,9 +15,9 @@ namespace SMPPClient.Forms.Dialogs
         {
             this.sl = sl;
             Text = "Номер получателя";
-            txtNumber = AddText("Номер", "number");
-            AddByte("TON", "ton");
-            AddByte("NPI", "npi");
+            txtNumber = (TextBox)AddValue("Номер", "number");
+            AddValue("TON", "ton");
+            AddValue("NPI", "npi");
         }
 
         protected override bool Accept()

@@ -42,20 +42,43 @@ namespace SMPPClient.Forms.Dialogs
             table.Controls.Add(control);
         }
 
-        protected TextBox AddText(string caption, string key)
+        /// <summary>
+        /// A row editing objectData[key] with the control its value's type takes: text, a number
+        /// (byte or decimal), a check box or a date.
+        /// </summary>
+        protected Control AddValue(string caption, string key)
         {
-            TextBox text = new TextBox { Name = key, Text = Convert.ToString(objectData[key]), Width = 220 };
-            AddRow(caption, text);
-            readers.Add(() => objectData[key] = text.Text.Trim());
-            return text;
-        }
-
-        protected NumericUpDown AddByte(string caption, string key)
-        {
-            NumericUpDown number = new NumericUpDown { Name = key, Maximum = 255, Value = (byte)objectData[key], Width = 60 };
-            AddRow(caption, number);
-            readers.Add(() => objectData[key] = (byte)number.Value);
-            return number;
+            object value = objectData[key];
+            Control control;
+            Func<object> read;
+            if (value is bool)
+            {
+                CheckBox check = new CheckBox { Checked = (bool)value, AutoSize = true };
+                control = check;
+                read = () => check.Checked;
+            }
+            else if (value is DateTime)
+            {
+                DateTimePicker date = new DateTimePicker { Value = (DateTime)value, Format = DateTimePickerFormat.Short, Width = 120 };
+                control = date;
+                read = () => date.Value.Date;
+            }
+            else if (value is byte || value is decimal)
+            {
+                NumericUpDown number = new NumericUpDown { Maximum = value is byte ? 255 : 1000000000, DecimalPlaces = value is byte ? 0 : 2, Value = Convert.ToDecimal(value), Width = 120 };
+                control = number;
+                read = () => value is byte ? (object)(byte)number.Value : number.Value;
+            }
+            else
+            {
+                TextBox text = new TextBox { Text = Convert.ToString(value), Width = 220 };
+                control = text;
+                read = () => text.Text.Trim();
+            }
+            control.Name = key;
+            AddRow(caption, control);
+            readers.Add(() => objectData[key] = read());
+            return control;
         }
 
         /// <summary>
