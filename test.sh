@@ -5,7 +5,7 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all LANG=ru_RU.UTF-8
 dotnet build SMPPClient.slnx -nologo -v q || exit 1
 out=$(mktemp)
-run="mono tests/SMPPClient.Tests/bin/Debug/net48/xunit.console.exe tests/SMPPClient.Tests/bin/Debug/net48/SMPPClient.Tests.dll -noshadow"
+run="timeout 1500 mono tests/SMPPClient.Tests/bin/Debug/net48/xunit.console.exe tests/SMPPClient.Tests/bin/Debug/net48/SMPPClient.Tests.dll -noshadow"
 if [ -z "$DISPLAY" ] && command -v xvfb-run >/dev/null; then run="xvfb-run -a -s '-screen 0 1280x1024x24' $run"; fi
 eval "$run" | tee "$out"
 code=$?

@@ -182,7 +182,8 @@ namespace OleDbOverSqlite
         {
             if (this.Connection.dbfFolder != null)
                 return Dbf.Select(this.Connection.dbfFolder, this.CommandText, this.Connection.DbfCodePage);
-            return new OleDbDataReader(this.Build().ExecuteReader());
+            SqliteCommand c = this.Build();
+            return new OleDbDataReader(c.ExecuteReader()) { command = c };
         }
 
         public object ExecuteScalar()
@@ -200,7 +201,8 @@ namespace OleDbOverSqlite
             Match alter = Regex.Match(this.CommandText.Trim(), @"^alter\s+table\s+(\[?\w+\]?)\s+alter\s+column\s+(\[?\w+\]?)\s+(.+)$", RegexOptions.IgnoreCase);
             if (alter.Success)
                 return this.AlterColumn(alter.Groups[1].Value.Trim('[', ']'), alter.Groups[2].Value.Trim('[', ']'), alter.Groups[3].Value.Trim());
-            return this.Build().ExecuteNonQuery();
+            using (SqliteCommand c = this.Build())
+                return c.ExecuteNonQuery();
         }
 
         /// <summary>
@@ -209,19 +211,21 @@ namespace OleDbOverSqlite
         /// </summary>
         private int AlterColumn(string table, string column, string type)
         {
-            SqliteCommand c = this.Connection.sqlite.CreateCommand();
-            c.CommandText = "select sql from sqlite_master where type='table' and name=@t collate nocase";
-            c.Parameters.Add(new SqliteParameter("@t", table));
-            string sql = (string)c.ExecuteScalar();
-            string changed = Regex.Replace(sql, @"([(,]\s*\[?" + Regex.Escape(column) + @"\]?\s+)[^,)]+(\([^)]*\))?[^,)]*", "${1}" + type, RegexOptions.IgnoreCase);
-            c.CommandText = "PRAGMA writable_schema=ON; update sqlite_master set sql=@s where type='table' and name=@t collate nocase; PRAGMA writable_schema=OFF;";
-            c.Parameters.Add(new SqliteParameter("@s", changed));
-            c.ExecuteNonQuery();
-            c.Parameters.Clear();
-            c.CommandText = "PRAGMA schema_version";
-            long version = (long)c.ExecuteScalar();
-            c.CommandText = "PRAGMA schema_version=" + (version + 1);
-            c.ExecuteNonQuery();
+            using (SqliteCommand c = this.Connection.sqlite.CreateCommand())
+            {
+                c.CommandText = "select sql from sqlite_master where type='table' and name=@t collate nocase";
+                c.Parameters.Add(new SqliteParameter("@t", table));
+                string sql = (string)c.ExecuteScalar();
+                string changed = Regex.Replace(sql, @"([(,]\s*\[?" + Regex.Escape(column) + @"\]?\s+)[^,)]+(\([^)]*\))?[^,)]*", "${1}" + type, RegexOptions.IgnoreCase);
+                c.CommandText = "PRAGMA writable_schema=ON; update sqlite_master set sql=@s where type='table' and name=@t collate nocase; PRAGMA writable_schema=OFF;";
+                c.Parameters.Add(new SqliteParameter("@s", changed));
+                c.ExecuteNonQuery();
+                c.Parameters.Clear();
+                c.CommandText = "PRAGMA schema_version";
+                long version = (long)c.ExecuteScalar();
+                c.CommandText = "PRAGMA schema_version=" + (version + 1);
+                c.ExecuteNonQuery();
+            }
             return 0;
         }
 
@@ -288,6 +292,8 @@ namespace OleDbOverSqlite
     public class OleDbDataReader : IDisposable
     {
         private readonly SqliteDataReader reader;
+        // Disposed with the reader, so that the connection can close.
+        internal SqliteCommand command;
         // A DBF table's rows, read whole.
         private readonly string[] names;
         private readonly List<object[]> rows;
@@ -356,6 +362,8 @@ namespace OleDbOverSqlite
         {
             if (this.reader != null)
                 this.reader.Close();
+            if (this.command != null)
+                this.command.Dispose();
         }
 
         public void Dispose()

@@ -21,6 +21,8 @@ namespace SMPPClient.Tests
         const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
         static readonly List<Timer> pending = new List<Timer>();
+        static frmMain last;
+        static readonly List<object> engines = new List<object>();
 
         public static frmMain Start(bool plugin = false)
         {
@@ -34,18 +36,34 @@ namespace SMPPClient.Tests
             pending.ForEach(t => t.Stop());
             pending.Clear();
             CommonData.ClosingState = false;
+            if (last != null && !last.IsDisposed)
+                last.Close();
+            if (last != null)
+                CommonData.cmdLocal.Connection.Close();
             string folder = CommonData.imagePathByType(CommonData.FolderType.Database).Replace('\\', '/');
-            File.Delete(folder + "smppclient.dat");
             using (var c = new SqliteConnection("Data Source=" + folder + "smppclient.dat"))
             {
                 c.Open();
-                var cmd = c.CreateCommand();
-                cmd.CommandText = File.ReadAllText(CommonData.imagePathByType(CommonData.FolderType.Root) + "smppclient.sql");
-                cmd.ExecuteNonQuery();
+                var tables = new List<string>();
+                using (var cmd = c.CreateCommand())
+                {
+                    cmd.CommandText = "select name from sqlite_master where type='table' and name not like 'sqlite%'";
+                    using (var r = cmd.ExecuteReader())
+                        while (r.Read())
+                            tables.Add(r.GetString(0));
+                }
+                using (var cmd = c.CreateCommand())
+                {
+                    cmd.CommandText = string.Concat(tables.Select(t => "drop table " + t + ";"))
+                        + File.ReadAllText(CommonData.imagePathByType(CommonData.FolderType.Root) + "smppclient.sql");
+                    cmd.ExecuteNonQuery();
+                }
             }
             frmMain main = Program.Start();
+            // The plug-in's finalizer clears its shared instance, so no engine may be collected.
+            engines.Add(CommonData.PropertiesProvider);
             main.Show();
-            return main;
+            return last = main;
         }
 
         public static T Get<T>(object o, string field)
