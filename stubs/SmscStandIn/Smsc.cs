@@ -89,6 +89,7 @@ namespace SmscStandIn
             }
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
+            catch (InvalidOperationException) { }
         }
 
         private void Serve(Socket socket)
@@ -150,8 +151,10 @@ namespace SmscStandIn
                     }
                 }
             }
-            catch (SocketException) { }
-            catch (ObjectDisposedException) { }
+            catch (Exception e)
+            {
+                Log("session closed: " + e.Message);
+            }
             finally
             {
                 socket.Close();
