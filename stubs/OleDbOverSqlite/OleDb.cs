@@ -122,8 +122,6 @@ namespace OleDbOverSqlite
             get { return this.list.First(p => p.ParameterName == name); }
         }
 
-        public int Count { get { return this.list.Count; } }
-
         public OleDbParameter Add(string name, OleDbType type)
         {
             return this.AddWithValue(name, null);

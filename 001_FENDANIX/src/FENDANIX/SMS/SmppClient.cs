@@ -17,7 +17,7 @@ namespace FENDANIX.SMS
 	/// to its subscribers through AsyncDispatcher. It answers enquire_link, unbind and deliver_sm
 	/// by itself and sends enquire_link when the line has been idle for EnquireLinkInterval.
 	/// </summary>
-	public class SmppClient : IDisposable
+	public class SmppClient
 	{
 		private SocketState state;
 		private readonly object sendLock = new object();
@@ -42,12 +42,7 @@ namespace FENDANIX.SMS
 		/// </summary>
 		public event DisconnectedEventHandler OnDisconnected;
 
-		public SmppClient()
-		{
-			this.EnquireLinkInterval = TimeSpan.FromSeconds(30);
-		}
-
-		public TimeSpan EnquireLinkInterval { get; set; }
+		private static readonly TimeSpan EnquireLinkInterval = TimeSpan.FromSeconds(30);
 
 		public bool Connected
 		{
@@ -78,7 +73,7 @@ namespace FENDANIX.SMS
 				this.Close();
 				return resp;
 			}
-			int interval = (int)this.EnquireLinkInterval.TotalMilliseconds;
+			int interval = (int)EnquireLinkInterval.TotalMilliseconds;
 			this.linkTimer = new Timer(this.OnLinkTimer, null, interval, interval);
 			return resp;
 		}
@@ -128,14 +123,9 @@ namespace FENDANIX.SMS
 				this.state.socket.Close();
 		}
 
-		public void Dispose()
-		{
-			this.Close();
-		}
-
 		private void OnLinkTimer(object unused)
 		{
-			if (DateTime.Now - this.lastActivity < this.EnquireLinkInterval)
+			if (DateTime.Now - this.lastActivity < EnquireLinkInterval)
 				return;
 			try
 			{
