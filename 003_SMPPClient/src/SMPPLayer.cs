@@ -181,12 +181,14 @@ namespace SMPPClient
 
         /// <summary>
         /// Stores the mailing and its recipients and returns the mailing's ID. A new recipient
-        /// gets its row, and each recipient still New takes the given state.
+        /// gets its row, and each recipient still New takes the given state; evSMSStatusChanged
+        /// tells when the mailing's state changes (a new mailing's always does).
         /// </summary>
         public int SaveSMS(XmlDocument doc, SMSStatus state)
         {
             XmlElement root = doc.DocumentElement;
             int smsID = int.Parse(root.GetAttribute("ID"));
+            SMSStatus before = getSMStatus(smsID);
             OleDbCommand cmd = CommonData.cmdLocal;
             cmd.Parameters.Clear();
             cmd.CommandText = smsID == 0
@@ -237,6 +239,9 @@ namespace SMPPClient
                 }
                 item.SetAttribute("State", ((int)state).ToString());
             }
+            SMSStatus after = getSMStatus(smsID);
+            if (after != before && evSMSStatusChanged != null)
+                evSMSStatusChanged(smsID, after);
             return smsID;
         }
 
@@ -263,11 +268,15 @@ namespace SMPPClient
         }
 
         /// <summary>
-        /// Sets one recipient's state; evSMSStatusChanged tells when the mailing's state changes.
+        /// Sets one recipient's state by hand; evSubmitResp shows it on the open mailing's row, as
+        /// the sending engine's states are, and evSMSStatusChanged tells when the mailing's state
+        /// changes.
         /// </summary>
         public void setRcptStatus(int smsID, int rcptID, SMSStatus status)
         {
             setRcptStatus(smsID, rcptID, status, null);
+            if (evSubmitResp != null)
+                evSubmitResp(smsID, rcptID, status, null);
         }
 
         /// <summary>
@@ -395,6 +404,10 @@ namespace SMPPClient
         private readonly object work = new object();
         private bool connected;
         private bool connectTried;
+        /// <summary>
+        /// A failed connection is logged once, until a connection succeeds again.
+        /// </summary>
+        private bool connectFailLogged;
 
         /// <summary>
         /// Connects to the SMSC that the settings name (/Config/SMPP) and sends the queue from then
@@ -521,10 +534,13 @@ namespace SMPPClient
                 if (resp != null)
                     LogPdu(resp, "bind_resp " + resp.Status);
                 CommonData.log.Write(connected ? "SMSC: соединение установлено " + host + ":" + port : "SMSC: подключение отклонено " + host + ":" + port);
+                connectFailLogged = false;
             }
             catch (System.Net.Sockets.SocketException e)
             {
-                CommonData.log.Write("SMSC: нет соединения с " + host + ":" + port + ": " + e.Message);
+                if (!connectFailLogged)
+                    CommonData.log.Write("SMSC: нет соединения с " + host + ":" + port + ": " + e.Message);
+                connectFailLogged = true;
             }
         }
 

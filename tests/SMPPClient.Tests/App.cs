@@ -24,7 +24,10 @@ namespace SMPPClient.Tests
         static frmMain last;
         static readonly List<object> engines = new List<object>();
 
-        public static frmMain Start(bool plugin = false)
+        /// <summary>
+        /// seed is SQL run on the fresh database before the program starts.
+        /// </summary>
+        public static frmMain Start(bool plugin = false, string seed = "", bool show = true)
         {
             string plugins = CommonData.imagePathByType(CommonData.FolderType.Plugins);
             foreach (string file in Directory.GetFiles(plugins))
@@ -55,14 +58,17 @@ namespace SMPPClient.Tests
                 using (var cmd = c.CreateCommand())
                 {
                     cmd.CommandText = string.Concat(tables.Select(t => "drop table " + t + ";"))
-                        + File.ReadAllText(CommonData.imagePathByType(CommonData.FolderType.Root) + "smppclient.sql");
+                        + File.ReadAllText(CommonData.imagePathByType(CommonData.FolderType.Root) + "smppclient.sql") + seed;
                     cmd.ExecuteNonQuery();
                 }
             }
+            // As Program.Main: under Mono the list views show their groups only with visual styles.
+            Application.EnableVisualStyles();
             frmMain main = Program.Start();
             // The plug-in's finalizer clears its shared instance, so no engine may be collected.
             engines.Add(CommonData.PropertiesProvider);
-            main.Show();
+            if (show)
+                main.Show();
             return last = main;
         }
 
@@ -78,7 +84,8 @@ namespace SMPPClient.Tests
         }
 
         /// <summary>
-        /// Acts on the next modal dialog (a MessageBox too) once it is open.
+        /// Acts on the next modal dialog (a MessageBox too) once it is open, the newest where one
+        /// is open over another.
         /// </summary>
         public static void OnDialog(Action<Form> act)
         {
@@ -86,7 +93,7 @@ namespace SMPPClient.Tests
             pending.Add(timer);
             timer.Tick += (s, e) =>
             {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
                 if (dialog == null)
                     return;
                 timer.Stop();
@@ -114,7 +121,7 @@ namespace SMPPClient.Tests
             {
                 foreach (var v in values)
                     All(d).OfType<TextBox>().First(t => t.Name == v.Key).Text = v.Value;
-                All(d).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
+                ((Button)d.AcceptButton).PerformClick();
             });
         }
 

@@ -76,8 +76,11 @@ namespace SMPPClient.Tests
             SMSDocument doc = Compose(main, "Hello");
             App.Call(doc, "btnSendDelayed_Click", null, null);
             Assert.Equal(3, Count("select count(*) from sms_recipients where State=2"));
+            Application.DoEvents();
+            ListViewItem listed = main.lvSms.Items.Cast<ListViewItem>().Single();
+            Assert.Equal("Пауза", listed.SubItems[1].Text);
 
-            int smsID = Count("select max(ID) from SMS");
+            int smsID = (int)listed.Tag;
             SMSDocument reopened = main.openSms(smsID);
             App.Get<TabControl>(reopened, "tabControl1").SelectedIndex = 1;
             var changes = new List<SMSStatus>();
@@ -90,6 +93,8 @@ namespace SMPPClient.Tests
             App.Call(reopened, "cmiCancel_Click", null, null);
             App.Call(reopened, "cmiPause_Click", null, null);
             Assert.Equal(new[] { 3, 2, 2 }, Enumerable.Range(0, 3).Select(i => Count("select State from sms_recipients where SMS_ID=" + smsID + " order by ID limit 1 offset " + i)));
+            Assert.Equal(new[] { "Активна", "Пауза", "Пауза" }, rows.Items.Cast<ListViewItem>().Select(i => CommonData.getSubitemValue(i, "cStatus")));
+            Assert.Equal("1", App.Get<Label>(reopened, "lStatusCounter3").Text);
 
             App.Call(reopened, "btnCopy_Click", null, null);
             Assert.Equal(0, reopened.SMS_ID);
@@ -98,6 +103,45 @@ namespace SMPPClient.Tests
             App.Call(reopened, "btnSend_Click", null, null);
             Assert.Equal(2, Count("select count(*) from SMS"));
             Assert.Equal(3, Count("select count(*) from sms_recipients where State=3 and SMS_ID<>" + smsID));
+            main.Close();
+        }
+
+        [Fact]
+        public void TheMainListFollowsStateChangesWhateverItsGroups()
+        {
+            // Three delivered mailings, one of high priority and two of normal.
+            frmMain main = App.Start(seed: "insert into SMS (ID, Name, Text, Alias, Coding, Priority) values (1, 'A', 'a', 'Shop', 1, 1), (2, 'B', 'b', 'Shop', 1, 2), (3, 'C', 'c', 'Shop', 1, 2);" +
+                "insert into sms_recipients (SMS_ID, Recipient, DestTON, DestNPI, State) values (1, '79160000001', 1, 1, 8), (2, '79160000002', 1, 1, 8), (3, '79160000003', 1, 1, 8);");
+            App.Call(Compose(main, "Hello"), "btnSend_Click", null, null);
+            main.sl.setRcptStatus(1, 1, SMSStatus.Canceled);
+            Application.DoEvents();
+            Assert.Equal(new[] { "A", "B", "C", "Акция" }, main.lvSms.Items.Cast<ListViewItem>().Select(i => i.Text));
+            Assert.Equal(new[] { "Отменена", "Доставлена", "Доставлена", "Активна" }, main.lvSms.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
+            main.Close();
+        }
+
+        [Fact]
+        public void AnInvalidNumberKeepsItsDialogOpenUntilItIsCorrected()
+        {
+            frmMain main = App.Start();
+            SMSDocument doc = main.newSms();
+            TextBox Number(Form d) => App.All(d).OfType<TextBox>().First(t => t.Name == "number");
+            string kept = null;
+            App.OnDialog(d =>
+            {
+                Number(d).Text = "555-12";
+                App.OnDialog(message => message.DialogResult = DialogResult.OK);
+                ((Button)d.AcceptButton).PerformClick();
+                App.OnDialog(still =>
+                {
+                    kept = Number(still).Text;
+                    Number(still).Text = "79160000001";
+                    ((Button)still.AcceptButton).PerformClick();
+                });
+            });
+            App.Call(doc, "cmiAdd_Click", null, null);
+            Assert.Equal("555-12", kept);
+            Assert.Equal(new[] { "79160000001" }, Rows(doc).Items.Cast<ListViewItem>().Select(i => i.Text));
             main.Close();
         }
 
@@ -143,6 +187,7 @@ namespace SMPPClient.Tests
             Assert.Equal(new[] { "79160000009", "+79160000003" }, rows.Items.Cast<ListViewItem>().Select(i => i.Text));
 
             App.Call(doc, "btnSend_Click", null, null);
+            Assert.Equal(2, Count("select count(*) from sms_recipients where Recipient in ('79160000009', '+79160000003')"));
             int rcptID = Count("select min(ID) from sms_recipients");
             OleDbCommand cmd = CommonData.cmdLocal;
             cmd.CommandText = "Insert into History (TStamp, Rcpt_ID, CommandName, Direction, StatusText) values ('2024-05-01 10:00:00', " + rcptID + ", 'SubmitSm', 1, 'ESME_ROK')";

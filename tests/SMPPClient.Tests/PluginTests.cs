@@ -54,7 +54,7 @@ namespace SMPPClient.Tests
                 object customer = App.All(d).OfType<PropertyGrid>().First().SelectedObject;
                 customer.GetType().GetProperty("City").SetValue(customer, "Тула");
                 customer.GetType().GetProperty("Cost").SetValue(customer, 99.9m);
-                App.All(d).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
+                ((Button)d.AcceptButton).PerformClick();
             });
             App.Call(book, "EditContact", row);
             Assert.Equal("Тула", Cell(row, "cCity"));
@@ -135,7 +135,7 @@ namespace SMPPClient.Tests
                 ((CheckBox)App.All(d).First(c => c.Name == "useFilter")).Checked = true;
                 ((CheckBox)App.All(d).First(c => c.Name == "useFltCity")).Checked = true;
                 App.All(d).First(c => c.Name == "FltCity").Text = "Моск%";
-                App.All(d).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
+                ((Button)d.AcceptButton).PerformClick();
             });
             MenuItem(book, "Настройка фильтра").PerformClick();
             Assert.Equal(new[] { "Иван" }, Clients(list));
@@ -312,7 +312,7 @@ namespace SMPPClient.Tests
             Console.SetOut(output);
             try
             {
-                App.OnDialog(d => App.All(d).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick());
+                App.OnDialog(d => ((Button)d.AcceptButton).PerformClick());
                 MainMenu(main, "Отчеты", "Отчет о рассылках за период...").PerformClick();
             }
             finally

@@ -36,9 +36,9 @@ namespace SMPPClient.Tests
             return main.openSms(App.Scalar("select max(ID) from SMS"));
         }
 
-        static bool WaitFor(Func<bool> condition)
+        static bool WaitFor(Func<bool> condition, double seconds = 15)
         {
-            DateTime until = DateTime.Now.AddSeconds(15);
+            DateTime until = DateTime.Now.AddSeconds(seconds);
             while (!condition() && DateTime.Now < until)
                 Application.DoEvents();
             return condition();
@@ -67,6 +67,47 @@ namespace SMPPClient.Tests
                 main.Close();
                 smsc.Stop();
             }
+        }
+
+        /// <summary>
+        /// A mailing queued before the program starts, with one Active recipient.
+        /// </summary>
+        const string Queued = "insert into SMS (ID, Name, Text, Alias, Coding, Priority, StartFrom, DayBoundFrom, DayBoundTo) values (1, 'A', 'Hello', 'Shop', 1, 2, '2024-01-01 00:00:00', '2000-01-01 09:00:00', '2000-01-01 21:00:00');" +
+            "insert into sms_recipients (SMS_ID, Recipient, DestTON, DestNPI, State) values (1, '79160000001', 1, 1, 3);";
+
+        [Fact]
+        public void QueuedWorkIsSentOnceTheWindowIsUp()
+        {
+            // The SMSC that Config.xml names.
+            var smsc = new Smsc(2775, "esme", "secret");
+            smsc.Start();
+            try
+            {
+                frmMain main = App.Start(seed: Queued, show: false);
+                System.Threading.Thread.Sleep(1500);
+                Assert.Equal(3, App.Scalar("select State from sms_recipients"));
+                var states = new System.Collections.Concurrent.ConcurrentQueue<SMSStatus>();
+                main.sl.evSubmitResp += (smsID, rcptID, status, resp) => states.Enqueue(status);
+                main.Show();
+                Assert.True(WaitFor(() => App.Scalar("select State from sms_recipients") == 8));
+                Assert.Equal(new[] { SMSStatus.SubmitMode, SMSStatus.Sended, SMSStatus.Delivered }, states.ToArray());
+                main.Close();
+            }
+            finally
+            {
+                smsc.Stop();
+            }
+        }
+
+        [Fact]
+        public void AnUnreachableSmscIsLoggedOnce()
+        {
+            frmMain main = App.Start(seed: Queued);
+            WaitFor(() => false, 2.5);
+            var log = new XmlDocument();
+            log.Load(CommonData.imagePathByType(CommonData.FolderType.Log) + "Log.xml");
+            Assert.Equal(1, log.SelectNodes("/Logs/Log[last()]/Item[starts-with(@Text, 'SMSC: нет соединения')]").Count);
+            main.Close();
         }
 
         [Fact]

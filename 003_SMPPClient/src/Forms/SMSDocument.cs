@@ -1004,7 +1004,6 @@ namespace SMPPClient.Forms
 
         private void cmiCancel_Click(object sender, EventArgs e)
         {
-            // Only the stored status is changed here. The row itself is not touched.
             foreach (ListViewItem item in listView1.SelectedItems)
                 this.sl.setRcptStatus(this.ID, int.Parse(((XmlAttributeCollection)item.Tag)["ID"].Value), SMSStatus.Canceled);
         }
@@ -1109,7 +1108,7 @@ namespace SMPPClient.Forms
                                 sl.deleteRecipientFromSms(int.Parse(attrs["ID"].Value));
 
                                 XmlNode rcpt = smsDoc.DocumentElement.SelectSingleNode("Recipients");
-                                XmlNode item2Del = rcpt.SelectSingleNode(string.Format("Item[@ID=\"{0}\"]", attrs["ID"].Value));
+                                XmlNode item2Del = attrs["ID"].OwnerElement;
                                 rcpt.RemoveChild(item2Del);
 
                                 this.listView1.Items.Remove(item);

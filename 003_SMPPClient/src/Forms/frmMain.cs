@@ -73,7 +73,8 @@ namespace SMPPClient.Forms
             MainMenuStrip = menu;
             FormClosing += (s, e) => CommonData.ClosingState = true;
             FormClosed += (s, e) => sl.Stop();
-            sl.Start(config);
+            // Sending starts once the window exists: its state changes are shown through BeginInvoke.
+            Load += (s, e) => sl.Start(config);
             refreshSmsList();
         }
 
@@ -89,41 +90,38 @@ namespace SMPPClient.Forms
             }
         }
 
+        /// <summary>
+        /// Reloads the mailings of every priority. The list is rebuilt whole: Mono's ListView
+        /// throws while painting when a group's items are removed and added again.
+        /// </summary>
         private void refreshSmsList()
         {
-            for (int p = 1; p <= lvSms.Groups.Count; p++)
-                refreshSmsList(p);
-        }
-
-        /// <summary>
-        /// Reloads the mailings of one priority.
-        /// </summary>
-        public void refreshSmsList(int priority)
-        {
-            ListViewGroup group = lvSms.Groups["p" + priority];
             lvSms.BeginUpdate();
-            foreach (ListViewItem old in new System.Collections.ArrayList(group.Items))
-                lvSms.Items.Remove(old);
+            lvSms.Items.Clear();
             OleDbCommand cmd = CommonData.cmdLocal;
             cmd.Parameters.Clear();
-            cmd.CommandText = "Select ID, Name from SMS where Priority=? order by ID";
-            cmd.Parameters.AddWithValue("@Priority", (byte)priority);
+            cmd.CommandText = "Select ID, Name, Priority from SMS order by ID";
             using (OleDbDataReader dr = cmd.ExecuteReader())
             {
                 while (dr.Read())
-                {
-                    ListViewItem item = new ListViewItem((string)dr["Name"], group) { Tag = (int)dr["ID"], Name = "key" + (int)dr["ID"] };
-                    lvSms.Items.Add(item);
-                }
+                    lvSms.Items.Add(new ListViewItem((string)dr["Name"], lvSms.Groups["p" + (byte)dr["Priority"]]) { Tag = (int)dr["ID"], Name = "key" + (int)dr["ID"] });
                 dr.Close();
             }
-            foreach (ListViewItem item in group.Items)
+            foreach (ListViewItem item in lvSms.Items)
             {
                 SMSStatus status = sl.getSMStatus((int)item.Tag);
                 item.SubItems.Add(CommonData.GetEnumDescription(status));
                 item.ForeColor = CommonData.GetSmsStatusColor(status);
             }
             lvSms.EndUpdate();
+        }
+
+        /// <summary>
+        /// Shows a mailing of this priority that was just stored (the whole list is reloaded).
+        /// </summary>
+        public void refreshSmsList(int priority)
+        {
+            refreshSmsList();
         }
 
         internal SMSDocument newSms()

@@ -24,9 +24,11 @@ namespace SMPPClient.Forms.Dialogs
             AutoSize = true;
             AutoSizeMode = AutoSizeMode.GrowAndShrink;
             table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Dock = DockStyle.Fill, Padding = new Padding(8) };
-            Button btnOK = new Button { Text = "OK", DialogResult = DialogResult.OK };
+            // OK closes the dialog only once Accept succeeds: under Mono a DialogResult set by the
+            // button closes it even when reset to None after an error message.
+            Button btnOK = new Button { Text = "OK" };
             Button btnCancel = new Button { Text = "Отмена", DialogResult = DialogResult.Cancel };
-            btnOK.Click += (s, e) => { if (!Accept()) DialogResult = DialogResult.None; };
+            btnOK.Click += (s, e) => { if (Accept()) DialogResult = DialogResult.OK; };
             FlowLayoutPanel buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, AutoSize = true, Dock = DockStyle.Bottom };
             buttons.Controls.Add(btnCancel);
             buttons.Controls.Add(btnOK);
