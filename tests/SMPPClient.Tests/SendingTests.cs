@@ -89,8 +89,9 @@ namespace SMPPClient.Tests
                 var states = new System.Collections.Concurrent.ConcurrentQueue<SMSStatus>();
                 main.sl.evSubmitResp += (smsID, rcptID, status, resp) => states.Enqueue(status);
                 main.Show();
-                Assert.True(WaitFor(() => App.Scalar("select State from sms_recipients") == 8));
+                Assert.True(WaitFor(() => states.Count == 3));
                 Assert.Equal(new[] { SMSStatus.SubmitMode, SMSStatus.Sended, SMSStatus.Delivered }, states.ToArray());
+                Assert.Equal(8, App.Scalar("select State from sms_recipients"));
                 main.Close();
             }
             finally
