@@ -36,9 +36,9 @@ namespace SMPPClient.Tests
             return main.openSms(App.Scalar("select max(ID) from SMS"));
         }
 
-        static bool WaitFor(Func<bool> condition, double seconds = 15)
+        static bool WaitFor(Func<bool> condition)
         {
-            DateTime until = DateTime.Now.AddSeconds(seconds);
+            DateTime until = DateTime.Now.AddSeconds(15);
             while (!condition() && DateTime.Now < until)
                 Application.DoEvents();
             return condition();
@@ -104,7 +104,7 @@ namespace SMPPClient.Tests
         public void AnUnreachableSmscIsLoggedOnce()
         {
             frmMain main = App.Start(seed: Queued);
-            WaitFor(() => false, 2.5);
+            System.Threading.Thread.Sleep(2500);
             var log = new XmlDocument();
             log.Load(CommonData.imagePathByType(CommonData.FolderType.Log) + "Log.xml");
             Assert.Equal(1, log.SelectNodes("/Logs/Log[last()]/Item[starts-with(@Text, 'SMSC: нет соединения')]").Count);
