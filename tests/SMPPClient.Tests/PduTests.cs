@@ -1,8 +1,14 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
+using System.Threading;
 using Binary;
 using FENDANIX.SMS;
+using Sequencing;
 using Xunit;
 
 namespace SMPPClient.Tests
@@ -68,6 +74,8 @@ namespace SMPPClient.Tests
             var multi = new SubmitMulti("", 5, 0, "Shop", dests) { DataCoding = DataCodings.ASCII };
             multi.ShortMessage = "Hello";
             byte[] wire = SubmitMulti.Serialize(multi);
+            // A distribution list is its flag and name alone, with no TON and NPI.
+            Assert.Contains("79160000001\0\u0002friends\0", Encoding.ASCII.GetString(wire), StringComparison.Ordinal);
             SubmitMulti back = SubmitMulti.Deserialize(wire);
             Assert.Equal(2, back.DestinationAddresses.Count);
             Assert.Equal(DestinationAddressType.DistributionListName, back.DestinationAddresses[1].DestType);
@@ -118,6 +126,11 @@ namespace SMPPClient.Tests
             var resp = QuerySmResp.Parse(new ByteBuffer(Pdu.Build(0x80000003u, 0u, 3u, "M-1", "231224153000000+", (byte)2, (byte)0)), ref offset);
             Assert.Equal(new DateTime(2023, 12, 24, 15, 30, 0), resp.FinalDate);
             Assert.Equal(MessageState.DELIVERED, resp.MessageState);
+
+            // Tenths and a local time one hour (four quarters) ahead of UTC.
+            offset = 0;
+            resp = QuerySmResp.Parse(new ByteBuffer(Pdu.Build(0x80000003u, 0u, 4u, "M-2", "231224153000104+", (byte)2, (byte)0)), ref offset);
+            Assert.Equal(new DateTime(2023, 12, 24, 14, 30, 0, 100), resp.FinalDate);
         }
 
         [Fact]
@@ -130,6 +143,48 @@ namespace SMPPClient.Tests
             EnquireLink back = EnquireLink.ParseOrNull(new ByteBuffer(wire), ref offset);
             byte[] answer = ((IPacket)new EnquireLinkResp(back)).GetBytes();
             Assert.Equal(Pdu.Build(0x80000015u, 0u, link.Sequence), answer);
+        }
+
+        [Fact]
+        public void SubmitsWithoutTextSurviveSerializationAndADefaultDeliverSmEncodes()
+        {
+            var formatter = new BinaryFormatter();
+            var stream = new MemoryStream();
+            formatter.Serialize(stream, new SubmitSm("", 5, 0, "Shop", 1, 1, "79161234567"));
+            formatter.Serialize(stream, new SubmitMulti("", 5, 0, "Shop", new List<DestinationAddress> { new DestinationAddress { Address = "79160000001" } }));
+            stream.Position = 0;
+            var submit = (SubmitSm)formatter.Deserialize(stream);
+            var multi = (SubmitMulti)formatter.Deserialize(stream);
+            Assert.True(string.IsNullOrEmpty(submit.ShortMessage));
+            Assert.True(string.IsNullOrEmpty(multi.ShortMessage));
+            Assert.Equal(SubmitSm.Serialize(submit), SubmitSm.Deserialize(SubmitSm.Serialize(submit)).BuildPdu().GetBuffer());
+            Assert.Equal(SubmitMulti.Serialize(multi), SubmitMulti.Serialize(SubmitMulti.Deserialize(SubmitMulti.Serialize(multi))));
+
+            byte[] deliver = DeliverSm.Serialize(new DeliverSm());
+            Assert.Equal(deliver, DeliverSm.Serialize(DeliverSm.Deserialize(deliver)));
+        }
+
+        [Fact]
+        public void SequenceNumbersStayUniqueAcrossThreads()
+        {
+            var seen = new ConcurrentDictionary<uint, bool>();
+            int repeated = 0;
+            var threads = Enumerable.Range(0, 4).Select(_ => new Thread(() =>
+            {
+                for (int i = 0; i < 200000; i++)
+                    if (!seen.TryAdd(SequenceCounter.NextUInt(), true))
+                        Interlocked.Increment(ref repeated);
+            })).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
+            Assert.Equal(0, repeated);
+        }
+
+        [Fact]
+        public void SevenBitPackingPacksTheCallersCharacters()
+        {
+            Assert.Equal(new byte[] { 0xE8, 0x32, 0x9B, 0xFD, 0x46, 0x97, 0xD9, 0xEC, 0x37 }, ByteBuffer.Pack7Bit(Encoding.ASCII.GetBytes("hellohello"), 10));
+            Assert.Equal(new byte[] { 0x41 }, ByteBuffer.Pack7Bit(Encoding.ASCII.GetBytes("AB"), 1));
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-using FENDANIX.SMS;
+﻿using FENDANIX.SMS;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -300,42 +300,35 @@ namespace Binary
 			}
 			return result;
 		}
+		/// <summary>
+		/// Packs the first count characters of value into GSM 7-bit form, 8 characters to 7
+		/// bytes: "hellohello" gives E8 32 9B FD 46 97 D9 EC 37.
+		/// </summary>
 		internal static byte[] Pack7Bit(byte[] value, int count)
 		{
+			// b holds the bits of the last character that did not fit the byte before; num
+			// counts them.
 			byte b = 0;
-			int num = 7;
+			int num = 0;
 			int num2 = 0;
 			int num3 = 0;
-			value = new byte[5]
-			{
-				206,
-				234,
-				246,
-				89,
-				13
-			};
-			count = 5;
-			byte[] array = new byte[count * 8 % 7];
+			byte[] array = new byte[(count * 7 + 7) / 8];
 			while (num2 < count)
 			{
-				array[num3] = Convert.ToByte(((value[num2] & 0x7F) << 7 - num) | b);
-				b = (byte)(value[num2] >> num);
-				if (num2 != 0 || num == 7)
+				int c = value[num2++] & 0x7F;
+				if (num == 0)
 				{
-					num3++;
-				}
-				num2++;
-				if (num == 1)
-				{
-					array[num3] = b;
-					num3++;
+					b = (byte)c;
 					num = 7;
-					b = 0;
+					continue;
 				}
-				else
-				{
-					num--;
-				}
+				array[num3++] = (byte)((c << num) | b);
+				b = (byte)(c >> 8 - num);
+				num--;
+			}
+			if (num > 0)
+			{
+				array[num3] = b;
 			}
 			return array;
 		}

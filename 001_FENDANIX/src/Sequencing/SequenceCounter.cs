@@ -20,6 +20,7 @@ namespace Sequencing
 			object obj;
 			Monitor.Enter(obj = SequenceCounter.syncRoot);
 			uint increment;
+			uint next;
 			try
 			{
 				// Zero means "not started yet", so the first call starts from a random point
@@ -35,18 +36,20 @@ namespace Sequencing
 				}
 				increment = 1u;
 				SequenceCounter.uintSequence += increment;
+				next = SequenceCounter.uintSequence;
 			}
 			finally
 			{
 				Monitor.Exit(obj);
 			}
-			return SequenceCounter.uintSequence;
+			return next;
 		}
 		public static byte NextByte()
 		{
 			object obj;
 			Monitor.Enter(obj = SequenceCounter.syncRoot);
 			byte increment;
+			byte next;
 			try
 			{
 				if (byteSequence == 0)
@@ -60,12 +63,13 @@ namespace Sequencing
 				}
 				increment = 1;
 				SequenceCounter.byteSequence += increment;
+				next = SequenceCounter.byteSequence;
 			}
 			finally
 			{
 				Monitor.Exit(obj);
 			}
-			return SequenceCounter.byteSequence;
+			return next;
 		}
 		static SequenceCounter()
 		{

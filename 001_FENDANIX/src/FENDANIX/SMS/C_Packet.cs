@@ -70,10 +70,10 @@ namespace FENDANIX.SMS
    ByteBuffer t = ByteBuffer.FromUInt32BigEndian((uint)this.command) + ByteBuffer.FromUInt32BigEndian((uint)this.status) + ByteBuffer.FromUInt32BigEndian(this.sequence);
    // ToBuffer overwrites length on every call, so any length set by a constructor or by Parse is
    // replaced by the measured size.
-   this.length = System.Convert.ToUInt32(t.GetLength());   
+   this.length = System.Convert.ToUInt32(t.GetLength()) + 4;   
    // The length field counts itself, so four bytes are added after measuring the rest. A
    // header-only packet is 12 measured bytes and is sent as 16.
-   t = ByteBuffer.FromUInt32BigEndian(this.length + 4) + t ;
+   t = ByteBuffer.FromUInt32BigEndian(this.length) + t ;
    return t;
   }
 
@@ -238,11 +238,11 @@ namespace FENDANIX.SMS
    // address range. Reordering changes the wire format.
    ByteBuffer t = ByteBuffer.FromUInt32BigEndian((uint)this.command) + ByteBuffer.FromUInt32BigEndian((uint)this.status) + ByteBuffer.FromUInt32BigEndian(this.sequence) 
 	+ ByteBuffer.FromAsciiString(this.systemId) + ByteBuffer.FromAsciiString(this.password) + ByteBuffer.FromAsciiString(this.systemType) + ByteBuffer.FromByte(this.version) + ByteBuffer.FromByte(this.addrTon) + ByteBuffer.FromByte(this.addrNpi) + ByteBuffer.FromAsciiString(this.addressRange);
-   this.length = System.Convert.ToUInt32(t.GetLength());
+   this.length = System.Convert.ToUInt32(t.GetLength()) + 4;
    
    // Same rule as the header-only packets: measured body plus four for the length field. For
    // example, 12 header bytes plus 20 body bytes gives 36.
-   t = ByteBuffer.FromUInt32BigEndian(this.length + 4) + t ;
+   t = ByteBuffer.FromUInt32BigEndian(this.length) + t ;
    return t;
   }
  
@@ -347,9 +347,9 @@ namespace FENDANIX.SMS
   internal ByteBuffer ToBuffer()
   {
    ByteBuffer t = ByteBuffer.FromUInt32BigEndian((uint)this.command) + ByteBuffer.FromUInt32BigEndian((uint)this.status) + ByteBuffer.FromUInt32BigEndian(this.sequence) ;
-   this.length = System.Convert.ToUInt32(t.GetLength());
+   this.length = System.Convert.ToUInt32(t.GetLength()) + 4;
    
-   t = ByteBuffer.FromUInt32BigEndian(this.length + 4) + t ;
+   t = ByteBuffer.FromUInt32BigEndian(this.length) + t ;
    return t;
   }
 
@@ -450,9 +450,9 @@ namespace FENDANIX.SMS
   internal ByteBuffer ToBuffer()
   {
    ByteBuffer t = ByteBuffer.FromUInt32BigEndian((uint)this.command) + ByteBuffer.FromUInt32BigEndian((uint)this.status) + ByteBuffer.FromUInt32BigEndian(this.sequence) ;
-   this.length = System.Convert.ToUInt32(t.GetLength());
+   this.length = System.Convert.ToUInt32(t.GetLength()) + 4;
    
-   t = ByteBuffer.FromUInt32BigEndian(this.length + 4) + t ;
+   t = ByteBuffer.FromUInt32BigEndian(this.length) + t ;
    return t;
   }
 
@@ -520,9 +520,9 @@ namespace FENDANIX.SMS
    // side depends on this order.
    ByteBuffer t = ByteBuffer.FromUInt32BigEndian((uint)this.command) + ByteBuffer.FromUInt32BigEndian((uint)this.status) + ByteBuffer.FromUInt32BigEndian(this.sequence) 
 	+ ByteBuffer.FromAsciiString(this.messageId) + ByteBuffer.FromByte(this.srcTon) + ByteBuffer.FromByte(this.srcNpi) + ByteBuffer.FromAsciiString(this.srcAddr) ;
-   this.length = System.Convert.ToUInt32(t.GetLength());
+   this.length = System.Convert.ToUInt32(t.GetLength()) + 4;
    
-   t = ByteBuffer.FromUInt32BigEndian(this.length + 4) + t ;
+   t = ByteBuffer.FromUInt32BigEndian(this.length) + t ;
    return t;
   }
  
@@ -603,9 +603,12 @@ namespace FENDANIX.SMS
 	{
      try
 	 {
-      // The full form is tried first. If it fails, only the first 12 characters are parsed, so a
-      // string shorter than 12 characters makes this getter throw.
-      d = DateTime.ParseExact(this.finalDateString , "yyMMddHHmmsstnn" , CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces);
+      // The full form YYMMDDhhmmsstnnp is tried first: local time with tenths, then nn quarter
+      // hours ahead of UTC ('+') or behind it ('-'), given back as UTC. If it fails, only the
+      // first 12 characters are parsed, so a string shorter than 12 characters makes this
+      // getter throw.
+      d = DateTime.ParseExact(this.finalDateString.Substring(0,13) , "yyMMddHHmmssf" , CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces);
+      d = DateTime.SpecifyKind(d.AddMinutes(int.Parse(this.finalDateString.Substring(13,2)) * (this.finalDateString[15] == '-' ? 15 : -15)), DateTimeKind.Utc);
 	 }
 	 catch
 	 {

@@ -47,6 +47,7 @@ namespace FENDANIX.SMS
 		public DeliverSm()
 		{
 			optional = new TLVCollection();
+			m_userdata = new UserData();
 		}
 
 		internal DeliverSm(Header head, ByteBuffer buf)
@@ -222,8 +223,8 @@ namespace FENDANIX.SMS
 			}
 			// The length word counts itself as well, so 4 is added; for example, a 40-byte body is
 			// written with a length of 44.
-			length = Convert.ToUInt32(buf.GetLength());
-			buf = ByteBuffer.FromUInt32BigEndian(length + 4) + buf;
+			length = Convert.ToUInt32(buf.GetLength()) + 4;
+			buf = ByteBuffer.FromUInt32BigEndian(length) + buf;
 			return buf;
 		}
 
@@ -298,9 +299,9 @@ namespace FENDANIX.SMS
 		public MessageModes MessageMode
 		{
 			get { return (MessageModes)(esm_class & 3); }
-			// The setter only ORs bits in, so setting a different mode never clears bits that were
-			// set before; the same holds for the setters below.
-			set { esm_class |= Convert.ToByte(value); }
+			// The setter replaces the mode bits and keeps the others; the same holds for the
+			// setters below.
+			set { esm_class = (byte)(esm_class & ~3 | Convert.ToByte(value)); }
 		}
 
 		public MessageTypes MessageType
@@ -308,7 +309,7 @@ namespace FENDANIX.SMS
 			// Mask 60 selects bits 2 to 5 of esm_class, mask 192 selects bits 6 and 7, and mask 3
 			// selects bits 0 and 1.
 			get { return (MessageTypes)(esm_class & 60); }
-			set { esm_class |= Convert.ToByte(value); }
+			set { esm_class = (byte)(esm_class & ~60 | Convert.ToByte(value)); }
 		}
 
 		public GSMSpecificFeatures MessageFeature
@@ -321,19 +322,19 @@ namespace FENDANIX.SMS
 			// In registered_delivery, bits 0 and 1 hold the receipt request, bits 2 and 3 the
 			// acknowledgement request, and bit 4 the intermediate notification.
 			get { return (SMSCDeliveryReceipt)(registered_delivery & 3); }
-			set { registered_delivery |= Convert.ToByte(value); }
+			set { registered_delivery = (byte)(registered_delivery & ~3 | Convert.ToByte(value)); }
 		}
 
 		public SMEAcknowledgement Acknowledgement
 		{
 			get { return (SMEAcknowledgement)(registered_delivery & 12); }
-			set { registered_delivery |= Convert.ToByte(value); }
+			set { registered_delivery = (byte)(registered_delivery & ~12 | Convert.ToByte(value)); }
 		}
 
 		public IntermediateNotification Notification
 		{
 			get { return (IntermediateNotification)(registered_delivery & 16); }
-			set { registered_delivery |= Convert.ToByte(value); }
+			set { registered_delivery = (byte)(registered_delivery & ~16 | Convert.ToByte(value)); }
 		}
 
 		public TLVCollection Optional

@@ -101,12 +101,11 @@ namespace FENDANIX.SMS
 		internal ByteBuffer ToBuffer()
 		{
 			// Field order must match ReadFrom: dest type, ton, npi, then the address. The ton and
-			// npi bytes are written for every destination type, not only SME addresses.
-			ByteBuffer buf = ByteBuffer.FromByte((byte)this._destType)
-				+ ByteBuffer.FromByte(this._ton)
-				+ ByteBuffer.FromByte(this._npi)
-				+ ByteBuffer.FromAsciiString(this._address);
-			return buf;
+			// npi bytes are written for SME addresses only; a distribution list is its name alone.
+			ByteBuffer buf = ByteBuffer.FromByte((byte)this._destType);
+			if (this._destType == DestinationAddressType.SMEAddress)
+				buf = buf + ByteBuffer.FromByte(this._ton) + ByteBuffer.FromByte(this._npi);
+			return buf + ByteBuffer.FromAsciiString(this._address);
 		}
 
 		/// <summary>
@@ -119,10 +118,13 @@ namespace FENDANIX.SMS
 		internal void ReadFrom(ByteBuffer buf, ref int offset)
 		{
 			// this function assumes that the first byte being read at offset is the destination type
-			// subsequent bytes must follow in order: ton, npi, address
+			// subsequent bytes must follow in order: ton, npi (SME addresses only), address
 			this._destType = (DestinationAddressType)buf.ReadByte(ref offset);
-			this._ton = buf.ReadByte(ref offset);
-			this._npi = buf.ReadByte(ref offset);
+			if (this._destType == DestinationAddressType.SMEAddress)
+			{
+				this._ton = buf.ReadByte(ref offset);
+				this._npi = buf.ReadByte(ref offset);
+			}
 			// This sets the field directly, so addresses longer than the 20-character limit in
 			// Address are accepted from the buffer.
 			this._address = buf.ReadCString(ref offset);

@@ -35,9 +35,9 @@ namespace FENDANIX.SMS {
 			ByteBuffer buf = ByteBuffer.FromUInt32BigEndian((uint)this.command)
 				+ ByteBuffer.FromUInt32BigEndian((uint)this.status)
 				+ ByteBuffer.FromUInt32BigEndian((uint)this.sequence);
-			length = Convert.ToUInt32(buf.GetLength());
-			// The encoded body is 12 bytes, so the written length word becomes 16.
-			buf = ByteBuffer.FromUInt32BigEndian(length + 4) + buf;
+			// The encoded body is 12 bytes, so the length word, counting itself, becomes 16.
+			length = Convert.ToUInt32(buf.GetLength()) + 4;
+			buf = ByteBuffer.FromUInt32BigEndian(length) + buf;
 			return buf;
 		}
 

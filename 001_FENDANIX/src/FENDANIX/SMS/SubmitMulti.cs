@@ -186,11 +186,15 @@ namespace FENDANIX.SMS
             set
             {
                 // The text is encoded with the current DataCoding, so set DataCoding first. The
-                // size check runs after assignment, so an oversized message is kept even though
-                // the setter throws.
+                // size check runs after assignment; an oversized message is taken back before the
+                // setter throws.
+                byte[] previous = userData.ShortMessage;
                 userData.ShortMessage = SmppClient.GetMessageBytes(value, DataCoding);
                 if (userData.ToBuffer().GetLength() > 254)
+                {
+                    userData.ShortMessage = previous;
                     throw new ArgumentOutOfRangeException("Short message", "Message more then 254 bytes.");
+                }
             }
         }
 
@@ -214,15 +218,15 @@ namespace FENDANIX.SMS
         {
             // The low two bits of esm_class hold the message mode.
             get { return (MessageModes)(esmClass & 0x03); }
-            // The value is ORed into esm_class. Bits that are already set stay set.
-            set { esmClass |= Convert.ToByte(value); }
+            // The value replaces the mode bits; the other bits of esm_class stay as they are.
+            set { esmClass = (byte)(esmClass & ~0x03 | Convert.ToByte(value)); }
         }
 
         public MessageTypes MessageType
         {
             // Bits 2 to 5 of esm_class hold the message type.
             get { return (MessageTypes)(esmClass & 0x3C); }
-            set { esmClass |= Convert.ToByte(value); }
+            set { esmClass = (byte)(esmClass & ~0x3C | Convert.ToByte(value)); }
         }
 
         public GSMSpecificFeatures MessageFeature
@@ -235,19 +239,19 @@ namespace FENDANIX.SMS
             // The low two bits of registered_delivery hold the receipt option. Bits 2 and 3 hold
             // the acknowledgement, and bit 4 holds the notification.
             get { return (SMSCDeliveryReceipt)(registeredDelivery & 0x03); }
-            set { registeredDelivery |= Convert.ToByte(value); }
+            set { registeredDelivery = (byte)(registeredDelivery & ~0x03 | Convert.ToByte(value)); }
         }
 
         public SMEAcknowledgement Acknowledgement
         {
             get { return (SMEAcknowledgement)(registeredDelivery & 0x0C); }
-            set { registeredDelivery |= Convert.ToByte(value); }
+            set { registeredDelivery = (byte)(registeredDelivery & ~0x0C | Convert.ToByte(value)); }
         }
 
         public IntermediateNotification Notification
         {
             get { return (IntermediateNotification)(registeredDelivery & 0x10); }
-            set { registeredDelivery |= Convert.ToByte(value); }
+            set { registeredDelivery = (byte)(registeredDelivery & ~0x10 | Convert.ToByte(value)); }
         }
 
         #endregion
@@ -321,11 +325,11 @@ namespace FENDANIX.SMS
                         data += opt;
                     }
 
-                    length = Convert.ToUInt32(data.GetLength());
                     // The command length is computed before the length field itself is prepended,
                     // so 4 is added for that field. For example, a 40-byte body gives a length of
                     // 44, which counts every byte of the packet including the length word.
-                    data = ByteBuffer.FromUInt32BigEndian(length + 4) + data;
+                    length = Convert.ToUInt32(data.GetLength()) + 4;
+                    data = ByteBuffer.FromUInt32BigEndian(length) + data;
 
                     return data;
                 }
@@ -464,6 +468,8 @@ namespace FENDANIX.SMS
             // needs. Everything else comes from the stored packet bytes.
             destList = new List<DestinationAddress>();
             this.dataCoding = DataCodings.UCS2;
+            optional = new TLVCollection();
+            userData = new UserData();
 
             if (info == null)
                 throw new ArgumentNullException("info");

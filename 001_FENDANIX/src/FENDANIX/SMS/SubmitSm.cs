@@ -345,14 +345,16 @@ namespace FENDANIX.SMS
       [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
+        byte[] previous = this.userData.ShortMessage;
         this.userData.ShortMessage = SmppClient.GetMessageBytes(value, this.DataCoding);
-        // The check covers the whole encoded user data, headers included. Even when it throws, the
-        // new bytes have already been stored.
+        // The check covers the whole encoded user data, headers included. When it throws, the
+        // previous bytes are put back first.
         if (this.userData.ToBuffer().GetLength() <= 254)
         {
           return;
         }
 
+        this.userData.ShortMessage = previous;
         throw new ArgumentOutOfRangeException(paramName: "ShortMessage", message: "Message length is greater than 254 bytes, please use UserDataPdu.Headers to put accessorty information or MessageDataPdu for message greater 254 bytes.");
       }
     }
@@ -399,7 +401,7 @@ namespace FENDANIX.SMS
       [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
-        this.esmClass = (byte)((int)this.esmClass | Convert.ToByte(value: value));
+        this.esmClass = (byte)((int)this.esmClass & ~3 | Convert.ToByte(value: value));
       }
     }
 
@@ -413,7 +415,7 @@ namespace FENDANIX.SMS
       [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
-        this.esmClass = (byte)((int)this.esmClass | Convert.ToByte(value: value));
+        this.esmClass = (byte)((int)this.esmClass & ~60 | Convert.ToByte(value: value));
       }
     }
 
@@ -432,14 +434,14 @@ namespace FENDANIX.SMS
       get
       {
         // Receipt is bits 0-1 of registeredDelivery (mask 3), acknowledgement is bits 2-3 (mask
-        // 12) and notification is bit 4 (mask 16). The setters OR bits in the same way as the mode
-        // and type setters.
+        // 12) and notification is bit 4 (mask 16). Each setter replaces its own bits only, as the
+        // mode and type setters do.
         return (SMSCDeliveryReceipt)((int)this.registeredDelivery & 3);
       }
       [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
-        this.registeredDelivery = (byte)((int)this.registeredDelivery | Convert.ToByte(value: value));
+        this.registeredDelivery = (byte)((int)this.registeredDelivery & ~3 | Convert.ToByte(value: value));
       }
     }
 
@@ -453,7 +455,7 @@ namespace FENDANIX.SMS
       [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
-        this.registeredDelivery = (byte)((int)this.registeredDelivery | Convert.ToByte(value: value));
+        this.registeredDelivery = (byte)((int)this.registeredDelivery & ~12 | Convert.ToByte(value: value));
       }
     }
 
@@ -467,7 +469,7 @@ namespace FENDANIX.SMS
       [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
-        this.registeredDelivery = (byte)((int)this.registeredDelivery | Convert.ToByte(value: value));
+        this.registeredDelivery = (byte)((int)this.registeredDelivery & ~16 | Convert.ToByte(value: value));
       }
     }
 
@@ -505,10 +507,9 @@ namespace FENDANIX.SMS
         pdu = pdu + optionalBytes;
       }
 
-      // The stored length excludes the 4-byte length word itself, but the written value adds it
-      // back. A 40-byte body is written as 44.
-      this.length = Convert.ToUInt32(pdu.GetLength());
-      ByteBuffer result = ByteBuffer.FromUInt32BigEndian(this.length + 4) + pdu;
+      // The length counts the 4-byte length word itself: a 40-byte body is written as 44.
+      this.length = Convert.ToUInt32(pdu.GetLength()) + 4;
+      ByteBuffer result = ByteBuffer.FromUInt32BigEndian(this.length) + pdu;
       return result;
     }
 
@@ -594,8 +595,7 @@ namespace FENDANIX.SMS
 
       while (o - start < (long)this.length)
       {
-        // Only the deserialization constructor reaches this point with no collection, because it
-        // does not run the default constructor.
+        // Every constructor creates the collection; this covers one set to null through Optional.
         if (this.optional == null)
         {
           this.optional = new TLVCollection();
@@ -608,9 +608,12 @@ namespace FENDANIX.SMS
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected SubmitSm(SerializationInfo info, StreamingContext context)
     {
-      // This constructor does not chain to the default one, so the coding is set here and every
-      // other field comes from the parsed packet bytes.
+      // This constructor does not chain to the default one, so the coding, the optional
+      // collection and the user data are set here and every other field comes from the parsed
+      // packet bytes.
       this.dataCoding = DataCodings.UCS2;
+      this.optional = new TLVCollection();
+      this.userData = new UserData();
       if (info == null)
       {
         throw new ArgumentNullException(paramName: "Info");
