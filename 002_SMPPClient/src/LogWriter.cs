@@ -27,6 +27,9 @@ namespace SMPPClient
             }
             catch  // if file open error
             {
+                // A log that exists but can't be read is kept under another name, not overwritten.
+                if (System.IO.File.Exists(logFileName))
+                    System.IO.File.Move(logFileName, logFileName + DateTime.Now.ToString(".yyyyMMddHHmmss"));
                 LogFile.LoadXml("<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
                                 "<Logs Version=\"1.0\"></Logs>");
                 LogFile.Save(logFileName);

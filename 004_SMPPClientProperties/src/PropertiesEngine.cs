@@ -399,27 +399,27 @@ namespace SMPPClient.Properties
             // Фильтр по товару
             if (((itmSetFilter)FilterObject).UseFltItem)
             {
-                // The previous text is made part of the format string. A literal { or } in an
-                // earlier filter value would break the next String.Format call.
-                filterCmdString = String.Format(filterCmdString +
+                // Each condition is formatted alone and appended, so a { or } in an earlier filter
+                // value is never read as a format item.
+                filterCmdString += String.Format(
                 "{1}RalririxInfo.Item like '{0}'", sqlQuote(((itmSetFilter)FilterObject).fltItem), String.IsNullOrEmpty(filterCmdString) ? "" : " and ");
             }
             // Фильтр по истории покупок
             if (((itmSetFilter)FilterObject).UseFltItems)
             {
-                filterCmdString = String.Format(filterCmdString +
+                filterCmdString += String.Format(
                 "{1}RalririxInfo.Items like '{0}'", sqlQuote(((itmSetFilter)FilterObject).fltItems), String.IsNullOrEmpty(filterCmdString) ? "" : " and ");
             }
             // Фильтр по городу
             if (((itmSetFilter)FilterObject).UseFltCity)
             {
-                filterCmdString = String.Format(filterCmdString +
+                filterCmdString += String.Format(
                 "{1}RalririxInfo.City like '{0}'", sqlQuote(((itmSetFilter)FilterObject).fltCity), String.IsNullOrEmpty(filterCmdString) ? "" : " and ");
             }
             // Фильтр по центру
             if (((itmSetFilter)FilterObject).UseFltCenter)
             {
-                filterCmdString = String.Format(filterCmdString +
+                filterCmdString += String.Format(
                 "{1}RalririxInfo.Center like '{0}'", sqlQuote(((itmSetFilter)FilterObject).fltCenter), String.IsNullOrEmpty(filterCmdString) ? "" : " and ");
             }
             // Фильтр по дате последней покупки
@@ -441,7 +441,7 @@ namespace SMPPClient.Properties
             // Фильтр по сумме покупки
             if (((itmSetFilter)FilterObject).UseFltCost)
             {
-                filterCmdString = String.Format(filterCmdString +
+                filterCmdString += String.Format(
                 "{2}RalririxInfo.Cost between {0} and {1}",
                     ((itmSetFilter)FilterObject).fltCostFrom.ToString(new CultureInfo("en-US")),
                     ((itmSetFilter)FilterObject).fltCostTo.ToString(new CultureInfo("en-US")),
@@ -451,7 +451,7 @@ namespace SMPPClient.Properties
             // Фильтр по сумме покупок
             if (((itmSetFilter)FilterObject).UseFltSumma)
             {
-                filterCmdString = String.Format(filterCmdString +
+                filterCmdString += String.Format(
                 "{2}RalririxInfo.Summa between {0} and {1}",
                     ((itmSetFilter)FilterObject).fltSummaFrom.ToString(new CultureInfo("en-US")),
                     ((itmSetFilter)FilterObject).fltSummaTo.ToString(new CultureInfo("en-US")),
@@ -651,7 +651,8 @@ namespace SMPPClient.Properties
                                         Name, ((String)dr["TEL"]).Trim(), (String)dr["KLID"]));
                                     // ErrorsFound works the other way round from its name: false
                                     // means at least one error happened, and that selects the
-                                    // warning message. This branch does not increment ErrorRecord.
+                                    // warning message.
+                                    ErrorRecord++;
                                     ErrorsFound = false;
                                 }
                             }

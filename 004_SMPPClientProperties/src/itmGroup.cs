@@ -100,9 +100,9 @@ namespace SMPPClient.Properties
                             // The client ID comes from the first row of the packet. When ID is
                             // null or empty, Recipient is shown instead.
                             pMsgID = rdr["ID"] != DBNull.Value && !string.IsNullOrEmpty((string)rdr["ID"]) ? (string)rdr["ID"] : (string)rdr["Recipient"] ;
-                            // Delivery counts as true when the status text occurs inside
-                            // "DELIVRD.ACCEPTD", for example "DELIVRD" or "ACCEPTD".
-                            pStatus = rdr["StatusText"] != DBNull.Value && "DELIVRD.ACCEPTD".Contains((string)rdr["StatusText"]);
+                            // Delivery counts as true when the status text is one of those in
+                            // "DELIVRD.ACCEPTD": "DELIVRD" or "ACCEPTD".
+                            pStatus = rdr["StatusText"] != DBNull.Value && Array.IndexOf("DELIVRD.ACCEPTD".Split('.'), (string)rdr["StatusText"]) >= 0;
                         }
                         else
                         {
@@ -110,7 +110,7 @@ namespace SMPPClient.Properties
                             pMsgText += rdr["msgText"] != DBNull.Value ? (string)rdr["msgText"] : "";
                             // A multi-part message counts as delivered only if every part is
                             // delivered. One failed or null status makes the whole row "Ошибка".
-                            pStatus &= rdr["StatusText"] != DBNull.Value && "DELIVRD.ACCEPTD".Contains((string)rdr["StatusText"]);
+                            pStatus &= rdr["StatusText"] != DBNull.Value && Array.IndexOf("DELIVRD.ACCEPTD".Split('.'), (string)rdr["StatusText"]) >= 0;
                         }
                     }
                     // Writes the last pending packet. When the reader returned no rows, packetID

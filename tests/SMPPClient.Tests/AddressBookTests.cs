@@ -61,6 +61,13 @@ namespace SMPPClient.Tests
             App.Call(book, "ShowList", (int)group.Tag);
             Assert.Equal(new[] { "79160000002" }, list.Items.Cast<ListViewItem>().Select(i => Cell(i, "cNumber")));
 
+            // A drop with the right button copies nothing, so the drag must not move either.
+            string caption = book.Text;
+            var right = new DragEventArgs(new DataObject(list), 2, 0, 0, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.Move);
+            App.Call(book, "treeView1_DragDrop", null, right);
+            Assert.Equal(DragDropEffects.None, right.Effect);
+            Assert.Equal(caption, book.Text);
+
             App.Call(book, "SelectGroup", group);
             Assert.Equal(new[] { "79160000002" }, book.GetSelection.Select(c => c.Number));
             SMSDocument doc = new SMSDocument(main.sl, book.GetSelection);

@@ -96,6 +96,17 @@ namespace SMPPClient.Tests
             Assert.Equal(new[] { "Активна", "Пауза", "Пауза" }, rows.Items.Cast<ListViewItem>().Select(i => CommonData.getSubitemValue(i, "cStatus")));
             Assert.Equal("1", App.Get<Label>(reopened, "lStatusCounter3").Text);
 
+            // With the delivered first recipient hidden, editing the second changes the second.
+            int first = Count("select min(ID) from sms_recipients");
+            main.sl.setRcptStatus(smsID, first, SMSStatus.Delivered);
+            App.Get<ToolStripMenuItem>(reopened, "cmiHideDone").Checked = true;
+            App.Call(reopened, "cmiHideDone_Click", null, null);
+            Select(rows, 0);
+            App.Answer(new Dictionary<string, string> { { "number", "79160000008" } });
+            App.Call(reopened, "cmiEdit_Click", null, null);
+            Assert.Equal(1, Count("select count(*) from sms_recipients where Recipient='79160000008' and ID=" + (first + 1)));
+            Assert.Equal("79160000001", ((XmlAttributeCollection)rows.Items[0].Tag)["Recipient"].OwnerElement.SelectSingleNode("../Item[1]/@Recipient").Value);
+
             App.Call(reopened, "btnCopy_Click", null, null);
             Assert.Equal(0, reopened.SMS_ID);
             Assert.False(App.Get<TextBox>(reopened, "txtText").ReadOnly);

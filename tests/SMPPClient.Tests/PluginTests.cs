@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using SMPPClient.Forms;
 using SMPPClient.Properties;
@@ -59,6 +60,16 @@ namespace SMPPClient.Tests
             App.Call(book, "EditContact", row);
             Assert.Equal("Тула", Cell(row, "cCity"));
             Assert.Equal(1, App.Scalar("select count(*) from RalririxInfo where City='Тула' and Cost=99.9 and ID='K-1'"));
+
+            // A plug-in that gives no menu items of its own leaves the menu working.
+            typeof(frmAddrBook).GetField("ExtMenuItems", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(book, null);
+            ContextMenuStrip menu = App.Get<ContextMenuStrip>(book, "contextMenuStrip1");
+            // Mono names the list as the menu's source on a right click, not in Show.
+            App.Call(menu, "SetSourceControl", list);
+            row.Selected = true;
+            menu.Show(list, 1, 1);
+            Assert.True(menu.Items["cmiEdit"].Enabled);
+            menu.Close();
             main.Close();
         }
 

@@ -365,11 +365,11 @@ namespace SMPPClient.Forms
         {
             if ((smsID == this.ID) && (!CommonData.ClosingState))
             {
-                // Submit responses can arrive off the UI thread, so the update is marshalled with
-                // Invoke. The row lookup returns null when the recipient is filtered out, and
-                // ColorItem then does nothing.
+                // Submit responses can arrive off the UI thread, so the update, row lookup included,
+                // is marshalled with Invoke. The row lookup returns null when the recipient is
+                // filtered out, and ColorItem then does nothing.
                 if (this.listView1.InvokeRequired)
-                    this.Invoke(new listViewUpdaterDelegate(this.ColorItem), this.listView1.Items["key" + rcptID.ToString()], respStatus, DateTime.Now);
+                    this.Invoke(new MethodInvoker(() => this.ColorItem(this.listView1.Items["key" + rcptID.ToString()], respStatus, DateTime.Now)));
                 else
                     this.ColorItem(this.listView1.Items["key" + rcptID.ToString()], respStatus, DateTime.Now);
             }
@@ -837,7 +837,7 @@ namespace SMPPClient.Forms
                 ef = new frmNumberEdit(rcpt, this.sl);
             }
             
-            XmlNode Item = smsDoc.DocumentElement.SelectSingleNode(string.Format("Recipients/Item[{0}]",item.Index + 1));
+            XmlNode Item = ((XmlAttributeCollection)item.Tag)["ID"].OwnerElement;
 
             if ((ef.ShowDialog() == System.Windows.Forms.DialogResult.OK) && (!string.IsNullOrEmpty((string)((Dictionary<string, object>)ef.objectData)["number"])))
             {
@@ -1057,7 +1057,7 @@ namespace SMPPClient.Forms
                     this.CreateXmlDoc();
 
             DataSet ds = new DataSet("sms");
-            string tmp = System.IO.Path.GetTempFileName() + ".xml";
+            string tmp = System.IO.Path.GetTempFileName();
             // The DataSet reads the document through a temporary file, which is deleted after the
             // report starts.
             smsDoc.Save(tmp);

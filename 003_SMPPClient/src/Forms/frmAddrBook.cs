@@ -210,7 +210,7 @@ namespace SMPPClient.Forms
               cmiEdit.Enabled=(listView1.SelectedItems.Count==1);
               cmiSelect.Enabled = (listView1.SelectedItems.Count != 0) && (mode==AddressBookMode.Select);
               cmiCreateSms.Enabled = (listView1.SelectedItems.Count != 0) && (mode == AddressBookMode.Edit);
-              if (CommonData.PropertiesProvider != null)
+              if (CommonData.PropertiesProvider != null && ExtMenuItems != null)
                 foreach(itmExtendedMenuStrip item in ExtMenuItems)
                 {
                   item.onOpening(listView1.Items.Count, listView1.SelectedItems);
@@ -231,7 +231,7 @@ namespace SMPPClient.Forms
                       cmiDelete.Enabled = true;
                   }
                   cmiEdit.Enabled = cmiDelete.Enabled;
-                  if (CommonData.PropertiesProvider != null)
+                  if (CommonData.PropertiesProvider != null && ExtMenuItems != null)
                     foreach (itmExtendedMenuStrip item in ExtMenuItems)
                       item.Enabled = false;
                 }
@@ -765,9 +765,10 @@ namespace SMPPClient.Forms
                 ListView draggedListView = (ListView)e.Data.GetData(typeof(ListView));
                 if ((e.Effect == DragDropEffects.Copy) || (e.Effect == DragDropEffects.Move))
                 {
+                    // A drop with the right button copies nothing, so the drag must not move.
                     if (e.KeyState == 2)
                     {
-                        Text = "right";
+                        e.Effect = DragDropEffects.None;
                         return;
                     }
                     //Получаем .NET элемент управления в точке курсора.
