@@ -327,7 +327,6 @@ namespace SMPPClient.Forms
             this.ValidateSMS(null, null);
         }
 
-        private delegate void listViewUpdaterDelegate(ListViewItem oRow, SMSStatus status, DateTime TStamp);
         private delegate void formTextUpdaterDelegate(SMSStatus status);
 
         private void generateText(SMSStatus status)
