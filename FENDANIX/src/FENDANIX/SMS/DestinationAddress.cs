@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using Binary;
 
 namespace FENDANIX.SMS
@@ -27,9 +26,7 @@ namespace FENDANIX.SMS
 		/// <value>One of the <see langword="DestinationAddressType"/> enumerated values</value>
 		public DestinationAddressType DestType 
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
             get { return this._destType; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
             set { this._destType = value; }
 		}
 
@@ -43,9 +40,7 @@ namespace FENDANIX.SMS
 		/// <value></value>
 		public byte Ton 
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return this._ton; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set { this._ton = Convert.ToByte(value); }
 		}
 
@@ -59,9 +54,7 @@ namespace FENDANIX.SMS
 		/// <value></value>
 		public byte Npi
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return this._npi; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set { this._npi = Convert.ToByte(value); }
 		}
 
@@ -75,9 +68,7 @@ namespace FENDANIX.SMS
 		/// </remarks>
 		public string Address 
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return this._address; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set 
 			{
 				string val = value;
@@ -97,7 +88,6 @@ namespace FENDANIX.SMS
 		/// Serialize the DestinationAddress to a ByteBuffer object
 		/// </summary>
 		/// <returns>a ByteBuffer object populated with the serialized data</returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal ByteBuffer ToBuffer()
 		{
 			// Field order must match ReadFrom: dest type, ton, npi, then the address. The ton and
@@ -114,7 +104,6 @@ namespace FENDANIX.SMS
 		/// </summary>
 		/// <param name="buf">a ByteBuffer object containing the packet</param>
 		/// <param name="offset"> zero-index based offset into the buffer for the destination type field </param>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void ReadFrom(ByteBuffer buf, ref int offset)
 		{
 			// this function assumes that the first byte being read at offset is the destination type
@@ -137,7 +126,6 @@ namespace FENDANIX.SMS
 		/// <param name="buf">the buffer object</param>
 		/// <param name="offset">the offset into the buffer</param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static DestinationAddress Read(ByteBuffer buf, ref int offset)
 		{
 			DestinationAddress x = new DestinationAddress();
@@ -157,7 +145,6 @@ namespace FENDANIX.SMS
 		/// <summary>
 		/// Initializes a new DestinationAddress object.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public DestinationAddress()
 		{
 			// A new instance defaults to an SME address; set DestType before using a distribution

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using Binary;
 
@@ -30,14 +29,12 @@ namespace FENDANIX.SMS
 		/// <summary>
 		/// Instantiate a new SubmitMultiResp packet. 
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public SubmitMultiResp()
 		{
 			_unsuccess = new System.Collections.Generic.List<UnsuccessDestinationAddress>();
 			this._tlvs = new TLVCollection();
 		}
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public SubmitMultiResp(CommandStatus status, uint sequence)
 			: this()
 		{
@@ -57,7 +54,6 @@ namespace FENDANIX.SMS
 		/// <param name="buf">the byte buffer</param>
 		/// <param name="offset">the offset of the first byte in the byte buffer representing this packet</param>
 		/// <returns>a SubmitMultiResp object with data from the buffer</returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static SubmitMultiResp FromBuffer(ByteBuffer buf, ref int offset)
 		{
 			SubmitMultiResp x = new SubmitMultiResp();
@@ -80,7 +76,6 @@ namespace FENDANIX.SMS
 		/// </summary>
 		/// <param name="buf">the byte buffer containing the data</param>
 		/// <param name="offset">the offset into the byte buffer to the beginning of this packet</param>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetByBuffer(ByteBuffer buf, ref int offset)
 		{
 			int start = offset;
@@ -121,7 +116,6 @@ namespace FENDANIX.SMS
 		/// Internal method to serialize this packet to a byte buffer object
 		/// </summary>
 		/// <returns>a ByteBuffer object with this object serialized</returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal ByteBuffer ToBuffer()
 		{
 			// The length field is left out here because it depends on the size of everything after
@@ -154,7 +148,6 @@ namespace FENDANIX.SMS
 		}
 		#endregion
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal SubmitMultiResp(Header head,ByteBuffer buf)
 		{
             // This constructor reads only the message id. Failed recipients and TLVs are left
@@ -177,7 +170,6 @@ namespace FENDANIX.SMS
 		/// </summary>
 		public string MessageId
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return this._msgId; }	
 		}
 
@@ -186,7 +178,6 @@ namespace FENDANIX.SMS
 		/// </summary>
 		public TLVCollection Optional
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return this._tlvs; }
 		}
 		
@@ -195,7 +186,6 @@ namespace FENDANIX.SMS
 		/// </summary>
 		/// <param name="submitSmResp">the object we wish to serialize</param>
 		/// <returns>the byte buffer</returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static byte[] Serialize(SubmitMultiResp submitSmResp)
 		{
 			return ((IPacket)submitSmResp).GetBytes();
@@ -206,7 +196,6 @@ namespace FENDANIX.SMS
 		/// </summary>
 		/// <param name="data">the buffer to be turned into the object</param>
 		/// <returns>a reference to the object of this type that was in the buffer</returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static SubmitMultiResp Deserialize(byte[] data)
 		{
 			int offset =0;
@@ -222,7 +211,6 @@ namespace FENDANIX.SMS
 		/// </summary>
 		/// <param name="info">the serialization info object</param>
 		/// <param name="context">the streaming context</param>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected SubmitMultiResp(SerializationInfo info,
 			StreamingContext context)
 		{
@@ -249,7 +237,6 @@ namespace FENDANIX.SMS
 		/// </summary>
 		/// <param name="info">the SerializationInfo object</param>
 		/// <param name="context">the StreamingContext object</param>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void System.Runtime.Serialization.ISerializable.GetObjectData(SerializationInfo info,
 			StreamingContext context)
 		{
@@ -269,7 +256,6 @@ namespace FENDANIX.SMS
 		/// buffer returned by the base class's method.
 		/// </summary>
 		/// <returns>a byte array representing the serialized data for the object to be serialized</returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		byte[] IPacket.GetBytes()
 		{
 			return this.ToBuffer().GetBuffer();

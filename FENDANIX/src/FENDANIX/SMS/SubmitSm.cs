@@ -1,7 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
 using System.Runtime.Serialization;
-using System.Runtime.CompilerServices;
 using Binary;
 using Sequencing;
 
@@ -39,7 +38,6 @@ namespace FENDANIX.SMS
     /// Every new instance takes the next sequence number and starts with UCS2 coding and empty user
     /// data and optional collections.
     /// </summary>
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public SubmitSm()
     {
       this.dataCoding = DataCodings.UCS2;
@@ -49,7 +47,6 @@ namespace FENDANIX.SMS
       this.userData = new UserData();
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public SubmitSm(string ServiceType, byte SrcTon, byte SrcNpi, string SrcAddr, byte DestTon, byte DestNpi, string DestAddr)
       : this()
     {
@@ -64,12 +61,10 @@ namespace FENDANIX.SMS
 
     public string ServiceType
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.serviceType;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         // Null passes the check and is stored as-is, and the limit counts characters, not encoded
@@ -87,12 +82,10 @@ namespace FENDANIX.SMS
 
     public byte SrcTon
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.srcTon;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.srcTon = Convert.ToByte(value: value);
@@ -101,12 +94,10 @@ namespace FENDANIX.SMS
 
     public byte SrcNpi
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.srcNpi;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.srcNpi = Convert.ToByte(value: value);
@@ -115,12 +106,10 @@ namespace FENDANIX.SMS
 
     public string SrcAddr
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.srcAddr;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         string text = value;
@@ -136,12 +125,10 @@ namespace FENDANIX.SMS
 
     public byte DestTon
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.destTon;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.destTon = Convert.ToByte(value: value);
@@ -150,12 +137,10 @@ namespace FENDANIX.SMS
 
     public byte DestNpi
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.destNpi;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.destNpi = Convert.ToByte(value: value);
@@ -164,12 +149,10 @@ namespace FENDANIX.SMS
 
     public string DestAddr
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.destAddr;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         string text = value;
@@ -185,12 +168,10 @@ namespace FENDANIX.SMS
 
     public byte EsmClass
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.esmClass;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.esmClass = Convert.ToByte(value: value);
@@ -199,12 +180,10 @@ namespace FENDANIX.SMS
 
     public byte ProtocolId
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.protocolId;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.protocolId = Convert.ToByte(value: value);
@@ -213,12 +192,10 @@ namespace FENDANIX.SMS
 
     public byte PriorityFlag
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.priorityFlag;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.priorityFlag = Convert.ToByte(value: value);
@@ -230,12 +207,10 @@ namespace FENDANIX.SMS
     /// </summary>
     public string SheduleDeliveryTime
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.scheduleDeliveryTime;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.scheduleDeliveryTime = value;
@@ -244,12 +219,10 @@ namespace FENDANIX.SMS
 
     public string ValidityPeriod
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.validityPeriod;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         // Null or empty is accepted. Anything else must match either a date form or the 14-digit
@@ -265,12 +238,10 @@ namespace FENDANIX.SMS
 
     public byte RegisteredDelivery
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.registeredDelivery;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.registeredDelivery = Convert.ToByte(value: value);
@@ -279,12 +250,10 @@ namespace FENDANIX.SMS
 
     public byte ReplaceIfPresent
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.replaceIfPresent;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.replaceIfPresent = Convert.ToByte(value: value);
@@ -293,12 +262,10 @@ namespace FENDANIX.SMS
 
     public DataCodings DataCoding
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.dataCoding;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.dataCoding = value;
@@ -307,12 +274,10 @@ namespace FENDANIX.SMS
 
     public byte DefaultMsgId
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.defaultMsgId;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.defaultMsgId = Convert.ToByte(value: value);
@@ -321,12 +286,10 @@ namespace FENDANIX.SMS
 
     public TLVCollection Optional
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.optional;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.optional = value;
@@ -335,14 +298,12 @@ namespace FENDANIX.SMS
 
     public string ShortMessage
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         // The bytes are decoded with the DataCoding in effect now, so changing DataCoding after
         // the text is set changes what comes back.
         return SmppClient.GetMessageText(this.userData.ShortMessage, this.DataCoding);
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         byte[] previous = this.userData.ShortMessage;
@@ -361,14 +322,12 @@ namespace FENDANIX.SMS
 
     public byte[] ShortMessageBytes
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.userData.ShortMessage;
       }
       // Raw bytes skip the 254-byte check that the text setter does; BuildPdu's Convert.ToByte
       // throws if the user data exceeds 255 bytes.
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.userData.ShortMessage = value;
@@ -377,12 +336,10 @@ namespace FENDANIX.SMS
 
     public UserData UserDataPdu
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return this.userData;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.userData = value;
@@ -391,14 +348,12 @@ namespace FENDANIX.SMS
 
     public MessageModes MessageMode
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         // Mode is bits 0-1 of esmClass (mask 3), type is bits 2-5 (mask 60) and features are bits
         // 6-7 (mask 192).
         return (MessageModes)((int)this.esmClass & 3);
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.esmClass = (byte)((int)this.esmClass & ~3 | Convert.ToByte(value: value));
@@ -407,12 +362,10 @@ namespace FENDANIX.SMS
 
     public MessageTypes MessageType
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return (MessageTypes)((int)this.esmClass & 60);
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.esmClass = (byte)((int)this.esmClass & ~60 | Convert.ToByte(value: value));
@@ -421,7 +374,6 @@ namespace FENDANIX.SMS
 
     public GSMSpecificFeatures MessageFeature
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return (GSMSpecificFeatures)((int)this.esmClass & 192);
@@ -430,7 +382,6 @@ namespace FENDANIX.SMS
 
     public SMSCDeliveryReceipt SMSCReceipt
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         // Receipt is bits 0-1 of registeredDelivery (mask 3), acknowledgement is bits 2-3 (mask
@@ -438,7 +389,6 @@ namespace FENDANIX.SMS
         // mode and type setters do.
         return (SMSCDeliveryReceipt)((int)this.registeredDelivery & 3);
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.registeredDelivery = (byte)((int)this.registeredDelivery & ~3 | Convert.ToByte(value: value));
@@ -447,12 +397,10 @@ namespace FENDANIX.SMS
 
     public SMEAcknowledgement Acknowledgement
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return (SMEAcknowledgement)((int)this.registeredDelivery & 12);
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.registeredDelivery = (byte)((int)this.registeredDelivery & ~12 | Convert.ToByte(value: value));
@@ -461,19 +409,16 @@ namespace FENDANIX.SMS
 
     public IntermediateNotification Notification
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return (IntermediateNotification)((int)this.registeredDelivery & 16);
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         this.registeredDelivery = (byte)((int)this.registeredDelivery & ~16 | Convert.ToByte(value: value));
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     internal ByteBuffer BuildPdu()
     {
       // When user data carries headers, bit 6 (value 64) is forced on in esmClass. The bit stays
@@ -513,7 +458,6 @@ namespace FENDANIX.SMS
       return result;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     internal static SubmitSm TryParse(ByteBuffer d, ref int o)
     {
       SubmitSm submit = new SubmitSm();
@@ -529,20 +473,17 @@ namespace FENDANIX.SMS
       return submit;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     byte[] IPacket.GetBytes()
     {
       ByteBuffer pdu = this.BuildPdu();
       return pdu.GetBuffer();
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static byte[] Serialize(SubmitSm submit)
     {
       return ((IPacket)submit).GetBytes();
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static SubmitSm Deserialize(byte[] data)
     {
       ByteBuffer buffer = new ByteBuffer(data);
@@ -560,7 +501,6 @@ namespace FENDANIX.SMS
       return submit;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void Parse(ByteBuffer d, ref int o)
     {
       // Optional entries are read until the bytes consumed since start reach the total length read
@@ -605,7 +545,6 @@ namespace FENDANIX.SMS
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected SubmitSm(SerializationInfo info, StreamingContext context)
     {
       // This constructor does not chain to the default one, so the coding, the optional
@@ -624,7 +563,6 @@ namespace FENDANIX.SMS
       this.Parse(buffer, ref offset);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     void ISerializable.GetObjectData(SerializationInfo info, StreamingContext context)
     {
       if (info != null)

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using Binary;
 
 namespace FENDANIX.SMS
@@ -24,9 +23,7 @@ namespace FENDANIX.SMS
 		/// <value>The Type Of Number value</value>
 		public byte Ton 
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return this._ton; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set { this._ton = Convert.ToByte(value); }
 		}
 
@@ -36,9 +33,7 @@ namespace FENDANIX.SMS
 		/// <value>The Numbering Plan Indicator value</value>
 		public byte Npi
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return this._npi; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set { this._npi = Convert.ToByte(value); }
 		}
 
@@ -50,9 +45,7 @@ namespace FENDANIX.SMS
 		/// </remarks>
 		public string Address 
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return this._address; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set 
 			{
 				string val = value;
@@ -73,9 +66,7 @@ namespace FENDANIX.SMS
 		/// </summary>
 		public CommandStatus ErrorStatus
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return this._errorCode; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set { _errorCode = value; }
 		}
 
@@ -83,7 +74,6 @@ namespace FENDANIX.SMS
 		/// Serialize the UnsuccessDestinationAddress to a ByteBuffer object
 		/// </summary>
 		/// <returns>a ByteBuffer object populated with the serialized data</returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal ByteBuffer ToBuffer()
 		{
 			// Field order here must match ReadFrom: ton, npi, address, then a 4-byte big-endian
@@ -102,7 +92,6 @@ namespace FENDANIX.SMS
 		/// </summary>
 		/// <param name="buf">a ByteBuffer object containing the packet</param>
 		/// <param name="offset"> zero-index based offset into the buffer for the ton field </param>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void ReadFrom(ByteBuffer buf, ref int offset)
 		{
 			// this function assumes that the first byte being read at offset is ton
@@ -122,7 +111,6 @@ namespace FENDANIX.SMS
 		/// <param name="buf">the buffer object</param>
 		/// <param name="offset">the offset into the buffer</param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static UnsuccessDestinationAddress Read(ByteBuffer buf, ref int offset)
 		{
 			UnsuccessDestinationAddress x = new UnsuccessDestinationAddress();
@@ -141,7 +129,6 @@ namespace FENDANIX.SMS
 			return x;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public UnsuccessDestinationAddress()
 		{
 		}

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Runtime.CompilerServices;
 
 using Binary;
 
@@ -12,7 +11,6 @@ namespace FENDANIX.SMS
         /// A zero header length yields an empty collection. Elements keep their wire order, and
         /// repeated identifiers are all kept.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static implicit operator UserDataHeaderCollection(byte[] bytes)
         {
             if (bytes == null)
@@ -58,7 +56,6 @@ namespace FENDANIX.SMS
             return (collection);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal ByteBuffer Encode()
         {
             var bytes_enumerator = new ByteBuffer();
@@ -81,7 +78,6 @@ namespace FENDANIX.SMS
             return (bytes_enumerator);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int Add(InformationElementIdentifiers iei, byte[] data)
         {
             // The data is written whole, so its length must fit in one byte. Convert.ToByte throws
@@ -92,7 +88,6 @@ namespace FENDANIX.SMS
 
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int AddConcatenatedShortMessages8bit(byte msg_ref, byte total, byte seq_num)
         {
             // The element data is always three bytes in this order: reference, total parts, then
@@ -109,7 +104,6 @@ namespace FENDANIX.SMS
             return (this.Add(hdr));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public UserDataHeaderCollection()
             : base()
         {
@@ -118,7 +112,6 @@ namespace FENDANIX.SMS
 
         public UserDataHeader this[InformationElementIdentifiers iei]
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // Returns the first header with that identifier in list order, or null when none
@@ -135,67 +128,56 @@ namespace FENDANIX.SMS
 
         public UserDataHeader this[int index]
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return ((UserDataHeader)this.List[index]);
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.List[index] = value;
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int Add(UserDataHeader value)
         {
             return (this.List.Add(value));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int IndexOf(UserDataHeader value)
         {
             return (this.List.IndexOf(value));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Insert(int index, UserDataHeader value)
         {
             this.List.Insert(index, value);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Remove(UserDataHeader value)
         {
             this.List.Remove(value);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Contains(UserDataHeader value)
         {
             return (this.List.Contains(value));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnInsert(int index, object value)
         {
 
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnRemove(int index, object value)
         {
 
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnSet(int index, object oldValue, object newValue)
         {
 
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnValidate(object value)
         {
             // Only the exact UserDataHeader type is accepted, so subclasses are rejected.
