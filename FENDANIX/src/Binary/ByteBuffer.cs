@@ -72,27 +72,27 @@ namespace Binary
 			return new ByteBuffer(value);
 		}
 		/// <summary>
-		/// Reads four bytes at value as a big-endian number and advances value by 4. It throws if
+		/// Reads four bytes at offset as a big-endian number and advances offset by 4. It throws if
 		/// fewer than four bytes remain.
 		/// </summary>
-		internal uint ReadUInt32BigEndian(ref int value)
+		internal uint ReadUInt32BigEndian(ref int offset)
 		{
 			byte[] array = new byte[4];
 			if (BitConverter.IsLittleEndian)
 			{
-				array[0] = this.buffer[3 + value];
-				array[1] = this.buffer[2 + value];
-				array[2] = this.buffer[1 + value];
-				array[3] = this.buffer[value];
+				array[0] = this.buffer[3 + offset];
+				array[1] = this.buffer[2 + offset];
+				array[2] = this.buffer[1 + offset];
+				array[3] = this.buffer[offset];
 			}
 			else
 			{
-				array[0] = this.buffer[value];
-				array[1] = this.buffer[1 + value];
-				array[2] = this.buffer[2 + value];
-				array[3] = this.buffer[3 + value];
+				array[0] = this.buffer[offset];
+				array[1] = this.buffer[1 + offset];
+				array[2] = this.buffer[2 + offset];
+				array[3] = this.buffer[3 + offset];
 			}
-			value += 4;
+			offset += 4;
 			return BitConverter.ToUInt32(array, 0);
 		}
 		internal static ByteBuffer FromUInt16BigEndian(ushort number)
@@ -109,20 +109,20 @@ namespace Binary
 		/// <summary>
 		/// Big-endian like ReadUInt32BigEndian, so the bytes 01 02 give 258.
 		/// </summary>
-		internal ushort ReadUInt16(ref int value)
+		internal ushort ReadUInt16(ref int offset)
 		{
 			byte[] array = new byte[2];
 			if (BitConverter.IsLittleEndian)
 			{
-				array[1] = this.buffer[value];
-				array[0] = this.buffer[1 + value];
+				array[1] = this.buffer[offset];
+				array[0] = this.buffer[1 + offset];
 			}
 			else
 			{
-				array[0] = this.buffer[value];
-				array[1] = this.buffer[1 + value];
+				array[0] = this.buffer[offset];
+				array[1] = this.buffer[1 + offset];
 			}
-			value += 2;
+			offset += 2;
 			return BitConverter.ToUInt16(array, 0);
 		}
 		internal static ushort ReadUInt16FromArray(byte[] value, int offset)
@@ -142,11 +142,7 @@ namespace Binary
 		}
 		internal static ByteBuffer FromByte(byte number)
 		{
-			byte[] value;
-			byte[] array = new byte[1];
-			array[0] = number;
-			value = array;
-			return new ByteBuffer(value);
+			return new ByteBuffer(new byte[] { number });
 		}
 		internal static ByteBuffer FromBytes(byte[] bytes)
 		{
@@ -156,19 +152,19 @@ namespace Binary
 		{
 			return new ByteBuffer(bytes, count);
 		}
-		internal byte ReadByte(ref int value)
+		internal byte ReadByte(ref int offset)
 		{
-			byte result = this.buffer[value];
-			value++;
+			byte result = this.buffer[offset];
+			offset++;
 			return result;
 		}
-		internal byte[] ReadBytes(ref int value, ushort count)
+		internal byte[] ReadBytes(ref int offset, ushort count)
 		{
 			byte[] array = new byte[count];
 			for (int i = 0; i < count; i++)
 			{
-				array[i] = this.buffer[value];
-				value++;
+				array[i] = this.buffer[offset];
+				offset++;
 			}
 			return array;
 		}
@@ -184,38 +180,37 @@ namespace Binary
 			return new ByteBuffer(value);
 		}
 		/// <summary>
-		/// Reads up to the next zero byte and moves value past it. An empty string still consumes
+		/// Reads up to the next zero byte and moves offset past it. An empty string still consumes
 		/// its terminator. If no zero appears before the end, the index exception is caught and ""
 		/// is returned.
 		/// </summary>
-		internal string ReadCString(ref int value)
+		internal string ReadCString(ref int offset)
 		{
-			int num = value;
+			int end = offset;
 			try
 			{
-				while (this.buffer[num] != 0)
+				while (this.buffer[end] != 0)
 				{
-					num++;
+					end++;
 				}
-				if (num > value)
+				if (end > offset)
 				{
-					string @string = Encoding.ASCII.GetString(this.buffer, value, num - value);
-					value = num + 1;
-					return @string;
+					string text = Encoding.ASCII.GetString(this.buffer, offset, end - offset);
+					offset = end + 1;
+					return text;
 				}
-				value++;
+				offset++;
 				return "";
 			}
 			catch (Exception)
 			{
-				value = num + 1;
+				offset = end + 1;
 				return "";
 			}
 		}
-		internal TLV ReadTlv(ref int value)
+		internal TLV ReadTlv(ref int offset)
 		{
-			TLV info = new TLV(this, ref value);
-			return info;
+			return new TLV(this, ref offset);
 		}
 		/// <summary>
 		/// The result is exactly maxLength bytes, zero padded. For example, "AB" with 5 gives 41 42
@@ -248,33 +243,30 @@ namespace Binary
 			return new ByteBuffer(value);
 		}
 		/// <summary>
-		/// value is the byte count and dataCoding picks the encoding: 8 is UCS-2 big-endian, 4 is
+		/// count is the byte count and dataCoding picks the encoding: 8 is UCS-2 big-endian, 4 is
 		/// code page 1251, anything else is ASCII. On a read failure offset moves by only one byte.
 		/// </summary>
-		internal string ReadString(int value, byte dataCoding, ref int offset)
+		internal string ReadString(int count, byte dataCoding, ref int offset)
 		{
 			try
 			{
-				if (value > 0)
+				if (count > 0)
 				{
-					string empty = string.Empty;
+					string text = string.Empty;
 					switch (dataCoding)
 					{
-					case 8:
-						empty = Encoding.BigEndianUnicode.GetString(this.buffer, offset, value);
+					case (byte)DataCodings.UCS2:
+						text = Encoding.BigEndianUnicode.GetString(this.buffer, offset, count);
 						break;
-					case 4:
-					{
-						Encoding encoding = Encoding.GetEncoding(1251);
-						empty = encoding.GetString(this.buffer, offset, value);
+					case (byte)DataCodings.Octets8bit:
+						text = Encoding.GetEncoding(1251).GetString(this.buffer, offset, count);
 						break;
-					}
 					default:
-						empty = Encoding.ASCII.GetString(this.buffer, offset, value);
+						text = Encoding.ASCII.GetString(this.buffer, offset, count);
 						break;
 					}
-					offset += value;
-					return empty;
+					offset += count;
+					return text;
 				}
 				return "";
 			}
@@ -306,31 +298,31 @@ namespace Binary
 		/// </summary>
 		internal static byte[] Pack7Bit(byte[] value, int count)
 		{
-			// b holds the bits of the last character that did not fit the byte before; num
-			// counts them.
-			byte b = 0;
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
-			byte[] array = new byte[(count * 7 + 7) / 8];
-			while (num2 < count)
+			// carry holds the bits of the last character that did not fit the byte before;
+			// carryBits counts them.
+			byte carry = 0;
+			int carryBits = 0;
+			int read = 0;
+			int written = 0;
+			byte[] packed = new byte[(count * 7 + 7) / 8];
+			while (read < count)
 			{
-				int c = value[num2++] & 0x7F;
-				if (num == 0)
+				int c = value[read++] & 0x7F;
+				if (carryBits == 0)
 				{
-					b = (byte)c;
-					num = 7;
+					carry = (byte)c;
+					carryBits = 7;
 					continue;
 				}
-				array[num3++] = (byte)((c << num) | b);
-				b = (byte)(c >> 8 - num);
-				num--;
+				packed[written++] = (byte)((c << carryBits) | carry);
+				carry = (byte)(c >> 8 - carryBits);
+				carryBits--;
 			}
-			if (num > 0)
+			if (carryBits > 0)
 			{
-				array[num3] = b;
+				packed[written] = carry;
 			}
-			return array;
+			return packed;
 		}
 		/// <summary>
 		/// Unpacks 7-bit packed text into value.Length*8/7 characters, so 7 bytes give 8
@@ -338,35 +330,33 @@ namespace Binary
 		/// </summary>
 		internal static string Unpack7BitToString(byte[] value)
 		{
-			int num = 0;
-			int num2 = 0;
-			byte b = 7;
-			byte b2 = 0;
-			int num3 = 0;
+			int written = 0;
+			int read = 0;
+			byte shift = 7;
+			byte carry = 0;
 			try
 			{
-				byte[] array = new byte[value.Length * 8 / 7];
-				array[num++] = (byte)(value[num3 + num2] >> 1);
-				num2++;
-				while (num2 < value.Length)
+				byte[] chars = new byte[value.Length * 8 / 7];
+				chars[written++] = (byte)(value[read] >> 1);
+				read++;
+				while (read < value.Length)
 				{
-					int num4 = (1 << b) - 1;
-					int num5 = 0xFF ^ num4;
-					byte b3 = (byte)(value[num3 + num2] & num4);
-					b3 = (byte)((b3 << 7 - b) | b2);
-					b2 = (byte)(value[num3 + num2++] & num5);
-					b2 = (byte)(b2 >> b);
-					b = (byte)(b - 1);
-					array[num++] = b3;
-					if (b == 0)
+					int lowMask = (1 << shift) - 1;
+					int highMask = 0xFF ^ lowMask;
+					byte septet = (byte)(value[read] & lowMask);
+					septet = (byte)((septet << 7 - shift) | carry);
+					carry = (byte)(value[read++] & highMask);
+					carry = (byte)(carry >> shift);
+					shift = (byte)(shift - 1);
+					chars[written++] = septet;
+					if (shift == 0)
 					{
-						array[num++] = b2;
-						b = 7;
-						b2 = 0;
+						chars[written++] = carry;
+						shift = 7;
+						carry = 0;
 					}
 				}
-				num3 += num2;
-				return Encoding.ASCII.GetString(array);
+				return Encoding.ASCII.GetString(chars);
 			}
 			catch
 			{
@@ -374,43 +364,43 @@ namespace Binary
 			}
 		}
 		/// <summary>
-		/// Same unpacking over value bytes at offset. offset advances by value only on success; on
+		/// Same unpacking over count bytes at offset. offset advances by count only on success; on
 		/// failure "" is returned and offset is unchanged.
 		/// </summary>
-		internal string Unpack7Bit(int value, ref int offset)
+		internal string Unpack7Bit(int count, ref int offset)
 		{
-			int num = 0;
-			int num2 = 0;
-			byte b = 7;
-			byte b2 = 0;
+			int written = 0;
+			int read = 0;
+			byte shift = 7;
+			byte carry = 0;
 			// A count below 1 yields "" without touching offset.
-			if (value < 1)
+			if (count < 1)
 			{
 				return "";
 			}
 			try
 			{
-				byte[] array = new byte[value * 8 / 7];
-				array[num++] = (byte)(this.buffer[offset + num2++] >> 1);
-				while (num2 < value)
+				byte[] chars = new byte[count * 8 / 7];
+				chars[written++] = (byte)(this.buffer[offset + read++] >> 1);
+				while (read < count)
 				{
-					int num3 = (1 << b) - 1;
-					int num4 = 0xFF ^ num3;
-					byte b3 = (byte)(this.buffer[offset + num2] & num3);
-					b3 = (byte)((b3 << 7 - b) | b2);
-					b2 = (byte)(this.buffer[offset + num2++] & num4);
-					b2 = (byte)(b2 >> b);
-					b = (byte)(b - 1);
-					array[num++] = b3;
-					if (b == 0)
+					int lowMask = (1 << shift) - 1;
+					int highMask = 0xFF ^ lowMask;
+					byte septet = (byte)(this.buffer[offset + read] & lowMask);
+					septet = (byte)((septet << 7 - shift) | carry);
+					carry = (byte)(this.buffer[offset + read++] & highMask);
+					carry = (byte)(carry >> shift);
+					shift = (byte)(shift - 1);
+					chars[written++] = septet;
+					if (shift == 0)
 					{
-						array[num++] = b2;
-						b = 7;
-						b2 = 0;
+						chars[written++] = carry;
+						shift = 7;
+						carry = 0;
 					}
 				}
-				offset += num2;
-				return Encoding.ASCII.GetString(array);
+				offset += read;
+				return Encoding.ASCII.GetString(chars);
 			}
 			catch
 			{

@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 namespace Sequencing
 {
 	/// <summary>
@@ -17,59 +16,37 @@ namespace Sequencing
 		}
 		public static uint NextUInt()
 		{
-			object obj;
-			Monitor.Enter(obj = SequenceCounter.syncRoot);
-			uint increment;
-			uint next;
-			try
+			lock (SequenceCounter.syncRoot)
 			{
 				// Zero means "not started yet", so the first call starts from a random point
 				// instead of 1.
 				if (uintSequence == 0u)
 				{
-					SequenceCounter.uintSequence = Convert.ToUInt32(SequenceCounter.random.Next(0, Convert.ToInt32(int.MaxValue)));
+					SequenceCounter.uintSequence = Convert.ToUInt32(SequenceCounter.random.Next(0, int.MaxValue));
 				}
 				// Wraps so results stay in 1..2147483647; the call after 2147483647 returns 1.
-				if (SequenceCounter.uintSequence == 2147483647u)
+				if (SequenceCounter.uintSequence == int.MaxValue)
 				{
 					SequenceCounter.uintSequence = 0u;
 				}
-				increment = 1u;
-				SequenceCounter.uintSequence += increment;
-				next = SequenceCounter.uintSequence;
+				return ++SequenceCounter.uintSequence;
 			}
-			finally
-			{
-				Monitor.Exit(obj);
-			}
-			return next;
 		}
 		public static byte NextByte()
 		{
-			object obj;
-			Monitor.Enter(obj = SequenceCounter.syncRoot);
-			byte increment;
-			byte next;
-			try
+			lock (SequenceCounter.syncRoot)
 			{
 				if (byteSequence == 0)
 				{
-					SequenceCounter.byteSequence = Convert.ToByte(SequenceCounter.random.Next(0, Convert.ToInt32(255)));
+					SequenceCounter.byteSequence = Convert.ToByte(SequenceCounter.random.Next(0, byte.MaxValue));
 				}
 				// The byte counter wraps after 255 back to 1, so 0 is never handed out.
-				if (SequenceCounter.byteSequence == 255)
+				if (SequenceCounter.byteSequence == byte.MaxValue)
 				{
 					SequenceCounter.byteSequence = 0;
 				}
-				increment = 1;
-				SequenceCounter.byteSequence += increment;
-				next = SequenceCounter.byteSequence;
+				return ++SequenceCounter.byteSequence;
 			}
-			finally
-			{
-				Monitor.Exit(obj);
-			}
-			return next;
 		}
 		static SequenceCounter()
 		{
