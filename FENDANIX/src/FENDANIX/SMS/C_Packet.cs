@@ -166,12 +166,11 @@ namespace FENDANIX.SMS
    get { return this.systemId ; }
    set
    {
-    String t = (String)value;
     // The limit counts characters. Unlike SystemType and AddressRange, a null value is not
     // accepted here because Length is read without a null check.
-    if ( t.Length > 15 )
+    if ( value.Length > 15 )
     	throw  new ArgumentOutOfRangeException("SystemId" , "SystemId cannot be greater than 15 bytes" );
-    this.systemId = t;
+    this.systemId = value;
    }
   }
 
@@ -181,11 +180,10 @@ namespace FENDANIX.SMS
    get { return this.password ; }
    set
    {
-    String t = (String)value;
     // Same rule as SystemId: at most 8 characters, and null is not accepted.
-    if ( t.Length > 8 )
+    if ( value.Length > 8 )
     	throw  new ArgumentOutOfRangeException("Password" , "Password cannot be greater than 8 bytes");
-    this.password = t;
+    this.password = value;
    }
   }
 
@@ -194,11 +192,10 @@ namespace FENDANIX.SMS
    get { return this.systemType ; }
    set
    {
-    String t = (String)value;
     // Null is allowed here; only a non-null value is length-checked.
-    if ( (t != null) && (t.Length > 12) )
+    if ( (value != null) && (value.Length > 12) )
     	throw  new ArgumentOutOfRangeException("SystemType" , "SystemType cannot be greater than 12 bytes" );
-    this.systemType = t;
+    this.systemType = value;
    }
   }
 
@@ -207,7 +204,7 @@ namespace FENDANIX.SMS
    get { return this.addrTon ; }
    set
    {
-    this.addrTon = (byte)value;
+    this.addrTon = value;
    }
   }
 
@@ -216,7 +213,7 @@ namespace FENDANIX.SMS
    get { return this.addrNpi ; }
    set
    {
-    this.addrNpi =  (byte)value;
+    this.addrNpi = value;
    }
   }
 
@@ -225,10 +222,9 @@ namespace FENDANIX.SMS
    get { return this.addressRange ; }
    set
    {
-    String t = (String)value;
-    if ( (t != null) && (t.Length > 40) )
+    if ( (value != null) && (value.Length > 40) )
     	throw new ArgumentOutOfRangeException("AddressRange" , "AddressRange cannot be greater than 40 bytes" );
-    this.addressRange = t;
+    this.addressRange = value;
    }
   }
   
@@ -499,13 +495,13 @@ namespace FENDANIX.SMS
   public byte SrcTon
   {
    get {return this.srcTon;}
-   set{ this.srcTon = System.Convert.ToByte(value); }
+   set{ this.srcTon = value; }
   }
 
   public byte SrcNpi
   {
    get {return this.srcNpi;}
-   set{ this.srcNpi = System.Convert.ToByte(value); }
+   set{ this.srcNpi = value; }
   }
 
   public string SrcAddr

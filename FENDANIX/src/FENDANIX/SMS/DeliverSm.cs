@@ -187,7 +187,7 @@ namespace FENDANIX.SMS
 				this.esm_class |= Convert.ToByte(GSMSpecificFeatures.UDHI);
 			ByteBuffer buf = ByteBuffer.FromUInt32BigEndian((uint)this.command)
 				+ ByteBuffer.FromUInt32BigEndian((uint)this.status)
-				+ ByteBuffer.FromUInt32BigEndian((uint)this.sequence)
+				+ ByteBuffer.FromUInt32BigEndian(this.sequence)
 				+ ByteBuffer.FromAsciiString(this.service_type)
 				+ ByteBuffer.FromByte(this.source_addr_ton)
 				+ ByteBuffer.FromByte(this.source_addr_npi)
@@ -212,14 +212,14 @@ namespace FENDANIX.SMS
 			buf += udpBuf;
 			if (optional.Count > 0)
 			{
-				ByteBuffer buf2 = new ByteBuffer();
+				ByteBuffer optionalBuf = new ByteBuffer();
 				foreach (TLV tlv in optional)
 				{
 					// Zero-length TLVs are skipped on output.
 					if (tlv.Length > 0)
-						buf2 += tlv.Encode();
+						optionalBuf += tlv.Encode();
 				}
-				buf += buf2;
+				buf += optionalBuf;
 			}
 			// The length word counts itself as well, so 4 is added; for example, a 40-byte body is
 			// written with a length of 44.
@@ -233,13 +233,12 @@ namespace FENDANIX.SMS
 			get { return service_type; }
 			set
 			{
-				string val = value;
 				// Writing a value longer than 5 characters throws an exception, and a null value
 				// throws when its Length is read.
 				int max = 5;
-				if (val.Length > max) throw new ArgumentOutOfRangeException("service_type", "ServiceType is limited to "
+				if (value.Length > max) throw new ArgumentOutOfRangeException("service_type", "ServiceType is limited to "
 					+ max + " characters.");
-				service_type = val;
+				service_type = value;
 			}
 		}
 
@@ -357,9 +356,7 @@ namespace FENDANIX.SMS
 		public static DeliverSm Deserialize(byte[] data)
 		{
 			int j = 0;
-			ByteBuffer d = new ByteBuffer(data);
-			DeliverSm ds = ParseOrNull(d, ref j);
-			return ds;
+			return ParseOrNull(new ByteBuffer(data), ref j);
 		}
 
 		#region ISerializable Members
@@ -457,22 +454,22 @@ namespace FENDANIX.SMS
 		{
 			ByteBuffer buf = ByteBuffer.FromUInt32BigEndian((uint)this.command)
 				+ ByteBuffer.FromUInt32BigEndian((uint)this.status)
-				+ ByteBuffer.FromUInt32BigEndian((uint)this.sequence)
+				+ ByteBuffer.FromUInt32BigEndian(this.sequence)
 				+ ByteBuffer.FromByte(this.message_id);
 			if (optional.Count > 0)
 			{
-				ByteBuffer buf2 = new ByteBuffer();
+				ByteBuffer optionalBuf = new ByteBuffer();
 				foreach (TLV tlv in optional)
 				{
 					// Unlike the request encoder, this writes every TLV, including those with zero
 					// length.
-					buf2 += tlv.Encode();
+					optionalBuf += tlv.Encode();
 				}
-				buf += buf2;
+				buf += optionalBuf;
 			}
 			// The 4 added here counts the length word itself.
 			length = Convert.ToUInt32(buf.GetLength());
-			length += Convert.ToUInt32(4);
+			length += 4;
 			buf = ByteBuffer.FromUInt32BigEndian(length) + buf;
 			return buf;
 		}
@@ -489,9 +486,7 @@ namespace FENDANIX.SMS
 		public static DeliverSmResp Deserialize(byte[] data)
 		{
 			int j = 0;
-			ByteBuffer d = new ByteBuffer(data);
-			DeliverSmResp ds = ParseOrNull(d, ref j);
-			return ds;
+			return ParseOrNull(new ByteBuffer(data), ref j);
 		}
 		#region ISerializable Members
 		protected DeliverSmResp(SerializationInfo info, StreamingContext context)

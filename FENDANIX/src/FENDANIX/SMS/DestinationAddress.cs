@@ -41,7 +41,7 @@ namespace FENDANIX.SMS
 		public byte Ton 
 		{
 			get { return this._ton; }
-			set { this._ton = Convert.ToByte(value); }
+			set { this._ton = value; }
 		}
 
 		/// <summary>
@@ -55,7 +55,7 @@ namespace FENDANIX.SMS
 		public byte Npi
 		{
 			get { return this._npi; }
-			set { this._npi = Convert.ToByte(value); }
+			set { this._npi = value; }
 		}
 
 		/// <summary>
@@ -71,16 +71,15 @@ namespace FENDANIX.SMS
 			get { return this._address; }
 			set 
 			{
-				string val = value;
 				int maxlen = 20;
 				// A null value throws NullReferenceException here rather than an argument
 				// exception. The 20-character limit applies to list names as well as SME
 				// addresses.
-				if (val.Length > maxlen)
+				if (value.Length > maxlen)
 				{
 					throw new ArgumentOutOfRangeException("Address", "Address must be max " + maxlen + " characters");
 				}
-				this._address = val;
+				this._address = value;
 			}
 		}
 		

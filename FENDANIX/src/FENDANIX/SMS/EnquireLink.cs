@@ -34,7 +34,7 @@ namespace FENDANIX.SMS {
 		internal ByteBuffer Encode() {
 			ByteBuffer buf = ByteBuffer.FromUInt32BigEndian((uint)this.command)
 				+ ByteBuffer.FromUInt32BigEndian((uint)this.status)
-				+ ByteBuffer.FromUInt32BigEndian((uint)this.sequence);
+				+ ByteBuffer.FromUInt32BigEndian(this.sequence);
 			// The encoded body is 12 bytes, so the length word, counting itself, becomes 16.
 			length = Convert.ToUInt32(buf.GetLength()) + 4;
 			buf = ByteBuffer.FromUInt32BigEndian(length) + buf;

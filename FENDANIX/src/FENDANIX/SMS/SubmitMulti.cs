@@ -80,13 +80,13 @@ namespace FENDANIX.SMS
         public byte SrcTon
         {
             get { return srcTon; }
-            set { srcTon = Convert.ToByte(value); }
+            set { srcTon = value; }
         }
 
         public byte SrcNpi
         {
             get { return srcNpi; }
-            set { srcNpi = Convert.ToByte(value); }
+            set { srcNpi = value; }
         }
 
         public string SrcAddr
@@ -112,19 +112,19 @@ namespace FENDANIX.SMS
         public byte EsmClass
         {
             get { return esmClass; }
-            set { esmClass = Convert.ToByte(value); }
+            set { esmClass = value; }
         }
 
         public byte ProtocolId
         {
             get { return protocolId; }
-            set { protocolId = Convert.ToByte(value); }
+            set { protocolId = value; }
         }
 
         public byte PriorityFlag
         {
             get { return priorityFlag; }
-            set { priorityFlag = Convert.ToByte(value); }
+            set { priorityFlag = value; }
         }
 
         public string SheduleDeliveryTime
@@ -151,13 +151,13 @@ namespace FENDANIX.SMS
         public byte RegisteredDelivery
         {
             get { return registeredDelivery; }
-            set { registeredDelivery = Convert.ToByte(value); }
+            set { registeredDelivery = value; }
         }
 
         public byte ReplaceIfPresent
         {
             get { return replaceIfPresent; }
-            set { replaceIfPresent = Convert.ToByte(value); }
+            set { replaceIfPresent = value; }
         }
 
         public DataCodings DataCoding
@@ -169,7 +169,7 @@ namespace FENDANIX.SMS
         public byte DefaultMsgId
         {
             get { return defaultMsgId; }
-            set { defaultMsgId = Convert.ToByte(value); }
+            set { defaultMsgId = value; }
         }
 
         public TLVCollection Optional
@@ -262,11 +262,11 @@ namespace FENDANIX.SMS
 
         internal ByteBuffer ToPduBuffer()
         {
-            // Setting bit 0x40 of esm_class flags that the message body begins with a user data
-            // header. It must happen before esmClass is written below, or the flag would miss this
-            // packet.
+            // Setting the UDHI bit of esm_class flags that the message body begins with a user
+            // data header. It must happen before esmClass is written below, or the flag would miss
+            // this packet.
             if (userData.Headers.Count > 0)
-                esmClass |= 0x40;
+                esmClass |= (byte)GSMSpecificFeatures.UDHI;
 
             // Header fields are written big-endian. Strings are written as ASCII, and srcAddr goes
             // straight into the packet with no length check at this point.
@@ -300,40 +300,36 @@ namespace FENDANIX.SMS
                 ByteBuffer.FromByte(replaceIfPresent) +
                 ByteBuffer.FromByte(Convert.ToByte(dataCoding)) +
                 ByteBuffer.FromByte(defaultMsgId);
+            ByteBuffer userDataBytes = userData.ToBuffer();
+            // The length byte covers the user data headers plus the text, as returned by
+            // ToBuffer. Convert.ToByte throws if that exceeds 255. The ShortMessage setter
+            // already rejects more than 254 bytes.
+            lengthOfShortMessage = Convert.ToByte(userDataBytes.GetLength());
+            data += ByteBuffer.FromByte(lengthOfShortMessage);
+            data += userDataBytes;
+            ByteBuffer opt = null;
+            if (optional.Count > 0)
             {
-                var byteArrayList = userData.ToBuffer();
-                // The length byte covers the user data headers plus the text, as returned by
-                // ByteList. Convert.ToByte throws if that exceeds 255. The ShortMessage setter
-                // already rejects more than 254 bytes.
-                lengthOfShortMessage = Convert.ToByte(byteArrayList.GetLength());
-                data += ByteBuffer.FromByte(lengthOfShortMessage);
-                data += byteArrayList;
+                opt = new ByteBuffer();
+                foreach (TLV tlv in optional)
                 {
-                    ByteBuffer opt = null;
-                    if ((optional.Count > 0))
+                    // TLVs with zero length are skipped and never written to the packet.
+                    if (tlv.Length > 0)
                     {
-                        opt = new ByteBuffer();
-                        foreach (TLV tlv in optional)
-                        {
-                            // TLVs with zero length are skipped and never written to the packet.
-                            if (tlv.Length > 0)
-                            {
-                                opt += tlv.Encode();
-                            }
-                        }
-
-                        data += opt;
+                        opt += tlv.Encode();
                     }
-
-                    // The command length is computed before the length field itself is prepended,
-                    // so 4 is added for that field. For example, a 40-byte body gives a length of
-                    // 44, which counts every byte of the packet including the length word.
-                    length = Convert.ToUInt32(data.GetLength()) + 4;
-                    data = ByteBuffer.FromUInt32BigEndian(length) + data;
-
-                    return data;
                 }
+
+                data += opt;
             }
+
+            // The command length is computed before the length field itself is prepended,
+            // so 4 is added for that field. For example, a 40-byte body gives a length of
+            // 44, which counts every byte of the packet including the length word.
+            length = Convert.ToUInt32(data.GetLength()) + 4;
+            data = ByteBuffer.FromUInt32BigEndian(length) + data;
+
+            return data;
         }
 
         /// <summary>
@@ -430,7 +426,7 @@ namespace FENDANIX.SMS
             this.lengthOfShortMessage = data.ReadByte(ref offset);
             // The message bytes become the user data, with its header where esm_class flags one.
             if (this.lengthOfShortMessage > 0)
-                this.userData = UserData.FromBytes(data.ReadBytes(ref offset, lengthOfShortMessage), (this.esmClass & 0x40) != 0);
+                this.userData = UserData.FromBytes(data.ReadBytes(ref offset, lengthOfShortMessage), (this.esmClass & (byte)GSMSpecificFeatures.UDHI) != 0);
             // Anything left after the short message, up to the declared command length measured
             // from this packet's start, is read as optional TLVs. Measuring from offsetStart lets
             // several packets share one buffer.

@@ -142,7 +142,7 @@ namespace FENDANIX.SMS
 			this.Length=System.Convert.ToUInt32(buf.GetLength());
 			// Adds the 4 bytes of the length field itself. For example, a 12-byte header plus a
 			// 5-byte body gives 17 + 4 = 21.
-			this.Length+=Convert.ToUInt32(4);
+			this.Length+=4;
 			buf = ByteBuffer.FromUInt32BigEndian(this.Length) + buf;		
 			return buf;
 		}
@@ -199,9 +199,7 @@ namespace FENDANIX.SMS
 		public static SubmitMultiResp Deserialize(byte[] data)
 		{
 			int offset =0;
-			ByteBuffer buf = new ByteBuffer(data);
-			SubmitMultiResp t = SubmitMultiResp.FromBuffer(buf, ref offset);
-			return t;
+			return SubmitMultiResp.FromBuffer(new ByteBuffer(data), ref offset);
 		}
 
 		#region SerializableSubmitMultiResp Serialization members

@@ -69,14 +69,13 @@ namespace FENDANIX.SMS
       {
         // Null passes the check and is stored as-is, and the limit counts characters, not encoded
         // bytes.
-        string text = value;
         int maxLength = 5;
-        if (text != null && text.Length > maxLength)
+        if (value != null && value.Length > maxLength)
         {
           throw new ArgumentOutOfRangeException(paramName: "ServiceType", message: "" + maxLength);
         }
 
-        this.serviceType = text;
+        this.serviceType = value;
       }
     }
 
@@ -88,7 +87,7 @@ namespace FENDANIX.SMS
       }
       set
       {
-        this.srcTon = Convert.ToByte(value: value);
+        this.srcTon = value;
       }
     }
 
@@ -100,7 +99,7 @@ namespace FENDANIX.SMS
       }
       set
       {
-        this.srcNpi = Convert.ToByte(value: value);
+        this.srcNpi = value;
       }
     }
 
@@ -112,14 +111,13 @@ namespace FENDANIX.SMS
       }
       set
       {
-        string text = value;
         int maxLength = 20;
-        if (text != null && text.Length > maxLength)
+        if (value != null && value.Length > maxLength)
         {
           throw new ArgumentOutOfRangeException(paramName: "SrcAddr", message: "" + maxLength);
         }
 
-        this.srcAddr = text;
+        this.srcAddr = value;
       }
     }
 
@@ -131,7 +129,7 @@ namespace FENDANIX.SMS
       }
       set
       {
-        this.destTon = Convert.ToByte(value: value);
+        this.destTon = value;
       }
     }
 
@@ -143,7 +141,7 @@ namespace FENDANIX.SMS
       }
       set
       {
-        this.destNpi = Convert.ToByte(value: value);
+        this.destNpi = value;
       }
     }
 
@@ -155,14 +153,13 @@ namespace FENDANIX.SMS
       }
       set
       {
-        string text = value;
         int maxLength = 20;
-        if (text != null && text.Length > maxLength)
+        if (value != null && value.Length > maxLength)
         {
           throw new ArgumentOutOfRangeException(paramName: "DestAddr", message: "" + maxLength);
         }
 
-        this.destAddr = text;
+        this.destAddr = value;
       }
     }
 
@@ -174,7 +171,7 @@ namespace FENDANIX.SMS
       }
       set
       {
-        this.esmClass = Convert.ToByte(value: value);
+        this.esmClass = value;
       }
     }
 
@@ -186,7 +183,7 @@ namespace FENDANIX.SMS
       }
       set
       {
-        this.protocolId = Convert.ToByte(value: value);
+        this.protocolId = value;
       }
     }
 
@@ -198,7 +195,7 @@ namespace FENDANIX.SMS
       }
       set
       {
-        this.priorityFlag = Convert.ToByte(value: value);
+        this.priorityFlag = value;
       }
     }
 
@@ -244,7 +241,7 @@ namespace FENDANIX.SMS
       }
       set
       {
-        this.registeredDelivery = Convert.ToByte(value: value);
+        this.registeredDelivery = value;
       }
     }
 
@@ -256,7 +253,7 @@ namespace FENDANIX.SMS
       }
       set
       {
-        this.replaceIfPresent = Convert.ToByte(value: value);
+        this.replaceIfPresent = value;
       }
     }
 
@@ -280,7 +277,7 @@ namespace FENDANIX.SMS
       }
       set
       {
-        this.defaultMsgId = Convert.ToByte(value: value);
+        this.defaultMsgId = value;
       }
     }
 
@@ -352,11 +349,11 @@ namespace FENDANIX.SMS
       {
         // Mode is bits 0-1 of esmClass (mask 3), type is bits 2-5 (mask 60) and features are bits
         // 6-7 (mask 192).
-        return (MessageModes)((int)this.esmClass & 3);
+        return (MessageModes)(this.esmClass & 3);
       }
       set
       {
-        this.esmClass = (byte)((int)this.esmClass & ~3 | Convert.ToByte(value: value));
+        this.esmClass = (byte)(this.esmClass & ~3 | Convert.ToByte(value));
       }
     }
 
@@ -364,11 +361,11 @@ namespace FENDANIX.SMS
     {
       get
       {
-        return (MessageTypes)((int)this.esmClass & 60);
+        return (MessageTypes)(this.esmClass & 60);
       }
       set
       {
-        this.esmClass = (byte)((int)this.esmClass & ~60 | Convert.ToByte(value: value));
+        this.esmClass = (byte)(this.esmClass & ~60 | Convert.ToByte(value));
       }
     }
 
@@ -376,7 +373,7 @@ namespace FENDANIX.SMS
     {
       get
       {
-        return (GSMSpecificFeatures)((int)this.esmClass & 192);
+        return (GSMSpecificFeatures)(this.esmClass & 192);
       }
     }
 
@@ -387,11 +384,11 @@ namespace FENDANIX.SMS
         // Receipt is bits 0-1 of registeredDelivery (mask 3), acknowledgement is bits 2-3 (mask
         // 12) and notification is bit 4 (mask 16). Each setter replaces its own bits only, as the
         // mode and type setters do.
-        return (SMSCDeliveryReceipt)((int)this.registeredDelivery & 3);
+        return (SMSCDeliveryReceipt)(this.registeredDelivery & 3);
       }
       set
       {
-        this.registeredDelivery = (byte)((int)this.registeredDelivery & ~3 | Convert.ToByte(value: value));
+        this.registeredDelivery = (byte)(this.registeredDelivery & ~3 | Convert.ToByte(value));
       }
     }
 
@@ -399,11 +396,11 @@ namespace FENDANIX.SMS
     {
       get
       {
-        return (SMEAcknowledgement)((int)this.registeredDelivery & 12);
+        return (SMEAcknowledgement)(this.registeredDelivery & 12);
       }
       set
       {
-        this.registeredDelivery = (byte)((int)this.registeredDelivery & ~12 | Convert.ToByte(value: value));
+        this.registeredDelivery = (byte)(this.registeredDelivery & ~12 | Convert.ToByte(value));
       }
     }
 
@@ -411,26 +408,26 @@ namespace FENDANIX.SMS
     {
       get
       {
-        return (IntermediateNotification)((int)this.registeredDelivery & 16);
+        return (IntermediateNotification)(this.registeredDelivery & 16);
       }
       set
       {
-        this.registeredDelivery = (byte)((int)this.registeredDelivery & ~16 | Convert.ToByte(value: value));
+        this.registeredDelivery = (byte)(this.registeredDelivery & ~16 | Convert.ToByte(value));
       }
     }
 
     internal ByteBuffer BuildPdu()
     {
-      // When user data carries headers, bit 6 (value 64) is forced on in esmClass. The bit stays
-      // set on this object afterwards.
+      // When user data carries headers, the UDHI bit is forced on in esmClass. The bit stays set
+      // on this object afterwards.
       if (this.userData.Headers.Count >= 1)
       {
-        this.esmClass = (byte)((int)this.esmClass | 64);
+        this.esmClass |= (byte)GSMSpecificFeatures.UDHI;
       }
 
       // Header order is command id, status, sequence; the leading length word is prepended last,
       // once the body size is known.
-      ByteBuffer pdu = ByteBuffer.FromUInt32BigEndian((uint)this.command) + ByteBuffer.FromUInt32BigEndian((uint)this.status) + ByteBuffer.FromUInt32BigEndian(this.sequence) + ByteBuffer.FromAsciiString(this.ServiceType) + ByteBuffer.FromByte(this.srcTon) + ByteBuffer.FromByte(this.srcNpi) + ByteBuffer.FromAsciiString(this.srcAddr) + ByteBuffer.FromByte(this.destTon) + ByteBuffer.FromByte(this.destNpi) + ByteBuffer.FromAsciiString(this.destAddr) + ByteBuffer.FromByte(this.esmClass) + ByteBuffer.FromByte(this.protocolId) + ByteBuffer.FromByte(this.priorityFlag) + ByteBuffer.FromFixedString(this.scheduleDeliveryTime, 17) + ByteBuffer.FromFixedString(this.validityPeriod, 17) + ByteBuffer.FromByte(this.registeredDelivery) + ByteBuffer.FromByte(this.replaceIfPresent) + ByteBuffer.FromByte(Convert.ToByte((object)this.dataCoding)) + ByteBuffer.FromByte(this.defaultMsgId);
+      ByteBuffer pdu = ByteBuffer.FromUInt32BigEndian((uint)this.command) + ByteBuffer.FromUInt32BigEndian((uint)this.status) + ByteBuffer.FromUInt32BigEndian(this.sequence) + ByteBuffer.FromAsciiString(this.ServiceType) + ByteBuffer.FromByte(this.srcTon) + ByteBuffer.FromByte(this.srcNpi) + ByteBuffer.FromAsciiString(this.srcAddr) + ByteBuffer.FromByte(this.destTon) + ByteBuffer.FromByte(this.destNpi) + ByteBuffer.FromAsciiString(this.destAddr) + ByteBuffer.FromByte(this.esmClass) + ByteBuffer.FromByte(this.protocolId) + ByteBuffer.FromByte(this.priorityFlag) + ByteBuffer.FromFixedString(this.scheduleDeliveryTime, 17) + ByteBuffer.FromFixedString(this.validityPeriod, 17) + ByteBuffer.FromByte(this.registeredDelivery) + ByteBuffer.FromByte(this.replaceIfPresent) + ByteBuffer.FromByte(Convert.ToByte(this.dataCoding)) + ByteBuffer.FromByte(this.defaultMsgId);
       ByteBuffer userDataBytes = this.userData.ToBuffer();
       // The length byte covers the encoded user data including its headers. Convert.ToByte throws
       // above 255.
@@ -454,8 +451,7 @@ namespace FENDANIX.SMS
 
       // The length counts the 4-byte length word itself: a 40-byte body is written as 44.
       this.length = Convert.ToUInt32(pdu.GetLength()) + 4;
-      ByteBuffer result = ByteBuffer.FromUInt32BigEndian(this.length) + pdu;
-      return result;
+      return ByteBuffer.FromUInt32BigEndian(this.length) + pdu;
     }
 
     internal static SubmitSm TryParse(ByteBuffer d, ref int o)
@@ -475,8 +471,7 @@ namespace FENDANIX.SMS
 
     byte[] IPacket.GetBytes()
     {
-      ByteBuffer pdu = this.BuildPdu();
-      return pdu.GetBuffer();
+      return this.BuildPdu().GetBuffer();
     }
 
     public static byte[] Serialize(SubmitSm submit)
@@ -530,10 +525,10 @@ namespace FENDANIX.SMS
       // The message bytes become the user data, with its header where esm_class flags one.
       if (this.smLength > 0)
       {
-        this.userData = UserData.FromBytes(d.ReadBytes(ref o, this.smLength), (this.esmClass & 64) != 0);
+        this.userData = UserData.FromBytes(d.ReadBytes(ref o, this.smLength), (this.esmClass & (byte)GSMSpecificFeatures.UDHI) != 0);
       }
 
-      while (o - start < (long)this.length)
+      while (o - start < this.length)
       {
         // Every constructor creates the collection; this covers one set to null through Optional.
         if (this.optional == null)

@@ -85,7 +85,7 @@ namespace FENDANIX.SMS
 			this.length = Convert.ToUInt32(buf.GetLength());
 			// command_length counts its own 4 bytes. For example, 12 bytes of command, status and
 			// sequence plus a 6-byte ID give 22. This also overwrites the stored length.
-			this.length += Convert.ToUInt32(4);
+			this.length += 4;
 			buf = ByteBuffer.FromUInt32BigEndian(this.length) + buf;
 			return buf;
 		}
@@ -131,9 +131,7 @@ namespace FENDANIX.SMS
 		public static SubmitSmResp Deserialize(byte[] data)
 		{
 			int offset = 0;
-			ByteBuffer buf = new ByteBuffer(data);
-			SubmitSmResp obj = Parse(buf, ref offset);
-			return obj;
+			return Parse(new ByteBuffer(data), ref offset);
 		}
 
 		/// <summary>

@@ -24,7 +24,7 @@ namespace FENDANIX.SMS
 		public byte Ton 
 		{
 			get { return this._ton; }
-			set { this._ton = Convert.ToByte(value); }
+			set { this._ton = value; }
 		}
 
 		/// <summary>
@@ -34,7 +34,7 @@ namespace FENDANIX.SMS
 		public byte Npi
 		{
 			get { return this._npi; }
-			set { this._npi = Convert.ToByte(value); }
+			set { this._npi = value; }
 		}
 
 		/// <summary>
@@ -48,16 +48,15 @@ namespace FENDANIX.SMS
 			get { return this._address; }
 			set 
 			{
-				string val = value;
 				int maxlen = 20;
 				// A null value throws NullReferenceException here rather than an argument
 				// exception. Addresses read off the wire skip this check because ReadFrom writes
 				// the field directly.
-				if (val.Length > maxlen)
+				if (value.Length > maxlen)
 				{
 					throw new ArgumentOutOfRangeException("Address", "Address must be max " + maxlen + " characters");
 				}
-				this._address = val;
+				this._address = value;
 			}
 		}
 		

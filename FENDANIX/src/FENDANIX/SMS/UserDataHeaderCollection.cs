@@ -20,10 +20,10 @@ namespace FENDANIX.SMS
                 throw (new ArgumentException($"{nameof(bytes)} does not contain a header length", nameof(bytes)));
 
             var collection = new UserDataHeaderCollection();
-            var bytes_enumerator = new ByteBuffer(bytes);
+            var buffer = new ByteBuffer(bytes);
 
             int index = 0;
-            var length = bytes_enumerator.ReadByte(ref index);
+            var length = buffer.ReadByte(ref index);
             // The first byte counts the header bytes after itself, so the header ends one byte
             // past that count. For 05 00 03 2A 02 01 the count is 5 and parsing stops before
             // offset 6. Any bytes after that point belong to the message body and are not read.
@@ -40,15 +40,15 @@ namespace FENDANIX.SMS
                 if (length_end - index < 2)
                     throw (new ArgumentException($"{nameof(bytes)} contains a truncated information element", nameof(bytes)));
 
-                var iei = bytes_enumerator.ReadByte(ref index);
-                var iedl = bytes_enumerator.ReadByte(ref index);
+                var iei = buffer.ReadByte(ref index);
+                var iedl = buffer.ReadByte(ref index);
 
                 // The element's data must fit inside the header's declared length, not just inside
                 // the array. Otherwise it could swallow body bytes.
                 if (iedl > length_end - index)
                     throw (new ArgumentException($"{nameof(bytes)} contains an information element that exceeds the header length", nameof(bytes)));
 
-                var ied = bytes_enumerator.ReadBytes(ref index, iedl);
+                var ied = buffer.ReadBytes(ref index, iedl);
 
                 collection.Add(new UserDataHeader(iei, iedl, ied));
             }
@@ -58,24 +58,24 @@ namespace FENDANIX.SMS
 
         internal ByteBuffer Encode()
         {
-            var bytes_enumerator = new ByteBuffer();
+            var buffer = new ByteBuffer();
 
             // An empty collection encodes to zero bytes, with no length byte, so a body without
             // headers is sent unchanged.
             if (this.Count > 0)
             {
-                var hdr_bytes_enumerator = new ByteBuffer();
+                var headerBytes = new ByteBuffer();
 
                 foreach (UserDataHeader hdr in this.List)
-                    hdr_bytes_enumerator += hdr.Encode();
+                    headerBytes += hdr.Encode();
 
                 // The single-byte length prefix means the encoded elements must total at most 255
                 // bytes. Convert.ToByte throws OverflowException beyond that.
-                bytes_enumerator += ByteBuffer.FromByte(Convert.ToByte(hdr_bytes_enumerator.GetLength()));
-                bytes_enumerator += hdr_bytes_enumerator;
+                buffer += ByteBuffer.FromByte(Convert.ToByte(headerBytes.GetLength()));
+                buffer += headerBytes;
             }
 
-            return (bytes_enumerator);
+            return (buffer);
         }
 
         public int Add(InformationElementIdentifiers iei, byte[] data)
@@ -93,13 +93,13 @@ namespace FENDANIX.SMS
             // The element data is always three bytes in this order: reference, total parts, then
             // this part's sequence number. Parts of one long message must share the same
             // reference.
-            ByteBuffer enumerator =
+            ByteBuffer data =
               ByteBuffer.FromByte(msg_ref) +
               ByteBuffer.FromByte(total) +
               ByteBuffer.FromByte(seq_num);
 
             var hdr = new UserDataHeader(InformationElementIdentifiers.ConcatMsg08,
-                Convert.ToByte(enumerator.GetLength()), enumerator.GetBuffer());
+                Convert.ToByte(data.GetLength()), data.GetBuffer());
 
             return (this.Add(hdr));
         }
