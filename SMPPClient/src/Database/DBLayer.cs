@@ -10,12 +10,7 @@ namespace SMPPClient.Database
         string DatabaseFileName;
         OleDbConnection con;
 
-        private OnDatabaseConnect connectHandlers;
-        public event OnDatabaseConnect evOnConnect
-        {
-            add { connectHandlers = (OnDatabaseConnect)Delegate.Combine(connectHandlers, value); }
-            remove { connectHandlers = (OnDatabaseConnect)Delegate.Remove(connectHandlers, value); }
-        }
+        public event OnDatabaseConnect evOnConnect;
         
         /// <summary>
         /// Конструктор класса <br />
@@ -45,8 +40,8 @@ namespace SMPPClient.Database
                 // cannot make Connect fail after the database is already open.
                 try
                 {
-                    if(connectHandlers!=null)
-                        connectHandlers(true);
+                    if(evOnConnect!=null)
+                        evOnConnect(true);
                 }
                 catch (Exception e)
                 {

@@ -651,9 +651,9 @@ namespace SMPPClient.Forms
             rcpt.Add("npi", (byte)1);
 
             frmNumberEdit ef = new frmNumberEdit(rcpt, this.sl);
-            if ((ef.ShowDialog() == System.Windows.Forms.DialogResult.OK) && (!string.IsNullOrEmpty((string)((Dictionary<string, object>)ef.objectData)["number"])))
+            if ((ef.ShowDialog() == System.Windows.Forms.DialogResult.OK) && (!string.IsNullOrEmpty((string)ef.objectData["number"])))
             {
-                this.addRecipient((string)((Dictionary<string, object>)ef.objectData)["number"], (byte)((Dictionary<string, object>)ef.objectData)["ton"], (byte)((Dictionary<string, object>)ef.objectData)["npi"]);
+                this.addRecipient((string)ef.objectData["number"], (byte)ef.objectData["ton"], (byte)ef.objectData["npi"]);
                 this.ValidateSMS(null, null);
             }
         }
@@ -730,9 +730,9 @@ namespace SMPPClient.Forms
                 if (regEx.IsMatch(this.txtText.Text))
                 {
                     DataCodings dataCod = this.sl.ToDataCoding(cmbCoding.SelectedIndex + 1);
-                    // No warning when translit is on or the coding is 8 or 24. Otherwise the user
+                    // No warning when translit is on or the coding is UCS2. Otherwise the user
                     // decides, with Cancel as the default button.
-                    if (!this.chkUseTranslit.Checked && (dataCod != (DataCodings)8) && (dataCod != (DataCodings)24))
+                    if (!this.chkUseTranslit.Checked && (dataCod != DataCodings.UCS2) && (dataCod != DataCodings.UCS2Class0))
                         return MessageBox.Show("В тексте сообщение обнаружены буквы русского алфавита.\nРекомендуется отменить сохранение и установить опцию отправки транслитом,\nлибо выбрать одну из кодировок, поддерживающих Unicode." +
                             "\n\nПродолжить сохранение?", "Предупреждение о проблемах с кодировкой...", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) == System.Windows.Forms.DialogResult.OK;
                 }
@@ -838,24 +838,24 @@ namespace SMPPClient.Forms
             
             XmlNode Item = ((XmlAttributeCollection)item.Tag)["ID"].OwnerElement;
 
-            if ((ef.ShowDialog() == System.Windows.Forms.DialogResult.OK) && (!string.IsNullOrEmpty((string)((Dictionary<string, object>)ef.objectData)["number"])))
+            if ((ef.ShowDialog() == System.Windows.Forms.DialogResult.OK) && (!string.IsNullOrEmpty((string)ef.objectData["number"])))
             {
-                Item.Attributes["Recipient"].Value = (string)((Dictionary<string, object>)ef.objectData)["number"];
-                Item.Attributes["DestTON"].Value = ((byte)((Dictionary<string, object>)ef.objectData)["ton"]).ToString();
-                Item.Attributes["DestNPI"].Value = ((byte)((Dictionary<string, object>)ef.objectData)["npi"]).ToString();
-                item.Text = (string)((Dictionary<string, object>)ef.objectData)["number"];
+                Item.Attributes["Recipient"].Value = (string)ef.objectData["number"];
+                Item.Attributes["DestTON"].Value = ((byte)ef.objectData["ton"]).ToString();
+                Item.Attributes["DestNPI"].Value = ((byte)ef.objectData["npi"]).ToString();
+                item.Text = (string)ef.objectData["number"];
 
                 int RcptID = int.Parse(Item.Attributes["ID"].Value);
                 // Only recipients already stored (non-zero ID) are updated in the database.
                 // Unsaved ones change only in the XML.
                 if (RcptID != 0)
                 {
-                    ((Dictionary<string, object>)ef.objectData)["id"] = RcptID;
-                    this.sl.editRecipientInSms((Dictionary<string, object>)ef.objectData);
+                    ef.objectData["id"] = RcptID;
+                    this.sl.editRecipientInSms(ef.objectData);
                 }
                 // Edits made in the contact editor are also written back to the address book.
                 if (ef.GetType().ToString().ToLower().Contains("frmcontactedit"))
-                    this.sl.SaveContact((Dictionary<string, object>)ef.objectData, this.cmd.Clone());
+                    this.sl.SaveContact(ef.objectData, this.cmd.Clone());
                 // Runs the lookup again because the number may now match a different contact.
                 this.getInfoFromAddrBook(item);
             }

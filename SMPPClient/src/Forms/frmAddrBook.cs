@@ -309,7 +309,7 @@ namespace SMPPClient.Forms
                         // The tree is only changed after the database call succeeds; any exception
                         // in either branch skips this and shows the duplicate-name message.
                         node = treeView1.Nodes["Node0"].Nodes.Add(string.Format("key{0}",newId), (string)frmEdit.objectData["client"]);
-                        node.Tag = (int)newId;
+                        node.Tag = newId;
                     }
                     else
                     {
@@ -671,7 +671,7 @@ namespace SMPPClient.Forms
                 {
                     //Начало перетаскивания
                     DragDropEffects dropEffect = listView1.DoDragDrop(listView1, 
-                        0 | DragDropEffects.Copy | DragDropEffects.Move);
+                        DragDropEffects.Copy | DragDropEffects.Move);
 
                     //После завершения операции переноса удаляем ListViewItem
                     if (dropEffect == DragDropEffects.Move)
@@ -782,7 +782,7 @@ namespace SMPPClient.Forms
                     // Получаем информацию об элементе в точке mouse_x,mouse_y
                     TreeViewHitTestInfo treeViewPoint = treeView1.HitTest(formP);
 
-                    copyContacts(((ListView)draggedListView).SelectedItems, treeViewPoint.Node);
+                    copyContacts(draggedListView.SelectedItems, treeViewPoint.Node);
                 }
             }
         }
