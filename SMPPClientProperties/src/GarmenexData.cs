@@ -5,6 +5,6 @@ namespace SMPPClient.Properties
 		/// <summary>
 		/// A single shared instance with no initializer, so it stays null until assigned.
 		/// </summary>
-		public static PropertiesEngine obj;
+		public static PropertiesEngine engine;
 	}
 }

@@ -27,9 +27,9 @@ namespace SMPPClient.Properties
         public PropertiesEngine()
             : base()
         {
-            // The constructor registers this instance in GarmenexData.obj, and the finalizer
+            // The constructor registers this instance in GarmenexData.engine, and the finalizer
             // clears it again.
-            GarmenexData.obj = this;
+            GarmenexData.engine = this;
         }
         ~PropertiesEngine()
         {
@@ -39,7 +39,7 @@ namespace SMPPClient.Properties
         {
         	cmd.Dispose();	
          	}
-            GarmenexData.obj = null;
+            GarmenexData.engine = null;
         }
         #region IPropertiesEngine Members
 
@@ -526,7 +526,7 @@ namespace SMPPClient.Properties
             ofdlg.Title = "Укажите файл для импорта...";
             if (ofdlg.ShowDialog() == DialogResult.OK)
             {
-                bool ErrorsFound = true;
+                bool NoErrorsFound = true;
                 string cmdText = "";
                 int SuccessRecord = 0;
                 int ErrorRecord = 0;
@@ -567,22 +567,22 @@ namespace SMPPClient.Properties
                     // Производим небходимые запросы
                     // Таблица источник данных
                     insertCmd.CommandText = String.Format("select * from {0} where !Empty(Tel) and !Empty(KLID)", System.IO.Path.GetFileName(ofdlg.FileName));
-                    OleDbCommand cmd = CommonData.cmdLocal;
+                    OleDbCommand cmdByNumber = CommonData.cmdLocal;
                     // Ищем по номеру
-                    cmd.CommandText = "Select ID from AddressBook where Number=@Number";
-                    cmd.Parameters.Clear();
-                    cmd.Parameters.Add("@Number", OleDbType.VarChar, 50);
-                    cmd.Prepare();
+                    cmdByNumber.CommandText = "Select ID from AddressBook where Number=@Number";
+                    cmdByNumber.Parameters.Clear();
+                    cmdByNumber.Parameters.Add("@Number", OleDbType.VarChar, 50);
+                    cmdByNumber.Prepare();
                     // Ищем по коду из 1с (перепроверка на номер всегда производится после поиска по коду 1с,
                     // это необходимо для того, что бы в случае изменения кода по сотруднику, не создавалась 
                     // новая группа
-                    OleDbCommand c = CommonData.cmdLocal;
-                    c.CommandText = "Select rcptID from RalririxInfo where ID=@ID";
-                    c.Parameters.Clear();
-                    c.Parameters.Add("@ID", OleDbType.VarChar, 16);
-                    c.Prepare();
+                    OleDbCommand cmdByCode = CommonData.cmdLocal;
+                    cmdByCode.CommandText = "Select rcptID from RalririxInfo where ID=@ID";
+                    cmdByCode.Parameters.Clear();
+                    cmdByCode.Parameters.Add("@ID", OleDbType.VarChar, 16);
+                    cmdByCode.Prepare();
 
-                    OleDbCommand c1 = CommonData.cmdLocal;
+                    OleDbCommand cmdUpdate = CommonData.cmdLocal;
                     Dictionary<String, Object> objectData = new Dictionary<String, Object>();
                     // One dictionary is reused for every row. Keys that are not set here, such as
                     // "id", "ton", "npi" and "_name", keep the values from setDefValues or from
@@ -593,7 +593,7 @@ namespace SMPPClient.Properties
                         string tmp;
                         while (dr.Read())
                         {
-                            tmp = cp866_cp1251(dr["TEL"]).Replace("-", "").Replace(" ", "");
+                            tmp = dbfText(dr["TEL"]).Replace("-", "").Replace(" ", "");
                             // Normalizes to 11 digits that start with 7. For example, "8912..."
                             // becomes "7912...", and "+7912..." loses the plus sign.
                             if (tmp.Length == 11 && tmp.StartsWith("89")) tmp = "7" + tmp.Substring(1);
@@ -601,23 +601,23 @@ namespace SMPPClient.Properties
                             if (CommonData.checkTelNumber(tmp))
                             {
                                 // Ищем по коду
-                                c.Parameters["@ID"].Value = cp866_cp1251(dr["KLID"]);
+                                cmdByCode.Parameters["@ID"].Value = dbfText(dr["KLID"]);
                                 // Looks up by customer code before looking up by number, so a
                                 // customer whose phone number changed is updated and not added a
                                 // second time.
-                                Object AB_id = c.ExecuteScalar();
+                                Object AB_id = cmdByCode.ExecuteScalar();
                                 if (AB_id == null)
                                 {
-                                    cmd.Parameters["@Number"].Value = tmp;
-                                    AB_id = cmd.ExecuteScalar();
+                                    cmdByNumber.Parameters["@Number"].Value = tmp;
+                                    AB_id = cmdByNumber.ExecuteScalar();
                                 }
-                                objectData["client"] = cp866_cp1251(dr["KLNAME"]);
+                                objectData["client"] = dbfText(dr["KLNAME"]);
                                 objectData["number"] = tmp;
-                                objectData["_id"] = cp866_cp1251(dr["KLID"]);
-                                objectData["_center"] = cp866_cp1251(dr["CONAME"]);
-                                objectData["_city"] = cp866_cp1251(dr["CITY"]);
-                                objectData["_item"] = cp866_cp1251(dr["LASTMC"]);
-                                objectData["_items"] = cp866_cp1251(dr["ALLMC"]);
+                                objectData["_id"] = dbfText(dr["KLID"]);
+                                objectData["_center"] = dbfText(dr["CONAME"]);
+                                objectData["_city"] = dbfText(dr["CITY"]);
+                                objectData["_item"] = dbfText(dr["LASTMC"]);
+                                objectData["_items"] = dbfText(dr["ALLMC"]);
                                 objectData["_lastbuy"] = (DateTime)dr["LASTDATE"];
                                 objectData["_cost"] = (Decimal)dr["LASTPRICE"];
                                 objectData["_summa"] = (Decimal)dr["SUMMA"];
@@ -628,14 +628,14 @@ namespace SMPPClient.Properties
                                 else
                                 {
                                     objectData["id"] = (int)AB_id;
-                                    c1.CommandText = String.Format("Update AddressBook set [Name]='{1}', [Number]='{2}', TON={3}, NPI={4} where ID={0}"
+                                    cmdUpdate.CommandText = String.Format("Update AddressBook set [Name]='{1}', [Number]='{2}', TON={3}, NPI={4} where ID={0}"
                                         , (int)objectData["id"]
                                         , sqlQuote((String)objectData["client"])
                                         , sqlQuote((String)objectData["number"])
                                         , (Byte)objectData["ton"]
                                         , (Byte)objectData["npi"]
                                         );
-                                    c1.ExecuteNonQuery();
+                                    cmdUpdate.ExecuteNonQuery();
                                 }
                                 // When AB_id is null, objectData["id"] is expected to be set by
                                 // addAddrBookItem. A value of 0 or less counts as a failed insert
@@ -649,11 +649,8 @@ namespace SMPPClient.Properties
                                 {
                                     CommonData.log.Write(String.Format("{0}: Ошибка при вставке телефонного номера: {1}, KLID={2}. Строка пропущена",
                                         Name, ((String)dr["TEL"]).Trim(), (String)dr["KLID"]));
-                                    // ErrorsFound works the other way round from its name: false
-                                    // means at least one error happened, and that selects the
-                                    // warning message.
                                     ErrorRecord++;
-                                    ErrorsFound = false;
+                                    NoErrorsFound = false;
                                 }
                             }
                             else
@@ -661,7 +658,7 @@ namespace SMPPClient.Properties
                                 ErrorRecord++;
                                 CommonData.log.Write(String.Format("{0}: Ошибка в формате телефонного номера: {1}, KLID={2}. Строка пропущена",
                                     Name, ((String)dr["TEL"]).Trim(), (String)dr["KLID"]));
-                                ErrorsFound = false;
+                                NoErrorsFound = false;
                             }
                         }
                         dr.Close();
@@ -670,7 +667,7 @@ namespace SMPPClient.Properties
                 catch (Exception exc)
                 {
                     CommonData.log.Write(String.Format("{0}.Syncronize: {1}  cmd.text={2}", Name, exc.Message, cmdText));
-                    ErrorsFound = false;
+                    NoErrorsFound = false;
                 }
                 finally
                 {
@@ -679,7 +676,7 @@ namespace SMPPClient.Properties
                 }
                 CommonData.log.Write(String.Format("{0}: Импорт окончен. Количество успешно обработанных записей: {1}. Ошибочных записей: {2}",
                     Name, SuccessRecord, ErrorRecord));
-                if (ErrorsFound)
+                if (NoErrorsFound)
                 {
                     MessageBox.Show(
                         String.Format("Импорт окончен. Ошибок не найдено\n" +
@@ -699,12 +696,12 @@ namespace SMPPClient.Properties
         }
     }
     /// <summary>
-    /// Only trims the text. No code page conversion happens here, so the encoding is left to the
-    /// provider's connection.
+    /// A DBF field's text without its padding. The provider's connection has already decoded its
+    /// code page.
     /// </summary>
-    String cp866_cp1251(Object textToCovert)
+    String dbfText(Object value)
     {
-        return ((String)textToCovert).Trim();
+        return ((String)value).Trim();
     }
     /// <summary>
     /// Удваивает одинарные кавычки для вставки значения в строковый литерал SQL
@@ -736,7 +733,7 @@ namespace SMPPClient.Properties
                 // An existing file is deleted first because CREATE TABLE fails if the table file
                 // is already there.
                 if (System.IO.File.Exists(sfdlg.FileName)) System.IO.File.Delete(sfdlg.FileName);
-                bool ErrorsFound = true;
+                bool NoErrorsFound = true;
                 string cmdText = "";
                 OleDbCommand cmdLocal = CommonData.cmdLocal;
                 cmdLocal.CommandText = String.Format("Select ID, rcptID from {0} where NeedToDel", TableName);
@@ -778,7 +775,7 @@ namespace SMPPClient.Properties
                 catch (Exception exc)
                 {
                     CommonData.log.Write(String.Format("{0}.ExportDeleted: {1}  cmd.text={2}", Name, exc.Message, cmdText));
-                    ErrorsFound = false;
+                    NoErrorsFound = false;
                 }
                 finally
                 {
@@ -788,7 +785,7 @@ namespace SMPPClient.Properties
                 CommonData.log.Write(String.Format("{0}: Экспорт окончен. Количество обработанных записей: {1}.",
                     Name,
                     count));
-                if (ErrorsFound)
+                if (NoErrorsFound)
                 {
                     // Defaults to No, so the hiding step only runs when the user confirms it and
                     // only after the export had no errors.
@@ -804,13 +801,13 @@ namespace SMPPClient.Properties
                         // stay in place.
                         using (OleDbDataReader dr = cmdLocal.ExecuteReader())
                         {
-                            OleDbCommand c = CommonData.cmdLocal;
+                            OleDbCommand cmdHide = CommonData.cmdLocal;
                             cmdText = cmdLocal.CommandText;
                             while (dr.Read())
                             {
-                                c.CommandText = String.Format("Update AddressBook set isHidden=true where ID={0}", (int)dr["rcptID"]);
-                                cmdText = c.CommandText;
-                                c.ExecuteNonQuery();
+                                cmdHide.CommandText = String.Format("Update AddressBook set isHidden=true where ID={0}", (int)dr["rcptID"]);
+                                cmdText = cmdHide.CommandText;
+                                cmdHide.ExecuteNonQuery();
                             }
                             dr.Close();
                         }

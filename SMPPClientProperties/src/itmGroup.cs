@@ -15,10 +15,10 @@ namespace SMPPClient.Properties
         {
             this.Text = "Отчет о рассылках за период...";
             this.Image = Properties.Resources.importData;
-            this.Click += new EventHandler(itmExportDeleted_Click);
+            this.Click += new EventHandler(itmXlsHistoryReport_Click);
         }
 
-        void itmExportDeleted_Click(object sender, EventArgs e)
+        void itmXlsHistoryReport_Click(object sender, EventArgs e)
         {
             frmXlsHistoryReport dlg = new frmXlsHistoryReport();
             if (dlg.ShowDialog() == DialogResult.OK)
@@ -75,7 +75,7 @@ namespace SMPPClient.Properties
                 cells.ColumnWidth = 19;
 
                 // тело
-                OleDbDataReader rdr = GarmenexData.obj.xlsHistoryReport(dlg.DateFrom, dlg.DateTo);
+                OleDbDataReader rdr = GarmenexData.engine.xlsHistoryReport(dlg.DateFrom, dlg.DateTo);
                 try
                 {
                     // -1 marks "no packet yet". This assumes no real PacketID is ever -1.
@@ -161,7 +161,7 @@ namespace SMPPClient.Properties
         }
         void itmExportDeleted_Click(object sender, EventArgs e)
         {
-            GarmenexData.obj.ExportDeleted();
+            GarmenexData.engine.ExportDeleted();
         }   
     }
 
@@ -176,7 +176,7 @@ namespace SMPPClient.Properties
         }
         void itmImportData_Click(object sender, EventArgs e)
         {
-            GarmenexData.obj.ImportData();
+            GarmenexData.engine.ImportData();
         }   
     }
 
@@ -361,7 +361,7 @@ namespace SMPPClient.Properties
                 // needToDel is written into the SQL text as "True" or "False". Only the client ID
                 // is a parameter.
                 cmdUpdate.CommandText = string.Format("Update {0} set NeedToDel={1} where {2}=@clientID"
-                    , GarmenexData.obj.TableName, needToDel.ToString(), GarmenexData.obj.RcptIDFieldName);
+                    , GarmenexData.engine.TableName, needToDel.ToString(), GarmenexData.engine.RcptIDFieldName);
                 cmdUpdate.Parameters.Clear();
                 cmdUpdate.Parameters.Add("@clientID", OleDbType.Integer);
                 // The command is prepared once; only the parameter value changes for each item.
@@ -392,13 +392,13 @@ namespace SMPPClient.Properties
                         if (cmdUpdate.ExecuteNonQuery() == 0)
                         {                            
                             Dictionary<string, object> vals = new Dictionary<string, object>();
-                            GarmenexData.obj.setDefValues(vals);
+                            GarmenexData.engine.setDefValues(vals);
                             vals["_needtodel"] = needToDel;
                             vals["id"] = clientID;
-                            GarmenexData.obj.Save(vals);
+                            GarmenexData.engine.Save(vals);
                         }
                         // The list item is marked on both paths, update and insert.
-                        GarmenexData.obj.markItemToDel(item, needToDel);
+                        GarmenexData.engine.markItemToDel(item, needToDel);
                     }
                 }
             }
