@@ -224,7 +224,7 @@ namespace FENDANIX.SMS
       {
         // Null or empty is accepted. Anything else must match either a date form or the 14-digit
         // time, optional tenth, "R+" and two digits pattern.
-        if (!string.IsNullOrEmpty(value) && !Regex.IsMatch(value, "^(((?=.*?)(?:(?:\\d{2}(?:(?:0[13578]|1[02])31|(?:0[1,3-9]|1[0-2])(?:29|30)|(?:0[1-9]|1[0-2])(?:0[1-9]|1\\d|2[0-8])))|(?:\\d{2}(?:(?:0[48]|[2468][048]|[13579][26])0229))|(?:(?:\\d{2})?(?:1[6-9]|[2-9]\\d))-(?:(?:0[13578]|1[02])-(?:29|30|31)|(?:0[1,3-9]|1[0-2])-(?:29|30)|(?:0[1-9]|1[0-2])-(?:0[1-9]|1\\d|2[0-8]))|(?:[0-2]\\d)(?:(?:0[48]|[2468][048]|[13579][26])02-29|(?:0[13578]|1)(?:(?:02-(?:[03579]|1[02]))|(?:0[4-6]|1[1])-(?:29|30)|(?:02-(?:[01]\\d|2[0-8])))|(?:0[1-9]|1[0-2])-(?:0[1-9]|1\\d|2[0-8]))|(?:1800-(?:0[13578]|1[02])-(?:29|30|31)|(?:0[1,3-9]|1[0-2])-(?:29|30))|(?:16|[2468][048]|[02468][048])00-02-30|(?:9[13579][048]00-02-29)|(?:\\d{2}(?:0[48]|[2468][048]|[13579][26]))02-29)).*?$)|(\\d{14}(\\.\\d{1})?R\\+(\\d{2}))$"))
+        if (!string.IsNullOrEmpty(value) && !Regex.IsMatch(value, Constants.RegularExpressions.ValidityPeriod))
         {
           throw new FormatException(message: "Invalid ValidityPeriod format. Please specify time in YYMMDDHHMMSSSmsR+NNS/I.e. 150605171006300R+08S");
         }
